@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using EvveRo.RENBELIX;
-using EvveRo.RENBELIX.CustomControls;
 using EvveRo.RENBELIX.Model;
 using EvveRo.Properties;
 

@@ -1,3 +1,4 @@
+using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.Model;
 using System;
 using System.Drawing;

@@ -7,17 +7,10 @@ using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
-using EvveRo.RENBELIX.ExternalSrc;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Security;
 using EvveRo.RENBELIX.VariableArea;
-using EvveRo.RENBELIX.VersionControl;
-using EvveRo.DSE;
-using static EvveRo.RENBELIX.RENBELIXSetupConnection;
-using static EvveRo.RENBELIX.DSProtocol;
-using static EvveRo.RENBELIX.DSUtil;
-using static EvveRo.RENBELIX.SetupConnectionState;
 using Timer = System.Windows.Forms.Timer;
+using static EvveRo.Default;
 
 namespace EvveRo
 {

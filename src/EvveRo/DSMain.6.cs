@@ -5,19 +5,7 @@ using System.Data.Common;
 using System.Runtime.CompilerServices;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
-using EvveRo.RENBELIX.BTBL;
-using EvveRo.RENBELIX.Controls;
-using EvveRo.RENBELIX.IO;
-using EvveRo.RENBELIX.Migration;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Monitoring;
-using EvveRo.RENBELIX.Pages;
-using EvveRo.RENBELIX.SeIntegration;
-using EvveRo.RENBELIX.SeIntegration.Sts;
-using EvveRo.RENBELIX.Tablefreeze;
-using EvveRo.RENBELIX.Utility;
-using EvveRo.SQM.Parser;
-using EvveRo.SQM.Schema;
 namespace EvveRo
 {
   public partial class DSMain : Form

@@ -6,7 +6,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using EvveRo.RENBELIX.Characters;
 using System.Drawing.Drawing2D;
 using System.Data.SqlTypes;
 using System.Security.Cryptography;
@@ -14,14 +13,6 @@ using System.Data.SqlClient;
 using EvveRo.RENBELIX.Model;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX;
-using EvveRo.RENBELIX.Data_connector;
-using EvveRo.RENBELIX.Config;
-using DS;
-using DS.Helpers;
-using EvveRo.RENBELIX.Views;
-using EvveRo.RENBELIX.EventArgsDsClass;
-using EvveRo.RENBELIX.Log;
-using pfd;
 #endregion
 namespace EvveRo
 {

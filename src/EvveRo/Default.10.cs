@@ -7,12 +7,9 @@ using System.Data.SqlClient;
 using System.Transactions;
 using System.Net.Http;
  
-using EvveRo.RENBELIX.Param;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Ctrls;
 using EvveRo.RENBELIX.VariableArea; 
 
-using static EvveRo.RENBELIX.Param.DSConnections;
 using static System.String;
 
 

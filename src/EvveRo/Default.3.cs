@@ -15,32 +15,6 @@ namespace EvveRo
 {
     internal static partial class Default
     {
-        public static string PathDirectoryWork, PathDirectoryUAPP;
-        public static string gAppCnstETLProdNam;
-
-        public static string gAppCnstMessIPv4Metadata;
-        public static bool gAppCnstFailIPv4Metadata;
-
-        // Save public User PelvoTor 
-        public static String savepvUser_UserToken;
-        public static String savepvUser_UserName;
-        public static String savepvUser_UserPassword;
-
-        public static bool gAppCnstCLActive;
-        public static System.Collections.ArrayList savepEntity_EntityID;
-        public static System.Collections.ArrayList savepEdit_Entity_Name_Entity;
-        public static string Entity_Instance;
-        public static Dictionary<Int32, RENBELIX.Model.DSDatasource> dicDataSource;
-        public static String vUser_Key;
-        public static String sMetaDataSystem_StringConnect;
-        public static string DSinfo_ClientSite;
-
-        public static bool ConfirmReturn, DSinfoNewUser, FthrDownload;
-
-        public static bool gAppFlagDebugLevel_on, gAppFlagDebugMapping_on, gAppFlagDebugFilelog_on;
-        public static string RLSTSiteUserN, FileNmCTLINK, FileNmAttTxt, FileNmAttCSV, FileNmAttHTM, FileNmAttSCS, FileNmAttSHT, FileNmAttLOT, FileNmAttLOG, FileNmAttLGO, FileNmResult, FileNmSendLg, FileDowDSWIP, FileTClAbout, FileTCIAgree;
-        public static string DSCNTStpBatch;
-
         public static bool Download_PelvoTorIP()
         {
             try

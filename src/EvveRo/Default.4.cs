@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using Microsoft.Extensions.Logging;
 using System.Collections;
 using System.DirectoryServices.ActiveDirectory;
 using System.Runtime.InteropServices;

@@ -10,8 +10,6 @@ using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.Model;
 using static EvveRo.RENBELIX.DSAgentServiceControl;
-using static EvveRo.RENBELIX.DSManutCrypt;
-using static EvveRo.RENBELIX.Format;
 using static EvveRo.RENBELIX.Model.DSToolkit;
 
 namespace EvveRo

@@ -30,8 +30,8 @@ namespace NotifyIcon
                 this.Hide();
 
                 PelvoTorETL.Visible = true;
-                PelvoTorETL.BalloonTipTitle = EvveRo.Properties.Settings.Default.gAppCnstETLProdNam + " " + EvveRo.Properties.Settings.Default.vEntity_EntityID.ToString().Trim();
-                PelvoTorETL.BalloonTipText = "PelvoTor Refresh " + EvveRo.Properties.Settings.Default.vEntity_EntityID.ToString().Trim() + " has started!";
+                PelvoTorETL.BalloonTipTitle = EvveRo.Default.gAppCnstETLProdNam + " " + EvveRo.Default.vEntity_EntityID.ToString().Trim();
+                PelvoTorETL.BalloonTipText = "PelvoTor Refresh " + EvveRo.Default.vEntity_EntityID.ToString().Trim() + " has started!";
                 PelvoTorETL.ShowBalloonTip(80000);
 
                 ShowInTaskbar = false;
@@ -41,11 +41,11 @@ namespace NotifyIcon
             }
             catch (System.Threading.ThreadAbortException tb)
             {
-                EvveRo.Properties.Settings.Default.DSUtilLog("[DS ERROR: 999] - " + tb.Message, tb.Message, EvveRo.Properties.Settings.Default.gAppCnstETLProdNam, 1, false, EvveRo.Properties.Settings.Default.gAppFlagDebugLevel_on, EvveRo.Properties.Settings.Default.gAppCnstCLActive, true);
+                EvveRo.Default.DSUtilLog("[DS ERROR: 999] - " + tb.Message, tb.Message, EvveRo.Default.gAppCnstETLProdNam, 1, false, EvveRo.Default.gAppFlagDebugLevel_on, EvveRo.Default.gAppCnstCLActive, true);
             }
             catch (Exception exception)
             {
-                EvveRo.Properties.Settings.Default.DSUtilLog("[DS ERROR: 999] - " + exception.Message, exception.Message, EvveRo.Properties.Settings.Default.gAppCnstETLProdNam, 1, false, EvveRo.Properties.Settings.Default.gAppFlagDebugLevel_on, EvveRo.Properties.Settings.Default.gAppCnstCLActive, true);
+                EvveRo.Default.DSUtilLog("[DS ERROR: 999] - " + exception.Message, exception.Message, EvveRo.Default.gAppCnstETLProdNam, 1, false, EvveRo.Default.gAppFlagDebugLevel_on, EvveRo.Default.gAppCnstCLActive, true);
             }
         }
 
@@ -57,7 +57,7 @@ namespace NotifyIcon
         {
             try
             {
-                if (!string.IsNullOrEmpty(EvveRo.Properties.Settings.Default.DSTaskBalloon))
+                if (!string.IsNullOrEmpty(EvveRo.Default.DSTaskBalloon))
                 {
                     try
                     {
@@ -65,11 +65,11 @@ namespace NotifyIcon
                         // for four seconds. Without this, the tick could not fire during the wait,
                         // but it would resume and re-enter after the wait if left running.
                         tProcessExecutionNotification.Enabled = false;
-                        PelvoTorETL.BalloonTipText = "The process was carried out " + EvveRo.Properties.Settings.Default.DSTaskBalloon + ".";
+                        PelvoTorETL.BalloonTipText = "The process was carried out " + EvveRo.Default.DSTaskBalloon + ".";
                         // Cleared before the balloon is shown so a later tick cannot announce the
                         // same completion again. The timer is already off, so this tick is the
                         // last one to read the value.
-                        EvveRo.Properties.Settings.Default.DSTaskBalloon = string.Empty;
+                        EvveRo.Default.DSTaskBalloon = string.Empty;
                         PelvoTorETL.ShowBalloonTip(50);
                         try
                         {
@@ -84,24 +84,24 @@ namespace NotifyIcon
                         }
                         catch (System.Threading.ThreadAbortException tb)
                         {
-                            EvveRo.Properties.Settings.Default.DSUtilLog("[DS ERROR: 9991] - " + tb.Message, tb.Message, EvveRo.Properties.Settings.Default.gAppCnstETLProdNam, 1, false, EvveRo.Properties.Settings.Default.gAppFlagDebugLevel_on, false, false);
+                            EvveRo.Default.DSUtilLog("[DS ERROR: 9991] - " + tb.Message, tb.Message, EvveRo.Default.gAppCnstETLProdNam, 1, false, EvveRo.Default.gAppFlagDebugLevel_on, false, false);
                         }
                         catch (Exception) { }
                     }
                     catch (System.Threading.ThreadAbortException tb)
                     {
-                        EvveRo.Properties.Settings.Default.DSUtilLog("[DS ERROR: 9993] - " + tb.Message, tb.Message, EvveRo.Properties.Settings.Default.gAppCnstETLProdNam, 1, false, EvveRo.Properties.Settings.Default.gAppFlagDebugLevel_on, false, false);
+                        EvveRo.Default.DSUtilLog("[DS ERROR: 9993] - " + tb.Message, tb.Message, EvveRo.Default.gAppCnstETLProdNam, 1, false, EvveRo.Default.gAppFlagDebugLevel_on, false, false);
                     }
                     catch (Exception exception)
                     {
-                        EvveRo.Properties.Settings.Default.DSUtilLog("[DS ERROR: 9994] - " + exception.Message, exception.Message, EvveRo.Properties.Settings.Default.gAppCnstETLProdNam, 1, false, EvveRo.Properties.Settings.Default.gAppFlagDebugLevel_on, EvveRo.Properties.Settings.Default.gAppCnstCLActive, true);
+                        EvveRo.Default.DSUtilLog("[DS ERROR: 9994] - " + exception.Message, exception.Message, EvveRo.Default.gAppCnstETLProdNam, 1, false, EvveRo.Default.gAppFlagDebugLevel_on, EvveRo.Default.gAppCnstCLActive, true);
                     }
                     Close();
                 }
                 // Also checked when the completion branch above has already run, so Close can be
                 // called twice in one tick. The icon is then disposed a second time, which is why
                 // each disposal sits inside its own try.
-                if (EvveRo.Properties.Settings.Default.DSTskbrLGMode == -1)
+                if (EvveRo.Default.DSTskbrLGMode == -1)
                 {
                     try
                     {
@@ -110,11 +110,11 @@ namespace NotifyIcon
                     }
                     catch (System.Threading.ThreadAbortException tb)
                     {
-                        EvveRo.Properties.Settings.Default.DSUtilLog("[DS ERROR: 9995] - " + tb.Message, tb.Message, EvveRo.Properties.Settings.Default.gAppCnstETLProdNam, 1, false, EvveRo.Properties.Settings.Default.gAppFlagDebugLevel_on, EvveRo.Properties.Settings.Default.gAppCnstCLActive, true);
+                        EvveRo.Default.DSUtilLog("[DS ERROR: 9995] - " + tb.Message, tb.Message, EvveRo.Default.gAppCnstETLProdNam, 1, false, EvveRo.Default.gAppFlagDebugLevel_on, EvveRo.Default.gAppCnstCLActive, true);
                     }
                     catch (Exception exception)
                     {
-                        EvveRo.Properties.Settings.Default.DSUtilLog("[DS ERROR: 9996] - " + exception.Message, exception.Message, EvveRo.Properties.Settings.Default.gAppCnstETLProdNam, 1, false, EvveRo.Properties.Settings.Default.gAppFlagDebugLevel_on, EvveRo.Properties.Settings.Default.gAppCnstCLActive, true);
+                        EvveRo.Default.DSUtilLog("[DS ERROR: 9996] - " + exception.Message, exception.Message, EvveRo.Default.gAppCnstETLProdNam, 1, false, EvveRo.Default.gAppFlagDebugLevel_on, EvveRo.Default.gAppCnstCLActive, true);
                     }
                     Close();
                 }
@@ -134,23 +134,23 @@ namespace NotifyIcon
             {
                 // The leading spaces push the step and percentage lines inward within the balloon.
                 // The completion text comes last and is empty while the job is still running.
-                PelvoTorETL.BalloonTipText =    "                         " + EvveRo.Properties.Settings.Default.DSTskDispStep    +
-                                                "\r\n" + EvveRo.Properties.Settings.Default.DSTskEvTbLine    +
-                                                "\r\n" + EvveRo.Properties.Settings.Default.DSTskEvCpLine    +
-                                                "\r\n                         " + EvveRo.Properties.Settings.Default.DSTskDispPerc + 
-                                                "\r\n" + EvveRo.Properties.Settings.Default.DSTaskBalloon;
+                PelvoTorETL.BalloonTipText =    "                         " + EvveRo.Default.DSTskDispStep    +
+                                                "\r\n" + EvveRo.Default.DSTskEvTbLine    +
+                                                "\r\n" + EvveRo.Default.DSTskEvCpLine    +
+                                                "\r\n                         " + EvveRo.Default.DSTskDispPerc + 
+                                                "\r\n" + EvveRo.Default.DSTaskBalloon;
                 // The timeout is only a request to the shell, which may show the balloon for a
                 // different length of time.
                 PelvoTorETL.ShowBalloonTip(50000);
             }
             catch (System.Threading.ThreadAbortException tb)
             {
-                EvveRo.Properties.Settings.Default.DSUtilLog("[DS ERROR: 9999] - " + tb.Message, tb.Message, EvveRo.Properties.Settings.Default.gAppCnstETLProdNam, 1, false, EvveRo.Properties.Settings.Default.gAppFlagDebugLevel_on, EvveRo.Properties.Settings.Default.gAppCnstCLActive, true);
+                EvveRo.Default.DSUtilLog("[DS ERROR: 9999] - " + tb.Message, tb.Message, EvveRo.Default.gAppCnstETLProdNam, 1, false, EvveRo.Default.gAppFlagDebugLevel_on, EvveRo.Default.gAppCnstCLActive, true);
 
             }
             catch (Exception exception)
             {
-                EvveRo.Properties.Settings.Default.DSUtilLog("[DS ERROR: 9990] - " + exception.Message, exception.Message, EvveRo.Properties.Settings.Default.gAppCnstETLProdNam, 1, false, EvveRo.Properties.Settings.Default.gAppFlagDebugLevel_on, EvveRo.Properties.Settings.Default.gAppCnstCLActive, true);
+                EvveRo.Default.DSUtilLog("[DS ERROR: 9990] - " + exception.Message, exception.Message, EvveRo.Default.gAppCnstETLProdNam, 1, false, EvveRo.Default.gAppFlagDebugLevel_on, EvveRo.Default.gAppCnstCLActive, true);
             }
         }
     }

@@ -1,5 +1,3 @@
-using PelvoTor.SqlCliente.DB;
-using DbUtl.Classes;
 using EvveRo.RENBELIX.DatabaseObjects.Model;
 using EvveRo.RENBELIX.Model;
 using Microsoft.Win32;

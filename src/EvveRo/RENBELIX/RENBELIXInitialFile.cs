@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using PelvoTor_Plus2.Forms;
 using System.Transactions;
 using EvveRo.RENBELIX.DatabaseObjects.Model;
 using EvveRo.RENBELIX.Model;

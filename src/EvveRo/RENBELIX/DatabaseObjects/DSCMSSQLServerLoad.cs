@@ -394,8 +394,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                             cnDSNative.Open();
                             // A successful open marks the data source Connected for the rest of
                             // the run.
-                            if (Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_Status != Model.DataSourceStatus.Connected)
-                                Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_Status = Model.DataSourceStatus.Connected;
+                            if (Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_Status != RENBELIX.Model.DataSourceStatus.Connected)
+                                Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_Status = RENBELIX.Model.DataSourceStatus.Connected;
 
                         }
                         catch (Exception eException0xA)

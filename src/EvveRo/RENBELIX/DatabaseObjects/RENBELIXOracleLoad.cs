@@ -80,9 +80,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects
         /// Função que retorna a estrutura de campos da tabela de origem(DSTable).
         /// </summary>
         /// <param name="stmCurr"></param>
-        public static Model.DsTable GetTableFromStatementOracle(EvveRo.RENBELIX.Model.DSStatement stmCurr)
+        public static RENBELIX.Model.DsTable GetTableFromStatementOracle(EvveRo.RENBELIX.Model.DSStatement stmCurr)
         {
-            Model.DsTable dsTable = null;
+            RENBELIX.Model.DsTable dsTable = null;
             DataTable dtSchemaTable = new DataTable();
 
             // The schema is read from the live source, not from stored metadata. If the connection
@@ -145,7 +145,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
                         Boolean flagDefault;
 
-                        Model.DsField fds = new Model.DsField
+                        RENBELIX.Model.DsField fds = new RENBELIX.Model.DsField
                         {
                             name = Default.DSValidColumn(MpgColumn_DSType),
                             type = SetOracleTypeToDW(ref MpgCl_Leng,

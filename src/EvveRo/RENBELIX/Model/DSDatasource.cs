@@ -1,5 +1,3 @@
-using EvveRo.RENBELIX.Data;
-using EvveRo2.RENBELIX.Model;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

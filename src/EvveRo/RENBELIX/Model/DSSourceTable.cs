@@ -1,4 +1,3 @@
-using EvveRo.RENBELIX.Data;
 using System.Web.Script.Serialization;
 
 namespace EvveRo.RENBELIX.Model

@@ -3,8 +3,6 @@ using System.Data.SqlClient;
 using System.Windows.Forms;
 using System.Net.Mail;
 
-using EvveRo.RENBELIX.Compress;
-using static EvveRo.Utility.DskSoundex;
 using File = System.IO.File;
 using EvveRo.RENBELIX.DatabaseObjects;
 

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace EvveRo.RENBELIX.CustomControls
+{
+    public class AgentConfigButton : Button
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace EvveRo.RENBELIX.DatabaseObjects
+{
+    public static class RENBELIXMapping
+    {
+    }
+}
