@@ -242,7 +242,7 @@ namespace EvveRo
         public static string vDataWarehouse_Schema = string.Empty;
         public static string vDataWarehouse_Out_Schema = string.Empty;
         public static string vDataWarehouse_MultiTenant { get; set; } = string.Empty;
-        public static string vDataWarehouse_zLog_ETLName = string.Empty;
+        public static string vDataWarehouse_zLog_ETLName = "[zLog_ETL]";
         /// <summary>
         /// Bracketed already, so it is inserted into SQL as is without further quoting.
         /// </summary>

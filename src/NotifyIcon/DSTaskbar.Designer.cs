@@ -34,14 +34,14 @@ namespace NotifyIcon
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(DSTaskbar));
             this.PelvoTorETL = new System.Windows.Forms.NotifyIcon(this.components);
             this.tProcessExecutionNotification = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
             // 
             // PelvoTorETL
             // 
-            this.PelvoTorETL.Icon = ((System.Drawing.Icon)(resources.GetObject("PelvoTorETL.Icon")));
+            // There is no .resx in the tree: the tray and the window take the program's own icon.
+            this.PelvoTorETL.Icon = System.Drawing.Icon.ExtractAssociatedIcon(System.Windows.Forms.Application.ExecutablePath);
             this.PelvoTorETL.Text = "PelvoTor ETL";
             this.PelvoTorETL.Visible = true;
             this.PelvoTorETL.MouseDown += new System.Windows.Forms.MouseEventHandler(this.PelvoTorETL_MouseDown);
@@ -56,7 +56,7 @@ namespace NotifyIcon
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(104, 24);
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+            this.Icon = this.PelvoTorETL.Icon;
             this.Name = "DSTaskbar";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "DSTaskbar";

@@ -1,4 +1,3 @@
-using Oracle.ManagedDataAccess.Client;
 using OracleInternal.DerAsn1Types;
 using OracleInternal.OciServicesSdk;
 using System;

@@ -1,0 +1,84 @@
+// SQL Server stand-in for EvveRo: a small TDS server (the protocol System.Data.SqlClient speaks) that does all its
+// work in PostgreSQL through Npgsql. One PostgreSQL database per SQL Server database; T-SQL is translated (Translate.cs)
+// and its control flow run here (Engine.cs). Settings (environment):
+//   SQLSTANDIN_PORT (1433), SQLSTANDIN_USER (sa), SQLSTANDIN_PASSWORD (StandIn#2026),
+//   SQLSTANDIN_PGHOST (/tmp), SQLSTANDIN_PGPORT (5433), SQLSTANDIN_PGUSER (postgres), SQLSTANDIN_LOG (file for a trace of batches).
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Npgsql;
+
+namespace SqlServerStandIn;
+
+static class Program
+{
+    public static string User = Env("SQLSTANDIN_USER", "sa"), Password = Env("SQLSTANDIN_PASSWORD", "StandIn#2026");
+    public static string PgBase = $"Host={Env("SQLSTANDIN_PGHOST", "/tmp")};Port={Env("SQLSTANDIN_PGPORT", "5433")};Username={Env("SQLSTANDIN_PGUSER", "postgres")};Include Error Detail=true;Timeout=30;Command Timeout=0";
+    static readonly string LogFile = Environment.GetEnvironmentVariable("SQLSTANDIN_LOG");
+    static readonly object logLock = new();
+    static readonly Dictionary<string, string> dbNames = new(StringComparer.OrdinalIgnoreCase);
+    static readonly HashSet<string> setUp = new();
+    static int spid = 50;
+
+    static string Env(string n, string d) => string.IsNullOrEmpty(Environment.GetEnvironmentVariable(n)) ? d : Environment.GetEnvironmentVariable(n);
+
+    public static void Log(string s)
+    {
+        if (LogFile == null) return;
+        lock (logLock) File.AppendAllText(LogFile, DateTime.Now.ToString("HH:mm:ss.fff ") + s + "\n");
+    }
+
+    static void Main()
+    {
+        int port = int.Parse(Env("SQLSTANDIN_PORT", "1433"));
+        var l = new TcpListener(IPAddress.Loopback, port);
+        l.Start();
+        Console.WriteLine($"SQL Server stand-in listening on 127.0.0.1:{port}");
+        while (true)
+        {
+            var c = l.AcceptTcpClient();
+            c.NoDelay = true;
+            int id = Interlocked.Increment(ref spid);
+            new Thread(() => { try { new Session(c, id).Run(); } catch (Exception e) { Log("session " + id + " ended: " + e.Message); } finally { c.Close(); } }) { IsBackground = true }.Start();
+        }
+    }
+
+    /// <summary>The PostgreSQL database standing for a SQL Server database; made (with setup.sql) on first use.</summary>
+    public static string PgDatabase(string name, bool create)
+    {
+        if (string.IsNullOrWhiteSpace(name)) name = "master";
+        lock (dbNames)
+        {
+            if (!dbNames.TryGetValue(name, out var pgName))
+            {
+                using var c = new NpgsqlConnection(PgBase + ";Database=postgres;Pooling=false");
+                c.Open();
+                using (var cmd = new NpgsqlCommand("SELECT datname FROM pg_database WHERE lower(datname) = lower(@n)", c))
+                {
+                    cmd.Parameters.AddWithValue("n", name);
+                    pgName = cmd.ExecuteScalar() as string;
+                }
+                if (pgName == null)
+                {
+                    if (!create) return null;
+                    using var cmd = new NpgsqlCommand("CREATE DATABASE \"" + name.Replace("\"", "\"\"") + "\"", c);
+                    cmd.ExecuteNonQuery();
+                    pgName = name;
+                }
+                dbNames[name] = pgName;
+            }
+            if (!setUp.Contains(pgName))
+            {
+                using var c = new NpgsqlConnection(PgBase + ";Database=" + pgName + ";Pooling=false");
+                c.Open();
+                var script = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "setup.sql"));
+                using (var cmd = new NpgsqlCommand(script, c)) cmd.ExecuteNonQuery();
+                using (var cmd = new NpgsqlCommand("INSERT INTO sys.names VALUES (lower(@n), @n) ON CONFLICT (lname) DO UPDATE SET name = excluded.name", c))
+                { cmd.Parameters.AddWithValue("n", pgName); cmd.ExecuteNonQuery(); }
+                setUp.Add(pgName);
+            }
+            return pgName;
+        }
+    }
+    public static void ForgetDatabase(string name) { lock (dbNames) dbNames.Remove(name); }
+}

@@ -1,0 +1,48 @@
+#!/usr/bin/env bash
+# Starts the SQL Server stand-in (stubs/SqlServer) and the private PostgreSQL 15 cluster it works in; waits until both
+# accept connections. Idempotent: what already runs is left running. `start.sh stop` stops both.
+# Environment: EVVERO_STATE (state folder, default /tmp/evvero-state), SQLSTANDIN_PORT (1433), SQLSTANDIN_USER (sa),
+# SQLSTANDIN_PASSWORD (StandIn#2026), SQLSTANDIN_PGPORT (5433), SQLSTANDIN_LOG (optional trace file).
+set -euo pipefail
+HERE="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
+STATE="${EVVERO_STATE:-/tmp/evvero-state}"
+PGBIN=/usr/lib/postgresql/15/bin
+PGPORT="${SQLSTANDIN_PGPORT:-5433}"
+PORT="${SQLSTANDIN_PORT:-1433}"
+PGDATA="$STATE/pg15"
+OUT="$STATE/sqlstandin"
+export SQLSTANDIN_PGPORT="$PGPORT" SQLSTANDIN_PGHOST=/tmp SQLSTANDIN_PORT="$PORT"
+mkdir -p "$STATE"
+as_pg() { if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi; }
+listening() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
+
+if [ "${1:-}" = stop ]; then
+  [ -f "$STATE/sqlstandin.pid" ] && kill "$(cat "$STATE/sqlstandin.pid")" 2>/dev/null || true
+  rm -f "$STATE/sqlstandin.pid"
+  [ -d "$PGDATA" ] && as_pg "$PGBIN/pg_ctl" -D "$PGDATA" -m fast stop >/dev/null 2>&1 || true
+  exit 0
+fi
+
+# PostgreSQL
+if [ ! -f "$PGDATA/PG_VERSION" ]; then
+  mkdir -p "$PGDATA"; [ "$(id -u)" = 0 ] && chown postgres:postgres "$PGDATA"
+  as_pg "$PGBIN/initdb" -D "$PGDATA" -U postgres -A trust -E UTF8 --no-locale >"$STATE/initdb.log" 2>&1
+fi
+[ "$(id -u)" = 0 ] && chown -R postgres:postgres "$PGDATA"
+if ! as_pg "$PGBIN/pg_ctl" -D "$PGDATA" status >/dev/null 2>&1; then
+  as_pg "$PGBIN/pg_ctl" -D "$PGDATA" -w -t 60 -l "$PGDATA/server.log" \
+    -o "-p $PGPORT -k /tmp -c listen_addresses='' -c max_connections=200 -c fsync=off" start >/dev/null
+fi
+for _ in $(seq 60); do as_pg "$PGBIN/pg_isready" -q -h /tmp -p "$PGPORT" && break; sleep 0.5; done
+
+# The stand-in (built on first use or when its sources changed)
+if ! listening "$PORT"; then
+  if [ ! -f "$OUT/SqlServerStandIn.dll" ] || [ -n "$(find "$HERE/SqlServer" -newer "$OUT/SqlServerStandIn.dll" \( -name '*.cs' -o -name '*.sql' -o -name '*.csproj' \) -not -path '*/obj/*' -not -path '*/bin/*' | head -1)" ]; then
+    dotnet build "$HERE/SqlServer/SqlServer.csproj" -c Release -o "$OUT" >"$STATE/sqlstandin-build.log" 2>&1 || { cat "$STATE/sqlstandin-build.log"; exit 1; }
+  fi
+  nohup dotnet "$OUT/SqlServerStandIn.dll" >>"$STATE/sqlstandin.log" 2>&1 &
+  echo $! >"$STATE/sqlstandin.pid"
+  for _ in $(seq 120); do listening "$PORT" && break; sleep 0.5; done
+  listening "$PORT" || { echo "SQL Server stand-in did not start; see $STATE/sqlstandin.log" >&2; exit 1; }
+fi
+echo "SQL Server stand-in on 127.0.0.1:$PORT (PostgreSQL on port $PGPORT)"
