@@ -1,6 +1,8 @@
 #!/usr/bin/env bash
 # Starts the SQL Server stand-in (stubs/SqlServer) and the private PostgreSQL 15 cluster it works in; waits until both
 # accept connections. Idempotent: what already runs is left running. `start.sh stop` stops both.
+# `start.sh sql DB FILE` (after a start) runs a T-SQL script through the stand-in's translation into database DB, e.g.
+# the metadata schema: stubs/start.sh sql etl_metadata src/EvveRo/Schema/metadata.sql
 # Environment: EVVERO_STATE (state folder, default /tmp/evvero-state), SQLSTANDIN_PORT (1433), SQLSTANDIN_USER (sa),
 # SQLSTANDIN_PASSWORD (StandIn#2026), SQLSTANDIN_PGPORT (5433), SQLSTANDIN_LOG (optional trace file).
 set -euo pipefail
@@ -46,3 +48,4 @@ if ! listening "$PORT"; then
   listening "$PORT" || { echo "SQL Server stand-in did not start; see $STATE/sqlstandin.log" >&2; exit 1; }
 fi
 echo "SQL Server stand-in on 127.0.0.1:$PORT (PostgreSQL on port $PGPORT)"
+if [ "${1:-}" = sql ]; then exec dotnet "$OUT/SqlServerStandIn.dll" --run "$2" "$3"; fi

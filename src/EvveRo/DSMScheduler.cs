@@ -424,7 +424,7 @@ namespace EvveRo
                     string sqlDeviceName = ("" + sDeviceName).Replace("'", "''");
                     string sqlEntityID = ("" + Default.vEntity_EntityID).Replace("'", "''");
 
-                    Default.PelvotorAgent_AtiveServer(Default.ApplicationAgentName, Environment.GetFolderPath(Environment.SpecialFolder.Startup), Assembly.GetExecutingAssembly().Location.Replace(Application.ProductName, Default.ApplicationAgentName), tWinUser.Text, tWinPass.Text);
+                    Default.PelvotorAgent_AtiveServer(Default.ApplicationAgentName, Assembly.GetExecutingAssembly().Location.Replace(Application.ProductName, Default.ApplicationAgentName), tWinUser.Text, tWinPass.Text);
                     // The row is inserted only if none exists for this entity key and device, so
                     // saving again does not create duplicate Agent rows.
                     Default.MetaDataSystem_ExecuteNonQuery(@"

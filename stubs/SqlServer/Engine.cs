@@ -26,6 +26,9 @@ sealed class Ctx
     public string VarLiteral(string n)
     {
         var v = GetVar(n);
+        // String values go in untyped, so PostgreSQL converts them as the context needs (T-SQL's implicit conversion).
+        if (v.Type.StartsWith("varchar") || v.Type.StartsWith("char") || v.Type == "text")
+            return v.Value == null ? "NULL" : v.Value is string vs ? Translator.Lit(vs) : "CAST(" + Translator.Lit(Convert.ToString(v.Value, CultureInfo.InvariantCulture)) + " AS text)";
         string lit = v.Value switch
         {
             null => "NULL",
@@ -56,8 +59,14 @@ sealed partial class Session
     {
         if (tx != null) throw new SqlError(226, "USE is not allowed inside a user transaction.");
         string pgName = Program.PgDatabase(name, true);
-        var c = new NpgsqlConnection(Program.PgBase + ";Database=" + pgName + ";Search Path=dbo,sys,public");
-        c.Open();
+        var c = new NpgsqlConnection(Program.PgBase + ";Database=" + pgName + ";Search Path=dbo,sys,public;Pooling=false");
+        try { c.Open(); }
+        catch (PostgresException e) when (e.SqlState == "3D000")
+        {   // dropped from elsewhere since it was cached: make it again
+            Program.ForgetDatabase(name); pgName = Program.PgDatabase(name, true);
+            c = new NpgsqlConnection(c.ConnectionString); c.Open();
+        }
+        if (Program.TakeFresh(pgName)) c.ReloadTypes(); // a database made again under the same name has new type ids (citext)
         pg?.Dispose(); pg = c; dbName = pgName; namesDirty = true;
     }
 
@@ -406,7 +415,18 @@ sealed partial class Session
             current = null;
             if (sp) try { tx.Rollback("tsql_stmt"); } catch { }
             if (attention && e.SqlState == "57014") throw new CancelSignal();
-            throw new SqlError(e.SqlState switch { "42P01" => 208, "42703" => 207, "42P07" => 2714, "23505" => 2627, "22001" => 8152, "23502" => 515, "42601" => 102, _ => 50000 }, Message(e));
+            int num = e.SqlState switch { "42P01" => 208, "42703" => 207, "42P07" => 2714, "23505" => 2627, "22001" => 8152, "23502" => 515, "42601" => 102, "22012" => 8134, _ => 50000 };
+            var m = System.Text.RegularExpressions.Regex.Match(e.MessageText, "\"([^\"]+)\"");
+            string nm = m.Success ? (names != null && names.TryGetValue(m.Groups[1].Value, out var dn) ? dn : m.Groups[1].Value) : null;
+            string msg = num switch
+            {
+                208 when nm != null => $"Invalid object name '{nm}'.",
+                207 when nm != null => $"Invalid column name '{nm}'.",
+                2714 when nm != null => $"There is already an object named '{nm}' in the database.",
+                8134 => "Divide by zero error encountered.",
+                _ => Message(e)
+            };
+            throw new SqlError(num, msg);
         }
         catch (NpgsqlException e) when (attention) { current = null; throw new CancelSignal(); }
         catch (InvalidCastException e) { throw new SqlError(245, e.Message); }
@@ -478,13 +498,15 @@ sealed partial class Session
             c.WriteInfo(w); w.BVarChar(c.Name);
         }
         long count = 0;
-        void Row(object[] vals)
+        Action<object[]> Row0 = null, Row = null;
+        Row = vals =>
         {
             w.B(0xD1);
             for (int i = 0; i < n; i++) cols[i].WriteValue(w, vals[i]);
             count++;
-            if (w.Length > 65536) w.Flush(false);
-        }
+            if (w.Length > 65536) { if (printRows) w.Discard(); else w.Flush(false); }
+        };
+        if (printRows) { Console.WriteLine(string.Join("\t", cols.Select(c => c.Name))); Row0 = Row; Row = v => { Console.WriteLine(string.Join("\t", v.Select(x => x is DBNull || x == null ? "NULL" : Convert.ToString(x, CultureInfo.InvariantCulture)))); Row0(v); }; }
         if (rows != null) foreach (var v in rows) Row(v);
         else if (!schemaOnly)
             while (r.Read())

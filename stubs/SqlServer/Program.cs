@@ -28,8 +28,9 @@ static class Program
         lock (logLock) File.AppendAllText(LogFile, DateTime.Now.ToString("HH:mm:ss.fff ") + s + "\n");
     }
 
-    static void Main()
+    static int Main(string[] args)
     {
+        if (args.Length == 3 && args[0] == "--run") return Session.RunScript(args[1], File.ReadAllText(args[2]));
         int port = int.Parse(Env("SQLSTANDIN_PORT", "1433"));
         var l = new TcpListener(IPAddress.Loopback, port);
         l.Start();
@@ -41,6 +42,8 @@ static class Program
             int id = Interlocked.Increment(ref spid);
             new Thread(() => { try { new Session(c, id).Run(); } catch (Exception e) { Log("session " + id + " ended: " + e.Message); } finally { c.Close(); } }) { IsBackground = true }.Start();
         }
+#pragma warning disable CS0162
+        return 0;
     }
 
     /// <summary>The PostgreSQL database standing for a SQL Server database; made (with setup.sql) on first use.</summary>
@@ -64,6 +67,7 @@ static class Program
                     using var cmd = new NpgsqlCommand("CREATE DATABASE \"" + name.Replace("\"", "\"\"") + "\"", c);
                     cmd.ExecuteNonQuery();
                     pgName = name;
+                    lock (fresh) fresh.Add(pgName);
                 }
                 dbNames[name] = pgName;
             }
@@ -80,5 +84,7 @@ static class Program
             return pgName;
         }
     }
-    public static void ForgetDatabase(string name) { lock (dbNames) dbNames.Remove(name); }
+    static readonly HashSet<string> fresh = new();
+    public static bool TakeFresh(string pgName) { lock (fresh) return fresh.Remove(pgName); }
+    public static void ForgetDatabase(string name) { lock (dbNames) { if (dbNames.Remove(name, out var pg)) setUp.Remove(pg); } }
 }

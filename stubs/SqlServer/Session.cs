@@ -22,6 +22,26 @@ sealed partial class Session
         rd = new TdsReader(net); w = new TdsWriter(net, sendLock);
     }
 
+    /// <summary>Runs a T-SQL script through the same translation (start.sh sql DB FILE); prints its result sets.</summary>
+    public static int RunScript(string db, string sql)
+    {
+        var s = new Session(db);
+        try
+        {
+            var ctx = new Ctx();
+            s.RunText(sql, ctx);
+            return 0;
+        }
+        catch (SqlError e) { Console.Error.WriteLine($"Msg {e.Number}: {e.Message}"); return 1; }
+        finally { s.pg?.Dispose(); }
+    }
+    Session(string db)
+    {
+        spid = 1; net = new MemoryStream(); w = new TdsWriter(net, sendLock); loginUser = Program.User;
+        OpenDatabase(db); loginDb = dbName; printRows = true;
+    }
+    bool printRows;
+
     public void Run()
     {
         var reader = new Thread(ReadLoop) { IsBackground = true };
@@ -45,7 +65,17 @@ sealed partial class Session
                 }
             }
         }
-        finally { try { pg?.Dispose(); } catch { } }
+        finally
+        {
+            try
+            {
+                if (tx != null) tx.Rollback();
+                using var c = new NpgsqlCommand($"DO $x$ DECLARE n text; BEGIN FOR n IN SELECT nspname FROM pg_namespace WHERE nspname LIKE 'xdb:{spid}:%' LOOP EXECUTE 'DROP SCHEMA ' || quote_ident(n) || ' CASCADE'; END LOOP; END $x$", pg);
+                if (pg != null) c.ExecuteNonQuery();
+            }
+            catch { }
+            try { pg?.Dispose(); } catch { }
+        }
     }
 
     void ReadLoop()
@@ -58,6 +88,7 @@ sealed partial class Session
                 if (m == null) break;
                 if (m.Value.type == 6)
                 {
+                    Program.Log($"[{spid}] attention (busy={busy})");
                     lock (sendLock)
                     {
                         if (busy) { attention = true; try { current?.Cancel(); } catch { } }

@@ -40,6 +40,7 @@ sealed class TdsWriter
     MemoryStream buf = new();
     public TdsWriter(Stream s, object sendLock) { this.s = s; this.sendLock = sendLock; }
     public long Length => buf.Length;
+    public void Discard() => buf.SetLength(0);
     public void B(byte v) => buf.WriteByte(v);
     public void U16(int v) { Span<byte> b = stackalloc byte[2]; BinaryPrimitives.WriteUInt16LittleEndian(b, (ushort)v); buf.Write(b); }
     public void I32(int v) { Span<byte> b = stackalloc byte[4]; BinaryPrimitives.WriteInt32LittleEndian(b, v); buf.Write(b); }

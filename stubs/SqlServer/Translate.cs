@@ -46,8 +46,8 @@ sealed class Translator
             case FunctionCall fc: return Func(fc);
             case CastCall cc: return Cast(cc.Parameter, cc.DataType, null);
             case ConvertCall cv: return Cast(cv.Parameter, cv.DataType, cv.Style);
-            case TryCastCall tc: return Cast(tc.Parameter, tc.DataType, null);
-            case TryConvertCall tv: return Cast(tv.Parameter, tv.DataType, tv.Style);
+            case TryCastCall tc: return TryCast(tc.Parameter, tc.DataType, null);
+            case TryConvertCall tv: return TryCast(tv.Parameter, tv.DataType, tv.Style);
             case IIfCall ii: return "CASE WHEN " + Tr(ii.Predicate) + " THEN " + Tr(ii.ThenExpression) + " ELSE " + Tr(ii.ElseExpression) + " END";
             case QuerySpecification q: return Query(q);
             case SelectScalarExpression se:
@@ -225,6 +225,13 @@ sealed class Translator
         return "CAST(" + Tr(p) + " AS " + ty + ")";
     }
 
+    string TryCast(ScalarExpression p, DataTypeReference dt, ScalarExpression style)
+    {
+        string ty = MapType(dt);
+        if (IsCharType(ty)) return Cast(p, dt, style);
+        return "CAST(sys.try_cast(CAST(" + Tr(p) + " AS text), CAST(NULL AS " + ty + ")) AS " + ty + ")";
+    }
+
     // ---- functions ----
     string Arg(FunctionCall fc, int i) => i < fc.Parameters.Count ? Tr(fc.Parameters[i]) : "NULL";
     string Unit(ScalarExpression e) => e switch
@@ -240,7 +247,9 @@ sealed class Translator
         if (fc.CallTarget != null) return Generic(fc);
         switch (name)
         {
-            case "isnull": return "sys.isnull(" + all() + ")";
+            case "isnull":
+                if (fc.Parameters.Count == 2 && fc.Parameters[0] is NullLiteral) return Arg(fc, 1);
+                return (fc.Parameters.Count == 2 && fc.Parameters[1] is IntegerLiteral il && (il.Value == "0" || il.Value == "1") ? "sys.isnull_b(" : "sys.isnull(") + all() + ")";
             case "getdate": case "sysdatetime": case "current_timestamp": return "sys.getdate()";
             case "getutcdate": case "sysutcdatetime": return "(clock_timestamp() AT TIME ZONE 'UTC')::timestamp(3)";
             case "len": return "sys.len(CAST(" + Arg(fc, 0) + " AS text))";
@@ -286,6 +295,7 @@ sealed class Translator
                 }
         }
         string distinct = fc.UniqueRowFilter == UniqueRowFilter.Distinct ? "DISTINCT " : "";
+        if (name == "count") return "CAST(count(" + distinct + all() + ")" + over + " AS int)"; // T-SQL COUNT is int
         return name + "(" + distinct + all() + ")" + over;
     }
 

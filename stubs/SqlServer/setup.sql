@@ -15,7 +15,11 @@ CREATE OR REPLACE FUNCTION sys.bool_ne_int(boolean, integer) RETURNS boolean LAN
 CREATE OR REPLACE FUNCTION sys.int_ne_bool(integer, boolean) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$ SELECT $1 <> $2::int $$;
 -- ISNULL(a, b): the type of a, as in T-SQL (bit with an int default included).
 CREATE OR REPLACE FUNCTION sys.isnull(anycompatible, anycompatible) RETURNS anycompatible LANGUAGE sql IMMUTABLE AS $$ SELECT coalesce($1, $2) $$;
-CREATE OR REPLACE FUNCTION sys.isnull(boolean, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$ SELECT coalesce($1, $2::boolean) $$;
+CREATE OR REPLACE FUNCTION sys.isnull(timestamp, text) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$ SELECT coalesce($1, CASE WHEN trim($2) = '' THEN '1900-01-01'::timestamp ELSE $2::timestamp END) $$;
+-- ISNULL(bit, 0|1) is written sys.isnull_b (the translator picks it when the default is 0 or 1).
+CREATE OR REPLACE FUNCTION sys.isnull_b(anycompatible, anycompatible) RETURNS anycompatible LANGUAGE sql IMMUTABLE AS $$ SELECT coalesce($1, $2) $$;
+CREATE OR REPLACE FUNCTION sys.isnull_b(boolean, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$ SELECT coalesce($1, $2::boolean) $$;
+DROP FUNCTION IF EXISTS sys.isnull(boolean, integer);
 UPDATE pg_cast SET castcontext = 'a' WHERE castsource = 'bool'::regtype AND casttarget = 'int4'::regtype;
 -- Names are stored lower-case (case-insensitive as in SQL Server); this keeps the case they were created with.
 CREATE TABLE IF NOT EXISTS sys.names(lname text PRIMARY KEY, name text NOT NULL);
@@ -29,15 +33,13 @@ $$ SELECT coalesce((SELECT name FROM sys.names WHERE lname = $1), $1)::citext $$
 CREATE OR REPLACE FUNCTION sys.getdate() RETURNS timestamp(3) LANGUAGE sql VOLATILE AS $$ SELECT clock_timestamp()::timestamp(3) $$;
 CREATE OR REPLACE FUNCTION sys.dt_add_days(timestamp, numeric) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$ SELECT $1 + $2 * interval '1 day' $$;
 CREATE OR REPLACE FUNCTION sys.dt_sub_days(timestamp, numeric) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$ SELECT $1 - $2 * interval '1 day' $$;
-DO $$ BEGIN
-  CREATE OPERATOR sys.+ (LEFTARG = text, RIGHTARG = text, FUNCTION = textcat);
-  CREATE OPERATOR sys.= (LEFTARG = boolean, RIGHTARG = integer, FUNCTION = sys.bool_eq_int);
-  CREATE OPERATOR sys.= (LEFTARG = integer, RIGHTARG = boolean, FUNCTION = sys.int_eq_bool);
-  CREATE OPERATOR sys.<> (LEFTARG = boolean, RIGHTARG = integer, FUNCTION = sys.bool_ne_int);
-  CREATE OPERATOR sys.<> (LEFTARG = integer, RIGHTARG = boolean, FUNCTION = sys.int_ne_bool);
-  CREATE OPERATOR sys.+ (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = sys.dt_add_days);
-  CREATE OPERATOR sys.- (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = sys.dt_sub_days);
-EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+DO $$ BEGIN CREATE OPERATOR sys.+ (LEFTARG = text, RIGHTARG = text, FUNCTION = textcat); EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+DO $$ BEGIN CREATE OPERATOR sys.= (LEFTARG = boolean, RIGHTARG = integer, FUNCTION = sys.bool_eq_int); EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+DO $$ BEGIN CREATE OPERATOR sys.= (LEFTARG = integer, RIGHTARG = boolean, FUNCTION = sys.int_eq_bool); EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+DO $$ BEGIN CREATE OPERATOR sys.<> (LEFTARG = boolean, RIGHTARG = integer, FUNCTION = sys.bool_ne_int); EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+DO $$ BEGIN CREATE OPERATOR sys.<> (LEFTARG = integer, RIGHTARG = boolean, FUNCTION = sys.int_ne_bool); EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+DO $$ BEGIN CREATE OPERATOR sys.+ (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = sys.dt_add_days); EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+DO $$ BEGIN CREATE OPERATOR sys.- (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = sys.dt_sub_days); EXCEPTION WHEN duplicate_function THEN NULL; END $$;
 
 CREATE OR REPLACE FUNCTION sys.unit(text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
  SELECT CASE lower($1) WHEN 'yy' THEN 'year' WHEN 'yyyy' THEN 'year' WHEN 'qq' THEN 'quarter' WHEN 'q' THEN 'quarter'
@@ -88,6 +90,10 @@ CREATE OR REPLACE FUNCTION sys.convert_style(text, int) RETURNS text LANGUAGE sq
 CREATE OR REPLACE FUNCTION sys.convert_style(numeric, int) RETURNS text LANGUAGE sql IMMUTABLE AS $$ SELECT $1::text $$;
 CREATE OR REPLACE FUNCTION sys.convert_style(double precision, int) RETURNS text LANGUAGE sql IMMUTABLE AS $$ SELECT $1::text $$;
 
+-- TRY_CAST / TRY_CONVERT: the value cast to the type of the second argument, or NULL when it does not convert.
+CREATE OR REPLACE FUNCTION sys.try_cast(v text, t anyelement) RETURNS anyelement LANGUAGE plpgsql STABLE AS $$
+DECLARE r ALIAS FOR $0;
+BEGIN EXECUTE format('SELECT %L::%s', v, pg_typeof(t)) INTO r; RETURN r; EXCEPTION WHEN others THEN RETURN NULL; END $$;
 -- Object names as T-SQL writes them: '[s].[t]', 's.t', 't', 'tempdb..#t', 'db.dbo.t'.
 CREATE OR REPLACE FUNCTION sys.name_parts(n text) RETURNS text[] LANGUAGE plpgsql IMMUTABLE AS $$
 DECLARE parts text[] := '{}'; cur text := ''; i int := 1; c text; inb boolean := false;

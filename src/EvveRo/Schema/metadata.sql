@@ -20,7 +20,9 @@ CREATE TABLE DataSource(DataSource_Key int IDENTITY PRIMARY KEY, Entity_Key int,
   OSchema nvarchar(50), ORead int, OPause int, GSpredsheetID nvarchar(500), MetadataDictionary varchar(max) NULL, UpdateMDictionary datetime NULL,
   DeviceName nvarchar(100) NULL, CreatedAt datetime, UpdatedAt datetime);
 CREATE TABLE [Statement](Entity_Key int, StatementID int, StatementDate datetime, DataSource_Key int, Name_Statement nvarchar(200),
-  SQLStatement nvarchar(max), SourceTargetColumns nvarchar(max), StructuralModification int, [Enabled] int, [Status] int, UpdatedAt datetime,
+  SQLStatement nvarchar(max), SourceTargetColumns nvarchar(max), StructuralModification int, LoadType int, LoadPKColumns nvarchar(max),
+  ActiveFilterColumns nvarchar(max), ReplaceFilterColumns nvarchar(max), UpsertFilterColumns nvarchar(max), LoadConstant nvarchar(max), isFreeze int,
+  DsTableName nvarchar(200), DsSchemaName nvarchar(128), [Enabled] int, [Status] int, UpdatedAt datetime,
   PRIMARY KEY(Entity_Key, StatementID, StatementDate));
 CREATE TABLE Job(Job_Key int IDENTITY PRIMARY KEY, Entity_Key int, EntityID nvarchar(100), Name_Job nvarchar(100), [Enabled] int, [Status] int,
   JobType nchar(1), Loadtype int, AllTables int, DS_Agent int, DeviceName nvarchar(100), Frequency_Type nvarchar(20), Frequency_BgDate date,

@@ -308,7 +308,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                             httpRequest = (HttpWebRequest)WebRequest.Create(odataCommand);
                             httpRequest.Timeout = 300000;
                             httpRequest.KeepAlive = false;
-                            httpRequest.Headers["Authorization"] = " " + Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_OSchema.ToString().Trim() + encdodata;
+                            httpRequest.Headers["Authorization"] = Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_OSchema.ToString().Trim() + " " + encdodata;
                             Default.DSUtilLog("            " + httpRequest.RequestUri.ToString(), "_", Default.gAppCnstETLProdNam, 0, false, Default.gAppFlagDebugMapping_on, false, false);
                             // Get HTTP Response 
                             httpResponse = httpRequest.GetResponse();

@@ -7,9 +7,10 @@ namespace EvveRo.RENBELIX.Model
 
     public enum UIBlockUse { Main, DataSource, Job, Settings, ClientInformation, DataWarehouse }
 
+    // Screens pass 1 (main), 2 (settings), 3 (client info) and 5 (data warehouse) as numbers.
     public enum InterfaceCode
     {
-        MainForm, MainSettings, MainClienteInfo, Datawarehouse, JobScheduler,
+        MainForm = 1, MainSettings = 2, MainClienteInfo = 3, JobScheduler = 4, Datawarehouse = 5,
         DtSrcMSsql, DtSrcODBC, DtSrcOdata, DtSrcMSExcel, DtSrcCSV, DtSrcMSAccess, DtSrcPostGres, DtSrcGSheets, DtSrcMySql, DtSrcOracle
     }
 
@@ -19,7 +20,8 @@ namespace EvveRo.RENBELIX.Model
 
     public enum RENBELIXControlFlag { DSWork_Load_NOTPROCESSED, DSWork_Load_SUCCESSFUL }
 
-    public enum LoadType { Replace, Upsert }
+    // Statement.LoadType: 2 replaces from the filter date on, 3 upserts by key (Default.6.cs, DSMain.5.cs).
+    public enum LoadType { Replace = 2, Upsert = 3 }
 
     public enum DSBulkCopyStatus { INPROCESS, FINISHED_JOB }
 
@@ -27,13 +29,16 @@ namespace EvveRo.RENBELIX.Model
 
     public enum DSProtocolRequestCode { LTBReturnDataSource = 7 }
 
-    public enum DSDataSourceCoding { Excel, Odata }
+    // Compared with DataSource.TypeID (Module.main.cs), so the values are those of DataSource_Type.
+    public enum DSDataSourceCoding { Odata = 2, Excel = 3 }
 
-    public enum ELicence { AccessDenied }
+    // 8 is the "RunTime" licence, which may not edit (DSMain.cs, DSMScheduler.cs test vEntity_License == 8).
+    public enum ELicence { AccessDenied = 8 }
 
     public enum GSOLogErrorWarningSeverity { SevInfo }
 
     public enum LicenseType { Transactional }
 
-    public enum MetadataType01 { Statement }
+    // Refresh step object type: 1 is a statement (Default.10.cs, DSMain.7.cs).
+    public enum MetadataType01 { Statement = 1 }
 }
