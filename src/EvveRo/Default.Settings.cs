@@ -165,13 +165,20 @@ namespace EvveRo
 					{
 						DirectoryInfo directoryInfo = Directory.CreateDirectory(sCurrentFolder + folder);
 
-						DirectorySecurity ds = directoryInfo.GetAccessControl();
-						// InheritOnly makes the Modify right apply to child folders and files, not
-						// to the folder itself.
-						AccessRule accessRule = new FileSystemAccessRule(everyone, FileSystemRights.Modify, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
+						try
+						{
+							DirectorySecurity ds = directoryInfo.GetAccessControl();
+							// InheritOnly makes the Modify right apply to child folders and files, not
+							// to the folder itself.
+							AccessRule accessRule = new FileSystemAccessRule(everyone, FileSystemRights.Modify, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
 
-						ds.ModifyAccessRule(AccessControlModification.Add, accessRule, out bool Result);
-						directoryInfo.SetAccessControl(ds);
+							ds.ModifyAccessRule(AccessControlModification.Add, accessRule, out bool Result);
+							directoryInfo.SetAccessControl(ds);
+						}
+						catch (PlatformNotSupportedException)
+						{
+							// Mono has no Windows access lists: the folder keeps the system's permissions.
+						}
 					}
 					// The trailing backslash lets the next segment be appended directly.
 					sCurrentFolder += folder + '\\';

@@ -120,9 +120,11 @@ sealed partial class Session
             foreach (var st in b.Statements) Exec(st, ctx, script.ScriptTokenStream);
     }
 
+    Ctx curCtx;
     void Exec(TSqlStatement st, Ctx ctx, IList<TSqlParserToken> toks)
     {
         if (attention) throw new CancelSignal();
+        curCtx = ctx;
         switch (st)
         {
             case DeclareVariableStatement d:
@@ -417,7 +419,8 @@ sealed partial class Session
             if (attention && e.SqlState == "57014") throw new CancelSignal();
             int num = e.SqlState switch { "42P01" => 208, "42703" => 207, "42P07" => 2714, "23505" => 2627, "22001" => 8152, "23502" => 515, "42601" => 102, "22012" => 8134, _ => 50000 };
             var m = System.Text.RegularExpressions.Regex.Match(e.MessageText, "\"([^\"]+)\"");
-            string nm = m.Success ? (names != null && names.TryGetValue(m.Groups[1].Value, out var dn) ? dn : m.Groups[1].Value) : null;
+            string nm = !m.Success ? null : curCtx != null && curCtx.Spell.TryGetValue(m.Groups[1].Value.Split('.').Last(), out var spl) ? spl
+                : names != null && names.TryGetValue(m.Groups[1].Value, out var dn) ? dn : m.Groups[1].Value;
             string msg = num switch
             {
                 208 when nm != null => $"Invalid object name '{nm}'.",

@@ -1,0 +1,79 @@
+using System;
+using System.Data.SqlClient;
+using System.IO;
+using EvveRo.RENBELIX;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EvveRo.Tests
+{
+    /// <summary>
+    /// A new metadata database and warehouse on the SQL Server stand-in (stubs/start.sh), with the
+    /// schema of src/EvveRo/Schema/metadata.sql, one user, one entity (ACME) and its warehouse;
+    /// the program's Default is pointed at them and the entity is loaded as the login loads it.
+    /// </summary>
+    public static class TestDatabase
+    {
+        public const string UserName = "ann@example.com", UserPassword = "Secret#Pass2026";
+        public static readonly string Server = "127.0.0.1," + (Environment.GetEnvironmentVariable("SQLSTANDIN_PORT") ?? "1433");
+        public static readonly string SqlUser = Environment.GetEnvironmentVariable("SQLSTANDIN_USER") ?? "sa";
+        public static readonly string SqlPassword = Environment.GetEnvironmentVariable("SQLSTANDIN_PASSWORD") ?? "StandIn#2026";
+        public static string MetadataDb, WarehouseDb, WorkFolder;
+
+        public static string Connect(string db) => $"Data Source={Server};Initial Catalog={db};User ID={SqlUser};Password={SqlPassword};";
+
+        public static void Execute(string db, string sql, params (string, object)[] parameters)
+        {
+            using (var conn = new SqlConnection(Connect(db)))
+            {
+                conn.Open();
+                var cmd = new SqlCommand(sql, conn);
+                foreach (var p in parameters) cmd.Parameters.AddWithValue(p.Item1, p.Item2);
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        public static object Scalar(string db, string sql)
+        {
+            using (var conn = new SqlConnection(Connect(db)))
+            {
+                conn.Open();
+                return new SqlCommand(sql, conn).ExecuteScalar();
+            }
+        }
+
+        /// <summary>Creates the databases, seeds them and loads entity ACME into Default.</summary>
+        public static void Reset()
+        {
+            string stamp = DateTime.Now.ToString("MMddHHmmssfff");
+            MetadataDb = "md_" + stamp;
+            WarehouseDb = "dw_" + stamp;
+            WorkFolder = Path.Combine(Path.GetTempPath(), "evvero-tests", stamp) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(WorkFolder);
+
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "src", "EvveRo", "Schema", "metadata.sql"))) root = Path.GetDirectoryName(root);
+            Execute(MetadataDb, File.ReadAllText(Path.Combine(root, "src", "EvveRo", "Schema", "metadata.sql")));
+            Execute(WarehouseDb, "SELECT 1");
+
+            var crypto = new RENBELIXCrypto();
+            Execute(MetadataDb, @"
+                INSERT INTO [User](UserName, UserToken, UserPasswordE, UserType, [Enabled], Entity_Default) VALUES (@User, N'TOKEN-1', @Password, 1, 1, 1);
+                INSERT INTO DataWarehouse(ServerName, DBName, [Schema], Username, PasswordE, AuthenticationType, [Enabled], MultiTenant, CreatedAt, UpdatedAt)
+                    VALUES (@Server, @Db, N'dbo', @SqlUser, @SqlPassword, 1, 1, 0, GETDATE(), GETDATE());
+                INSERT INTO Entity(EntityID, Name_Entity, [Enabled], User_Owner_Key, DataWarehouse_Key, StatementDate, DebugLevel, [0_EntityID], ETL_License, EmailNotificationType)
+                    VALUES (N'ACME', N'Acme Ltd', 1, 1, 1, GETDATE(), 0, 0, N'EN', 2);
+                INSERT INTO EntityUser(User_Key, EntityID) VALUES (1, N'ACME');",
+                ("@User", UserName), ("@Password", crypto.encrypt(UserPassword)), ("@Server", Server), ("@Db", WarehouseDb),
+                ("@SqlUser", SqlUser), ("@SqlPassword", crypto.PSencrypt(SqlPassword)));
+
+            Default.sMetaDataSystem_StringConnect = Connect(MetadataDb);
+            Default.PathDirectoryWork = Default.PathDirectoryUAPP = WorkFolder;
+            Default.dicDataSource.Clear();
+            Default.dicStatement.Clear();
+            Default.vEntity_Key = "1";
+            Default.GetRegister(true, 0, "");
+        }
+    }
+}
