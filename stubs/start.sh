@@ -1,10 +1,12 @@
 #!/usr/bin/env bash
-# Starts the SQL Server stand-in (stubs/SqlServer) and the private PostgreSQL 15 cluster it works in; waits until both
-# accept connections. Idempotent: what already runs is left running. `start.sh stop` stops both.
+# Starts the SQL Server stand-in (stubs/SqlServer), the private PostgreSQL 15 cluster it works in (which also hosts the
+# PostgreSQL and ODBC source databases the tests make) and a private MariaDB for MySQL sources; waits until all accept
+# connections. Idempotent: what already runs is left running. `start.sh stop` stops them.
 # `start.sh sql DB FILE` (after a start) runs a T-SQL script through the stand-in's translation into database DB, e.g.
 # the metadata schema: stubs/start.sh sql etl_metadata src/EvveRo/Schema/metadata.sql
 # Environment: EVVERO_STATE (state folder, default /tmp/evvero-state), SQLSTANDIN_PORT (1433), SQLSTANDIN_USER (sa),
-# SQLSTANDIN_PASSWORD (StandIn#2026), SQLSTANDIN_PGPORT (5433), SQLSTANDIN_LOG (optional trace file).
+# SQLSTANDIN_PASSWORD (StandIn#2026), SQLSTANDIN_PGPORT (5433), SQLSTANDIN_LOG (optional trace file), MARIADB_PORT (3307),
+# MARIADB_USER (evvero), MARIADB_PASSWORD (Source#2026): the MariaDB account, allowed everything from 127.0.0.1.
 set -euo pipefail
 HERE="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 STATE="${EVVERO_STATE:-/tmp/evvero-state}"
@@ -13,6 +15,10 @@ PGPORT="${SQLSTANDIN_PGPORT:-5433}"
 PORT="${SQLSTANDIN_PORT:-1433}"
 PGDATA="$STATE/pg15"
 OUT="$STATE/sqlstandin"
+MYPORT="${MARIADB_PORT:-3307}"
+MYDATA="$STATE/mariadb"
+MYSOCK="$MYDATA/mariadb.sock"
+MYUSER="$(id -un)"; [ "$(id -u)" = 0 ] && MYUSER=mysql
 export SQLSTANDIN_PGPORT="$PGPORT" SQLSTANDIN_PGHOST=/tmp SQLSTANDIN_PORT="$PORT"
 mkdir -p "$STATE"
 as_pg() { if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi; }
@@ -22,6 +28,7 @@ if [ "${1:-}" = stop ]; then
   [ -f "$STATE/sqlstandin.pid" ] && kill "$(cat "$STATE/sqlstandin.pid")" 2>/dev/null || true
   rm -f "$STATE/sqlstandin.pid"
   [ -d "$PGDATA" ] && as_pg "$PGBIN/pg_ctl" -D "$PGDATA" -m fast stop >/dev/null 2>&1 || true
+  [ -f "$MYDATA/mariadb.pid" ] && kill "$(cat "$MYDATA/mariadb.pid")" 2>/dev/null || true
   exit 0
 fi
 
@@ -37,6 +44,22 @@ if ! as_pg "$PGBIN/pg_ctl" -D "$PGDATA" status >/dev/null 2>&1; then
 fi
 for _ in $(seq 60); do as_pg "$PGBIN/pg_isready" -q -h /tmp -p "$PGPORT" && break; sleep 0.5; done
 
+# MariaDB (MySQL sources): own data folder (with its socket), TCP on 127.0.0.1:$MYPORT
+if [ ! -d "$MYDATA/mysql" ]; then
+  mkdir -p "$MYDATA"; [ "$(id -u)" = 0 ] && chown mysql:mysql "$MYDATA"
+  mariadb-install-db --no-defaults --datadir="$MYDATA" --user="$MYUSER" --auth-root-authentication-method=normal \
+    --skip-test-db >"$STATE/mariadb-install.log" 2>&1
+fi
+if ! listening "$MYPORT"; then
+  [ "$(id -u)" = 0 ] && chown -R mysql:mysql "$MYDATA"
+  nohup mariadbd --no-defaults --datadir="$MYDATA" --port="$MYPORT" --bind-address=127.0.0.1 --socket="$MYSOCK" \
+    --pid-file="$MYDATA/mariadb.pid" --user="$MYUSER" --skip-name-resolve >"$STATE/mariadb.log" 2>&1 &
+  for _ in $(seq 60); do listening "$MYPORT" && break; sleep 0.5; done
+  listening "$MYPORT" || { echo "MariaDB did not start; see $STATE/mariadb.log" >&2; exit 1; }
+  mariadb --no-defaults -S "$MYSOCK" -u root -e "CREATE USER IF NOT EXISTS '${MARIADB_USER:-evvero}'@'127.0.0.1' IDENTIFIED BY '${MARIADB_PASSWORD:-Source#2026}';
+    GRANT ALL ON *.* TO '${MARIADB_USER:-evvero}'@'127.0.0.1' WITH GRANT OPTION;"
+fi
+
 # The stand-in (built on first use or when its sources changed)
 if ! listening "$PORT"; then
   if [ ! -f "$OUT/SqlServerStandIn.dll" ] || [ -n "$(find "$HERE/SqlServer" -newer "$OUT/SqlServerStandIn.dll" \( -name '*.cs' -o -name '*.sql' -o -name '*.csproj' \) -not -path '*/obj/*' -not -path '*/bin/*' | head -1)" ]; then
@@ -47,5 +70,5 @@ if ! listening "$PORT"; then
   for _ in $(seq 120); do listening "$PORT" && break; sleep 0.5; done
   listening "$PORT" || { echo "SQL Server stand-in did not start; see $STATE/sqlstandin.log" >&2; exit 1; }
 fi
-echo "SQL Server stand-in on 127.0.0.1:$PORT (PostgreSQL on port $PGPORT)"
+echo "SQL Server stand-in on 127.0.0.1:$PORT (PostgreSQL on port $PGPORT), MariaDB on 127.0.0.1:$MYPORT"
 if [ "${1:-}" = sql ]; then exec dotnet "$OUT/SqlServerStandIn.dll" --run "$2" "$3"; fi

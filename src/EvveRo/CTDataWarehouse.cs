@@ -232,6 +232,7 @@ namespace EvveRo
         {
             // The ID column is kept nearly invisible but stays in the grid, because selection
             // reads it.
+            this.dgDWS.Columns["ID"].MinimumWidth = 2; // Mono, unlike .NET, refuses a Width under MinimumWidth (5)
             this.dgDWS.Columns["ID"].Width = 2;
             foreach (DataGridViewRow row in dgDWS.Rows)
             {

@@ -426,8 +426,9 @@ namespace EvveRo
             cmd.Parameters.AddWithValue("@DS", stm.vStatement_DataSource_Key);
             cmd.Parameters.AddWithValue("@SM", stm.Work_UI_IsStructModify ? 1 : 0);
             cmd.Parameters.AddWithValue("@Freeze", stm.Work_Ctrl_isFreeze);
+            cmd.Parameters.AddWithValue("@LoadType", int.TryParse(stm.vStatement_LoadType, out int loadType) ? loadType : 1);
             foreach (var (name, value) in new[] { ("@Name", stm.vStatement_Name_Statement), ("@SQL", stm.vStatement_SQLStatement), ("@ST", stm.vStatement_SourceTargetColumns),
-                ("@LoadType", stm.vStatement_LoadType), ("@PK", stm.vStatement_LoadPKColumns), ("@Active", stm.vStatement_ActiveFilterColumns),
+                ("@PK", stm.vStatement_LoadPKColumns), ("@Active", stm.vStatement_ActiveFilterColumns),
                 ("@Replace", stm.vStatement_ReplaceFilterColumns), ("@Upsert", stm.vStatement_UpsertFilterColumns), ("@Constant", stm.vStatement_LoadConstant),
                 ("@Table", stm.vStatement_DsTableName), ("@Schema", stm.vStatement_DsSchemaName) })
                 cmd.Parameters.AddWithValue(name, (object)value ?? string.Empty);

@@ -396,6 +396,7 @@ namespace EvveRo
                 case RENBELIX.Model.DataSource_Type.ODBC:
                     CTDataSODBC_DNSs vCTDataSODBC_DNSs = new CTDataSODBC_DNSs(dsKey);
                     vCTDataSODBC_DNSs.ShowDialog();
+                    if (!dicDataSource.ContainsKey(dsKey)) return; // its Save reloads the list (GetDataSourcesInDB) without the new-source slot 0
                     sDataSource_DescriptionAux = "ODBC : " + dicDataSource[dsKey].vDataSource_ODBC_DNS;
                     break;
                 case RENBELIX.Model.DataSource_Type.ODATA:

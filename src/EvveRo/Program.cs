@@ -22,16 +22,20 @@ namespace EvveRo
         {
             var switches = new Dictionary<string, string>();
             if (args.Length == 3 && !args[0].StartsWith("-") && args[1] == "0")
-            {
-                switches["-e"] = args[0];
-                switches["-j"] = args[2];
-                return switches;
-            }
+                args = new[] { "-e", args[0], "-j", args[2] };
             string current = null;
             foreach (string arg in args)
             {
                 if (arg.StartsWith("-")) { current = arg.ToLower(); switches[current] = string.Empty; }
                 else if (current != null) switches[current] = (switches[current] + " " + arg).Trim();
+            }
+            switches.TryGetValue("-ui", out Default.ArgUICode);
+            Default.ArgUICode = Default.ArgUICode ?? string.Empty;
+            Default.gAppFlagDebugLevel_on = switches.ContainsKey("-d");
+            if (switches.TryGetValue("-j", out string job))
+            {
+                Default.DSCNTStpBatch = job;
+                Default.gAppCnstCLActive = true;
             }
             return switches;
         }
@@ -44,14 +48,6 @@ namespace EvveRo
 
             var switches = ReadArguments(args);
             switches.TryGetValue("-e", out string entity);
-            switches.TryGetValue("-ui", out Default.ArgUICode);
-            Default.ArgUICode = Default.ArgUICode ?? string.Empty;
-            Default.gAppFlagDebugLevel_on = switches.ContainsKey("-d");
-            if (switches.TryGetValue("-j", out string job))
-            {
-                Default.DSCNTStpBatch = job;
-                Default.gAppCnstCLActive = true;
-            }
             Default.EnvrmProcessID = Process.GetCurrentProcess().Id.ToString();
 
             try { Default.SetPathDirectoryWork(); }
@@ -61,7 +57,9 @@ namespace EvveRo
                 Default.PathDirectoryWork = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Default.Companyfolder) + "\\";
                 Default.CreateFolders(Default.PathDirectoryWork);
             }
-            Default.PathDirectoryUAPP = Default.PathDirectoryWork;
+            // Scratch files (EULA, attachments, results) go to the user's local data, whose *.txt GetFilenames clears.
+            Default.CreateFolders(Default.PathDirectoryUAPP = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Default.Companyfolder) + "\\");
+            Default.PathDirectoryAPPD = Default.PathDirectoryName = Application.StartupPath;
             RENBELIXParameters.GetProgramDataParams(new RENBELIXCommonApplicationData(Default.Companyfolder, Default.Applicationfolder, true));
 
             if (string.IsNullOrEmpty(Default.saveAlternativeMetadata))
@@ -112,8 +110,11 @@ namespace EvveRo
                     Default.RefreshOnDemand();
                     Default.DSTskbrLGMode = -1;
                 }) { IsBackground = true }.Start();
-                new NotifyIcon.DSTaskbar().Show();
-                Application.Run(new DSMScheduler());
+                using (var taskbar = new NotifyIcon.DSTaskbar())
+                {
+                    taskbar.Show();
+                    Application.Run(new DSMScheduler());
+                }
                 return;
             }
 

@@ -46,7 +46,7 @@ namespace EvveRo.Tests
         /// <summary>Creates the databases, seeds them and loads entity ACME into Default.</summary>
         public static void Reset()
         {
-            string stamp = DateTime.Now.ToString("MMddHHmmssfff");
+            string stamp = DateTime.Now.ToString("MMddHHmmss") + Guid.NewGuid().ToString("N").Substring(0, 6);
             MetadataDb = "md_" + stamp;
             WarehouseDb = "dw_" + stamp;
             WorkFolder = Path.Combine(Path.GetTempPath(), "evvero-tests", stamp) + Path.DirectorySeparatorChar;

@@ -1,7 +1,7 @@
 namespace EvveRo.RENBELIX
 {
-    /// <summary>One row of the metadata table DataWarehouse, as the warehouse list shows it.</summary>
-    public class StDataWarehouse
+    /// <summary>One row of the metadata table DataWarehouse, as the warehouse list shows it. A struct: a new CTDataWSQL (Add New) is left with the empty value.</summary>
+    public struct StDataWarehouse
     {
         public string DataWarehouse_key { get; set; }
         public string ServerName { get; set; }

@@ -1,5 +1,6 @@
 -- EvveRo metadata database: the tables and columns the program reads and writes (apply once to a new, empty metadata
 -- database). zScriptCommand, zLog_ETL, zLog_TableStats and zEntityAttribute are created by the program itself.
+-- DataSource keys start at 2: the program keeps key 1 for the warehouse itself (Default.AssignVirtualDw).
 CREATE TABLE [User](User_Key int IDENTITY PRIMARY KEY, UserName nvarchar(100), UserToken nvarchar(100), UserPassword nvarchar(100) NULL,
   UserPasswordE nvarchar(max) NULL, UserType int, [Enabled] int, Entity_Default int NULL);
 CREATE TABLE DataWarehouse(DataWarehouse_Key int IDENTITY PRIMARY KEY, ServerName nvarchar(200), DBName nvarchar(128), [Schema] nvarchar(128) NULL,
@@ -12,7 +13,7 @@ CREATE TABLE Entity(Entity_Key int IDENTITY PRIMARY KEY, EntityID nvarchar(100),
   Page_Setting_SavedAt datetime, Page_Setting_EditingUser int, Page_ClientInfo_SavedAt datetime, Page_ClientInfo_EditingUser int);
 CREATE TABLE EntityUser(User_Key int, EntityID nvarchar(100));
 CREATE TABLE EntityUserSession(Entity_Key int, EntityID nvarchar(100), User_Key int, RunID nvarchar(50), ActiveAt datetime NULL, UpdatedAt datetime NULL);
-CREATE TABLE DataSource(DataSource_Key int IDENTITY PRIMARY KEY, Entity_Key int, [Name] nvarchar(100), TypeID int, TypeDesc nvarchar(50), [Enabled] int,
+CREATE TABLE DataSource(DataSource_Key int IDENTITY(2,1) PRIMARY KEY, Entity_Key int, [Name] nvarchar(100), TypeID int, TypeDesc nvarchar(50), [Enabled] int,
   ServerName nvarchar(200), DBName nvarchar(128), Username nvarchar(100), [Password] nvarchar(100) NULL, PasswordE nvarchar(max) NULL,
   AuthenticationType int NULL, [Schema] nvarchar(128) NULL, isDW int NULL, DNS nvarchar(200), DelimiterLeftChar nvarchar(5), DelimiterRightChar nvarchar(5),
   DelimiterTableName bit, DelimiterColumnName bit, ExcelFilePath nvarchar(500), ExcelFileVersion int, FileHeader int, CsvFilePath nvarchar(500),

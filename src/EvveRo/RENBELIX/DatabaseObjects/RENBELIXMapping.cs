@@ -27,7 +27,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
         static readonly HashSet<string> MappedNow = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         #region text helpers
-        static string Unb(string s) => (s ?? "").Trim().Trim('[', ']', '"', '`').Trim();
+        static string Unb(string s) => (s ?? "").Trim().Trim('[', ']', '"', '`', '\'').Trim();
 
         static string Br(string s) => "[" + Unb(s) + "]";
 
@@ -89,7 +89,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             if (words.Count > 1)
             {
                 string prev = words[words.Count - 2].Trim(), lastW = words[words.Count - 1].Trim();
-                if (!Regex.IsMatch(prev, @"[-+*/%=<>|&^,]$") && !Keywords.Contains(lastW.ToUpper()) && Regex.IsMatch(Unb(lastW), @"^[^\s()'+\-*/]+$"))
+                if (!Regex.IsMatch(prev, @"[-+*/%=<>|&^,]$") && !Keywords.Contains(lastW.ToUpper()) && (Regex.IsMatch(lastW, @"^[\[""'`]") || Regex.IsMatch(Unb(lastW), @"^[^\s()'+\-*/]+$")))
                     return Unb(lastW);
             }
             return CleanName(item);
