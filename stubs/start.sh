@@ -44,6 +44,15 @@ if ! as_pg "$PGBIN/pg_ctl" -D "$PGDATA" status >/dev/null 2>&1; then
 fi
 for _ in $(seq 60); do as_pg "$PGBIN/pg_isready" -q -h /tmp -p "$PGPORT" && break; sleep 0.5; done
 
+# ODBC sources: system DSN EvveRoODBC<pg port> (PostgreSQL Unicode driver) on database evvero_odbc of the cluster, in
+# odbc.ini and in Mono's registry, where the program lists DSNs (HKLM\Software\ODBC\ODBC.INI\ODBC Data Sources)
+ODBCDSN="EvveRoODBC$PGPORT"
+as_pg "$PGBIN/psql" -h /tmp -p "$PGPORT" -U postgres -tAc "SELECT 1 FROM pg_database WHERE datname = 'evvero_odbc'" | grep -q 1 ||
+  as_pg "$PGBIN/psql" -q -h /tmp -p "$PGPORT" -U postgres -c "CREATE DATABASE evvero_odbc"
+printf '[%s]\nDriver=PostgreSQL Unicode\nServername=/tmp\nPort=%s\nDatabase=evvero_odbc\nUserName=postgres\n' "$ODBCDSN" "$PGPORT" >"$STATE/odbc-dsn.ini"
+odbcinst -i -s "$([ "$(id -u)" = 0 ] && echo -l || echo -h)" -f "$STATE/odbc-dsn.ini" >/dev/null
+csharp -e "Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"Software\ODBC\ODBC.INI\ODBC Data Sources\").SetValue(\"$ODBCDSN\", \"PostgreSQL Unicode\");"
+
 # MariaDB (MySQL sources): own data folder (with its socket), TCP on 127.0.0.1:$MYPORT
 if [ ! -d "$MYDATA/mysql" ]; then
   mkdir -p "$MYDATA"; [ "$(id -u)" = 0 ] && chown mysql:mysql "$MYDATA"
@@ -70,5 +79,5 @@ if ! listening "$PORT"; then
   for _ in $(seq 120); do listening "$PORT" && break; sleep 0.5; done
   listening "$PORT" || { echo "SQL Server stand-in did not start; see $STATE/sqlstandin.log" >&2; exit 1; }
 fi
-echo "SQL Server stand-in on 127.0.0.1:$PORT (PostgreSQL on port $PGPORT), MariaDB on 127.0.0.1:$MYPORT"
+echo "SQL Server stand-in on 127.0.0.1:$PORT (PostgreSQL on port $PGPORT), MariaDB on 127.0.0.1:$MYPORT, ODBC DSN $ODBCDSN"
 if [ "${1:-}" = sql ]; then exec dotnet "$OUT/SqlServerStandIn.dll" --run "$2" "$3"; fi

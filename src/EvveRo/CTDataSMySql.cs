@@ -108,7 +108,7 @@ namespace EvveRo
                         ";Port=" + this.tPort.Text.Trim() +
                         ";Uid=" + this.Username.Text.Trim() +
                         ";Pwd=" + this.Password.Text.Trim() +
-                        ";Database=" + this.cDBName.Items[this.cDBName.SelectedIndex].ToString().Trim() + ";";
+                        ";Database=" + this.cDBName.Text.Trim() + ";";
 
             }
             catch (Exception) { return string.Empty; }
@@ -141,7 +141,7 @@ namespace EvveRo
                         databaseConnection.Open();
 
                         //Recupera todas as bases de dados
-                        MySqlDataReader reader = new MySqlCommand("SELECT datname FROM pg_database where datistemplate = 'false' order by datname", databaseConnection) { CommandTimeout = 0 }
+                        MySqlDataReader reader = new MySqlCommand("SELECT schema_name FROM information_schema.schemata WHERE LOWER(schema_name) NOT IN ('information_schema','sys','mysql','performance_schema') ORDER BY schema_name", databaseConnection) { CommandTimeout = 0 }
                                                     .ExecuteReader();
                         while (reader.Read())
                         {

@@ -271,7 +271,7 @@ namespace EvveRo
                             vDataSource_DelimiterColumnName = sColChecked
                         };
                         Default.dicDataSource.Add(resultODBC, ds);
-                        currDataSource = ds;
+                        this.currDataSource = ds;
                     }
                     else
                     {

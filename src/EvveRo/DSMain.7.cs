@@ -308,6 +308,21 @@ namespace EvveRo
             PKRequired.Visible = errorReturn && LlControl == 3 && string.IsNullOrEmpty(tPK.Text);
         }
 
+        /// <summary>
+        /// Load type radios: the checked one sets LlControl (1 replace all, 2 replace from date,
+        /// 3 upsert, 4 append), fills the update-date columns it needs and checks the edit state.
+        /// </summary>
+        private void rLoadType_CheckedChanged(object sender, EventArgs e)
+        {
+            if (!((RadioButton)sender).Checked || !cOptionSelectedIndexChangedRun)
+                return;
+            LlControl = rLTRWC.Checked ? 2 : rLTUPD.Checked ? 3 : rLTAPP.Checked ? 4 : 1;
+            tEditPK.Visible = LlControl == 3;
+            if ((LlControl == 2 || LlControl == 3) && cUpdatedate.Items.Count == 0 && Default.dicStatement.ContainsKey(LastSelectedStatementID))
+                LoadUpdatedate_SelectedIndex(LastSelectedStatementID);
+            EditStatementChecked();
+        }
+
         /// <summary>Selects an update-date column in the combo, adding it when the query list lacks it.</summary>
         private void UpdatedateSelected(int stmId, string column)
         {
@@ -370,9 +385,8 @@ namespace EvveRo
             }
             TurnOffBuildColumnsList();
             Default.AsyncUICntrlUserWatchDog_Off();
-            // Whole seconds, so the stored datetime reads back as the same "yyyy-MM-dd HH:mm:ss.fff" text.
-            DateTime now = DateTime.Now, stamp = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
-            string version = stamp.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            DateTime stamp = DateTime.Now;
+            string version = string.Empty;
             try
             {
                 using (var cn = new SqlConnection(Default.sMetaDataSystem_StringConnect))
@@ -383,12 +397,12 @@ namespace EvveRo
                         foreach (var stm in Default.dicStatement.Values)
                             StatementInsertCommand(cn, tr, stm, stamp).ExecuteNonQuery();
                         var entity = new SqlCommand(@"SET DATEFORMAT ymd; UPDATE [Entity] SET [StatementDate] = @Version, [Page_ETL_SavedAt] = getdate(), [Page_ETL_EditingUser] = @User, [UpdatedAt] = getdate() WHERE Entity_Key = @Entity;
-                            SELECT Replace(convert(char(23), [Page_ETL_SavedAt], 126), 'T', ' '), Replace(convert(char(23), [UpdatedAt], 126), 'T', ' ') FROM [Entity] WHERE Entity_Key = @Entity", cn, tr);
+                            SELECT Replace(convert(char(23), [Page_ETL_SavedAt], 126), 'T', ' '), Replace(convert(char(23), [UpdatedAt], 126), 'T', ' '), Replace(convert(char(23), [StatementDate], 126), 'T', ' ') FROM [Entity] WHERE Entity_Key = @Entity", cn, tr);
                         entity.Parameters.Add("@Version", SqlDbType.DateTime).Value = stamp;
                         entity.Parameters.AddWithValue("@User", string.IsNullOrEmpty(Default.vUser_Key) ? (object)DBNull.Value : Default.vUser_Key.Trim());
                         entity.Parameters.AddWithValue("@Entity", Default.vEntity_Key);
                         using (var r = entity.ExecuteReader())
-                            if (r.Read()) { Default.vEntity_ETL_SavedAt = r.GetValue(0).ToString().Trim(); Default.vEntity_UpdatedAt = r.GetValue(1).ToString().Trim(); }
+                            if (r.Read()) { Default.vEntity_ETL_SavedAt = r.GetValue(0).ToString().Trim(); Default.vEntity_UpdatedAt = r.GetValue(1).ToString().Trim(); version = r.GetValue(2).ToString().Trim(); }
                         tr.Commit();
                     }
                 }
@@ -489,7 +503,7 @@ namespace EvveRo
                 vStatement_Name_Statement = UniqueStatementName(Default.DSUnBracket(table.name)),
                 vStatement_SQLStatement = !string.IsNullOrEmpty(table.statement) ? table.statement : "Select * From " + Default.DSBracket(Default.DSUnBracket(table.showName ?? table.name)),
                 vStatement_DsTableName = table.name, vStatement_DsSchemaName = table.schema ?? string.Empty, vStatement_LoadType = "1",
-                vStatement_LoadPKColumns = string.Join(",", table.fields.Where(f => f.isPk).Select(f => Default.DSBracket(f.name))),
+                vStatement_LoadPKColumns = string.Empty,
                 vStatement_SourceTargetColumns = string.Empty, vStatement_LoadConstant = string.Empty, vStatement_ActiveFilterColumns = string.Empty,
                 vStatement_ReplaceFilterColumns = string.Empty, vStatement_UpsertFilterColumns = string.Empty, Work_UI_IsEditing = true, Work_UI_IsStructModify = true
             };
@@ -817,7 +831,7 @@ namespace EvveRo
             await ExecuteDataSourceRefreshMain(dsKey);
         }
 
-        /// <summary>Reads the source's table list again here (the source is reachable from this device) and stores its dictionary.</summary>
+        /// <summary>Reads the source's dictionary (tables and columns, as the agent's -rd does) again here, the source being reachable from this device, and stores it.</summary>
         private async Task ExecuteDataSourceRefreshMain(int dsKey)
         {
             TurnOffBuildColumnsList();
@@ -827,7 +841,7 @@ namespace EvveRo
             Default.metadataObj.Remove(dsKey);
             try
             {
-                await DSDatasource.MappingDatasource(false, dsKey, "", true);
+                await DSDatasource.MappingDatasource(false, dsKey);
                 ExpandTablesNodesUsingMetadataObj(dsKey);
                 tvwSourceTables.Nodes[dsKey.ToString()]?.Expand();
                 Default.DSUtilLog(Default.savepvUser_UserName + ",Source metadata refreshed: " + Default.dicDataSource[dsKey].vDataSource_Name, "_", Default.gAppCnstETLProdNam, Default.gAppCstiActionUserUICode, true, Default.gAppFlagDebugLevel_on, false, false);
@@ -877,7 +891,9 @@ namespace EvveRo
 
         private void bhelp_Click(object sender, EventArgs e)
         {
-            Process.Start(new ProcessStartInfo("https://kb.vendor.example/ds/etl-main-page"));
+            // The main page's help is the program's knowledge base and user guide (the address its registration mail gives).
+            var help = new Process { StartInfo = new ProcessStartInfo("https://kb.vendor.example/ds/etl-user-guide") };
+            help.Start();
         }
 
         private void Form_Close_Click(object sender, EventArgs e)

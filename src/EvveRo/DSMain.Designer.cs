@@ -158,6 +158,7 @@ namespace EvveRo
             Put(pLTControls, rLTRWC = new RadioButton(), "rLTRWC", "Replace from date", 0, 26, 155, 22);
             Put(pLTControls, rLTUPD = new RadioButton(), "rLTUPD", "Upsert", 0, 52, 155, 22);
             Put(pLTControls, rLTAPP = new RadioButton(), "rLTAPP", "Append", 0, 78, 155, 22);
+            foreach (var r in new[] { rLTRPC, rLTRWC, rLTUPD, rLTAPP }) r.CheckedChanged += rLoadType_CheckedChanged;
             Put(pLtype, lLTDesc = new Label(), "lLTDesc", "", 165, 0, 485, 40);
             Put(pLtype, pLoadtypeM = new Panel(), "pLoadtypeM", "", 165, 44, 485, 200);
             Put(pLoadtypeM, lField = new Label(), "lField", "Update date column", 0, 4, 140, 18);

@@ -110,11 +110,9 @@ namespace EvveRo
                     Default.RefreshOnDemand();
                     Default.DSTskbrLGMode = -1;
                 }) { IsBackground = true }.Start();
-                using (var taskbar = new NotifyIcon.DSTaskbar())
-                {
-                    taskbar.Show();
-                    Application.Run(new DSMScheduler());
-                }
+                // DSMScheduler shows the progress; the tray form (DSTaskbar) ends the run when DSTskbrLGMode is -1.
+                new DSMScheduler().Show();
+                Application.Run(new NotifyIcon.DSTaskbar());
                 return;
             }
 

@@ -83,7 +83,7 @@ sealed partial class Session
         "@@error" => lastError.ToString(),
         "@@trancount" => tx != null ? "1" : "0",
         "@@fetch_status" => "-1",
-        "@@servername" => Translator.Lit(Environment.MachineName),
+        "@@servername" => Translator.Lit(ServerName),
         "@@version" => Translator.Lit("Microsoft SQL Server 2019 (stand-in on " + pg.PostgreSqlVersion + ")"),
         "@@spid" => spid.ToString(),
         "@@identity" => "sys.scope_identity()",

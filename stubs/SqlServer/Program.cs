@@ -1,7 +1,8 @@
 // SQL Server stand-in for EvveRo: a small TDS server (the protocol System.Data.SqlClient speaks) that does all its
 // work in PostgreSQL through Npgsql. One PostgreSQL database per SQL Server database; T-SQL is translated (Translate.cs)
 // and its control flow run here (Engine.cs). Settings (environment):
-//   SQLSTANDIN_PORT (1433), SQLSTANDIN_USER (sa), SQLSTANDIN_PASSWORD (StandIn#2026),
+//   SQLSTANDIN_PORT (1433), SQLSTANDIN_PORT2 (port + 1000: the same databases served as a second server, @@SERVERNAME
+//   <machine>\SOURCE), SQLSTANDIN_USER (sa), SQLSTANDIN_PASSWORD (StandIn#2026),
 //   SQLSTANDIN_PGHOST (/tmp), SQLSTANDIN_PGPORT (5433), SQLSTANDIN_PGUSER (postgres), SQLSTANDIN_LOG (file for a trace of batches).
 using System.Net;
 using System.Net.Sockets;
@@ -32,18 +33,25 @@ static class Program
     {
         if (args.Length == 3 && args[0] == "--run") return Session.RunScript(args[1], File.ReadAllText(args[2]));
         int port = int.Parse(Env("SQLSTANDIN_PORT", "1433"));
+        // A second port answers as another server (a named instance, for a source that is not on the warehouse's server).
+        int port2 = int.Parse(Env("SQLSTANDIN_PORT2", (port + 1000).ToString()));
+        new Thread(() => Listen(port2, Environment.MachineName + "\\SOURCE")) { IsBackground = true }.Start();
+        Listen(port, Environment.MachineName);
+        return 0;
+    }
+
+    static void Listen(int port, string serverName)
+    {
         var l = new TcpListener(IPAddress.Loopback, port);
         l.Start();
-        Console.WriteLine($"SQL Server stand-in listening on 127.0.0.1:{port}");
+        Console.WriteLine($"SQL Server stand-in listening on 127.0.0.1:{port} as {serverName}");
         while (true)
         {
             var c = l.AcceptTcpClient();
             c.NoDelay = true;
             int id = Interlocked.Increment(ref spid);
-            new Thread(() => { try { new Session(c, id).Run(); } catch (Exception e) { Log("session " + id + " ended: " + e.Message); } finally { c.Close(); } }) { IsBackground = true }.Start();
+            new Thread(() => { try { new Session(c, id, serverName).Run(); } catch (Exception e) { Log("session " + id + " ended: " + e.Message); } finally { c.Close(); } }) { IsBackground = true }.Start();
         }
-#pragma warning disable CS0162
-        return 0;
     }
 
     /// <summary>The PostgreSQL database standing for a SQL Server database; made (with setup.sql) on first use.</summary>

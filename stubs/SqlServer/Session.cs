@@ -16,9 +16,10 @@ sealed partial class Session
     volatile bool busy, attention;
     string loginDb;
 
-    public Session(TcpClient c, int spid)
+    public readonly string ServerName = Environment.MachineName;
+    public Session(TcpClient c, int spid, string serverName)
     {
-        client = c; net = c.GetStream(); this.spid = spid;
+        client = c; net = c.GetStream(); this.spid = spid; ServerName = serverName;
         rd = new TdsReader(net); w = new TdsWriter(net, sendLock);
     }
 

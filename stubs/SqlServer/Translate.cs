@@ -282,7 +282,7 @@ sealed class Translator
             case "serverproperty":
                 {
                     string p = (fc.Parameters[0] as StringLiteral)?.Value?.ToLowerInvariant();
-                    return Lit(p switch { "machinename" or "servername" or "computernamephysicalnetbios" => Environment.MachineName, "productversion" => "15.0.2000.5",
+                    return Lit(p switch { "machinename" or "computernamephysicalnetbios" => Environment.MachineName, "servername" => s.ServerName, "productversion" => "15.0.2000.5",
                         "edition" => "Developer Edition (64-bit)", "engineedition" => "3", "collation" => "SQL_Latin1_General_CP1_CI_AS", _ => null });
                 }
             case "host_name": return Lit(Environment.MachineName);

@@ -52,11 +52,10 @@ namespace EvveRo.Tests
         static void Set(object o, string control, string text) => ((Control)Field(o, control)).Text = text;
         static void Call(object o, string handler) => o.GetType().GetMethod(handler, Any).Invoke(o, new object[] { o, EventArgs.Empty });
 
-        /// <summary>The test entity, with the user and process the login and Main set.</summary>
+        /// <summary>The test entity, with the process id Main sets and the edit lock free.</summary>
         static void Reset()
         {
             TestDatabase.Reset();
-            Default.vUser_Key = "1";
             Default.EnvrmProcessID = System.Diagnostics.Process.GetCurrentProcess().Id.ToString();
             Default.gAppFlagLockedmode = true;
         }
@@ -79,6 +78,8 @@ namespace EvveRo.Tests
                 (DataSource_Type.MYSQL, "tDNS", "bSaveN_Click", new[] { "tServerName", "127.0.0.1", "cDBName", "my" }),
                 (DataSource_Type.ORACLE, "tAlias", "bSaveN_Click", new[] { "tServerName", "127.0.0.1", "tService", "ora" }),
             };
+            var forms = new[] { typeof(CTDataSSQL), typeof(CTDataSODBC_DNSs), typeof(CTDataSOdata), typeof(CTDataSExcel), typeof(CTDataSTextCSV), typeof(CTDataAccess),
+                typeof(CTDataSPostgres), typeof(CTDataSGSheet), typeof(CTDataSMySql), typeof(CTDataSOracle) };
             var failures = new List<string>();
             foreach (var kind in kinds)
             {
@@ -92,7 +93,7 @@ namespace EvveRo.Tests
                 string name = "Src" + kind.type;
                 try
                 {
-                    var boxes = Drive(typeof(Form), () => Default.ConfigDTSource(kind.type, 0), form =>
+                    var boxes = Drive(forms[(int)kind.type], () => Default.ConfigDTSource(kind.type, 0), form =>
                     {
                         var menu = (ContextMenuStrip)Field(Field(form, "changeDsButton1"), "dsMenu");
                         var offered = menu.Items.Cast<ToolStripItem>().Select(i => (DataSource_Type)i.Tag);

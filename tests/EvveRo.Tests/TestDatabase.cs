@@ -72,7 +72,7 @@ namespace EvveRo.Tests
             Default.PathDirectoryWork = Default.PathDirectoryUAPP = WorkFolder;
             Default.dicDataSource.Clear();
             Default.dicStatement.Clear();
-            Default.vEntity_Key = "1";
+            Default.vEntity_Key = Default.vUser_Key = "1";
             Default.GetRegister(true, 0, "");
         }
     }

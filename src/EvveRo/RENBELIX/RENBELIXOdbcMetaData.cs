@@ -11,6 +11,13 @@ namespace EvveRo.RENBELIX
 {
     class RENBELIXOdbcMetaData : BaseMetaData
     {
+        // Mono's System.Data lacks the ODBC schema collections that GetSchema reads; the stand-in
+        // embedded from stubs/OdbcMetaData is handed over when it is asked for (not on .NET).
+        static RENBELIXOdbcMetaData()
+        {
+            AppDomain.CurrentDomain.ResourceResolve += (s, e) => e.Name == "System.Data.Odbc.OdbcMetaData.xml" ? typeof(RENBELIXOdbcMetaData).Assembly : null;
+        }
+
         public static GenericRoot GetOdbcMetaData(GenericRoot root, string _tableName)
         {
             // A "||" prefix in ComandResult marks an earlier failure, such as the connection error

@@ -54,9 +54,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                         Default.ComandResult += $"[DS Warning : 01056,05,{DSToolkit.LineNumber()}] Failed during the table mapping column {columnName} in table {Default.DSinfo_TableName}, unexpected format({type}). \r\n";
                     }
                     iCount++;
-                    // size, precision and scale must be plain integers here. int.Parse throws on
-                    // anything else, which sends control to the catch below.
-                    RENBELIXMapping.MappingColumns(ref stmCurr, iCount, name, type, typeDw, int.Parse(size), int.Parse(precision), int.Parse(scale),isPk,pkOrder);                    
+                    // A decimal size "precision,scale" gives its precision; precision and scale go
+                    // on their own. Anything else that is not an integer throws to the catch below.
+                    RENBELIXMapping.MappingColumns(ref stmCurr, iCount, name, type, typeDw, int.Parse(size.Split(',')[0]), int.Parse(precision), int.Parse(scale),isPk,pkOrder);                    
                 }
                 RENBELIXMapping.DisplayInfoStructure(2, "");
             }
@@ -622,6 +622,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                         sTemporaryRetorno = "numeric(" + sMpgColumn_Prcs + ")";
                     break;
                 case ("decimal"):
+                case ("newdecimal"):
+                    // MySqlDbType names a DECIMAL column NewDecimal.
                     if (Convert.ToInt16(sMpgColumn_Scle) > 0)
                         sTemporaryRetorno = "decimal(" + sMpgColumn_Prcs + "," + sMpgColumn_Scle + ")";
                     else

@@ -47,7 +47,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     // isDefault is set by SetOracleTypeToDW when the Oracle type fell through to
                     // the varchar(max) default. The column is still mapped, and only a warning is
                     // recorded.
-                    if (!df.isDefault)
+                    if (df.isDefault)
                     {
                         Default.ComandResult += string.Format("[DS Warning : 01056,05,{0}] Failed during the table mapping column {1} in table {2}, unexpected format({3}). \r\n", DSToolkit.LineNumber(), _PositionTabelaTempStructure, Default.DSinfo_TableName, sMpgColumnDSType);
                     }
@@ -184,8 +184,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
         }
 
         /// <summary>
-        /// The command executed is Default.DSCNTGetDSStCMD. The statemnt argument is only written
-        /// to the debug log.
+        /// Reads the schema of the statement's result (statemnt) into dt.
         /// </summary>
         public static void GetDataTableFromStatement(string statemnt, ref DataTable dt, int DataSource_Key)
         {
@@ -220,7 +219,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     Default.DSCNTGetDSStCMD = Default.DSUnBracket(Default.DSCNTGetDSStCMD).Replace("{d'" + Default.DSinfo_DTCNT.Replace("T00:00:00", "") + "'}", "TO_DATE('" + Default.DSinfo_DTCNT.Replace("T00:00:00", "").Replace("/", "-").Replace("T", " ") + "','YYYY-MM-DD HH24:MI:SS')");
                     //- --------------------------------------------------------------------------------------------------------------------
 
-                    OracleCommand sqlQuery = new OracleCommand(Default.DSCNTGetDSStCMD, sqlConn)
+                    OracleCommand sqlQuery = new OracleCommand(statemnt, sqlConn)
                     { CommandTimeout = 0 };
                     Default.DSUtilLog(statemnt, "_", Default.gAppCnstETLProdNam, debuglevel: 0, debugMode: Default.gAppFlagDebugMapping_on);
 

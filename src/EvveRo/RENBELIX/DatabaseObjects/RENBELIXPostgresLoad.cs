@@ -51,7 +51,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     int sMpgColumn_PkOrder = f.PkOrder;
 
                     //Manual mapping - for those columns where the source has problems present, more investigations needed.
-                    if (!f.isDefault)
+                    if (f.isDefault)
                     {
                         // This warning reports the variable column, which is never assigned in
                         // this method and stays empty, so the column is named only through its
@@ -64,7 +64,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                         sMpgColumn_Name,
                                         sMpgColumn_SourceTyp,
                                         sMpgColumnDWTempType,
-                                        int.Parse(sMpgColumn_Lgth),
+                                        int.Parse(sMpgColumn_Lgth.Split(',')[0]),
                                         int.Parse(sMpgColumn_Prcs),
                                         int.Parse(sMpgColumn_Scle),
                                         IsDefaultdDW,
