@@ -14,7 +14,7 @@ namespace EvveRo
     internal static class Program
     {
         /// <summary>
-        /// Reads the switches the program writes into the command lines it makes: "-e entity -j job [-d]"
+        /// Reads the switches the program writes into its own command lines: "-e entity -j job [-d]"
         /// (desktop shortcut, agent), "entityID 0 job" (scheduled task), "-rd dataSourceKey",
         /// "-e entity -ui log", "-ue -dv device -ex exe" and "-uc device" (upgrade).
         /// </summary>
@@ -29,8 +29,7 @@ namespace EvveRo
                 if (arg.StartsWith("-")) { current = arg.ToLower(); switches[current] = string.Empty; }
                 else if (current != null) switches[current] = (switches[current] + " " + arg).Trim();
             }
-            switches.TryGetValue("-ui", out Default.ArgUICode);
-            Default.ArgUICode = Default.ArgUICode ?? string.Empty;
+            Default.ArgUICode = switches.TryGetValue("-ui", out string ui) ? ui : string.Empty;
             Default.gAppFlagDebugLevel_on = switches.ContainsKey("-d");
             if (switches.TryGetValue("-j", out string job))
             {
@@ -53,13 +52,12 @@ namespace EvveRo
             try { Default.SetPathDirectoryWork(); }
             catch (ArgumentOutOfRangeException)
             {
-                // Mono has no common documents folder; the work folder goes beside the program data.
+                // Mono has no common documents: the work folder goes beside the program data.
                 Default.PathDirectoryWork = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Default.Companyfolder) + "\\";
                 Default.CreateFolders(Default.PathDirectoryWork);
             }
-            // Scratch files (EULA, attachments, results) go to the user's local data, whose *.txt GetFilenames clears.
+            // GetFilenames empties this scratch folder; logs stay in the work folder.
             Default.CreateFolders(Default.PathDirectoryUAPP = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Default.Companyfolder) + "\\");
-            Default.PathDirectoryAPPD = Default.PathDirectoryName = Application.StartupPath;
             RENBELIXParameters.GetProgramDataParams(new RENBELIXCommonApplicationData(Default.Companyfolder, Default.Applicationfolder, true));
 
             if (string.IsNullOrEmpty(Default.saveAlternativeMetadata))
@@ -82,7 +80,7 @@ namespace EvveRo
             {
                 if (!SelectEntity(entity))
                 {
-                    Default.DSUtilLog("Entity " + entity + " not found", "", Default.gAppCnstETLProdNam, 1, false, Default.gAppFlagDebugLevel_on, Default.gAppCnstCLActive, false);
+                    Default.DSUtilLog("Entity " + entity + " not found", "_", Default.gAppCnstETLProdNam, 1);
                     return;
                 }
             }
@@ -105,12 +103,8 @@ namespace EvveRo
 
             if (Default.gAppCnstCLActive)
             {
-                new Thread(() =>
-                {
-                    Default.RefreshOnDemand();
-                    Default.DSTskbrLGMode = -1;
-                }) { IsBackground = true }.Start();
-                // DSMScheduler shows the progress; the tray form (DSTaskbar) ends the run when DSTskbrLGMode is -1.
+                new Thread(() => { Default.RefreshOnDemand(); Default.DSTskbrLGMode = -1; }) { IsBackground = true }.Start();
+                // DSMScheduler shows the progress; DSTaskbar ends the run at DSTskbrLGMode -1.
                 new DSMScheduler().Show();
                 Application.Run(new NotifyIcon.DSTaskbar());
                 return;
@@ -124,9 +118,7 @@ namespace EvveRo
             Application.Run(new DSMain());
         }
 
-        /// <summary>
-        /// Makes the entity named on the command line (by EntityID or by name) the current one.
-        /// </summary>
+        /// <summary>Makes the entity named on the command line (its EntityID or name) the current one.</summary>
         private static bool SelectEntity(string entity)
         {
             using (var conn = new SqlConnection(Default.sMetaDataSystem_StringConnect))

@@ -153,8 +153,9 @@ namespace EvveRo.Tests
             Assert.NotEmpty(RunJob());
             using (var main = new DSMain())
             {
+                Call(main, "AddDataSourceNodesUsingDicDatasource");
                 var tree = (System.Windows.Forms.TreeView)typeof(DSMain).GetField("tvwSourceTables", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
-                tree.SelectedNode = tree.Nodes.Add(dsKey.ToString(), "Shop");
+                tree.SelectedNode = tree.Nodes[dsKey.ToString()];
                 AnsweringYes(() => Call(main, "DeleteDataSource"));
             }
             Assert.Equal(0, Convert.ToInt32(TestDatabase.Scalar(TestDatabase.WarehouseDb, "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME LIKE 'Orders%'")));

@@ -149,18 +149,24 @@ namespace EvveRo.Tests
             Default.gAppLoginFail = true;
             Default.gAppCnstUIActive = true;
             var sites = new System.Collections.Generic.List<string>();
+            var begun = DateTime.Now;
             OnNewInstall(() =>
             {
                 using (var login = new DSLoginId())
+                using (var answer = new Timer { Interval = 100 })
                 using (var user = new Timer { Interval = 100 })
                 {
-                    // The user agrees to the licence, then types the e-mail and password, leaves each box and logs in.
-                    user.Tick += (s, e) =>
+                    // The user agrees to the licence and answers message boxes (Mono validates the hidden re-enter box on
+                    // closing); types the e-mail and password, leaving each box, and logs in.
+                    answer.Tick += (s, e) =>
                     {
                         foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().FullName.Contains("MessageBox")).ToList()) box.Close();
                         var licence = Application.OpenForms.OfType<DSLicense>().FirstOrDefault();
-                        if (licence != null) { Field<Button>(licence, "bAgree").PerformClick(); return; }
-                        if (!login.Visible) return;
+                        if (licence != null) Field<Button>(licence, "bAgree").PerformClick();
+                        if ((DateTime.Now - begun).TotalSeconds > 60) foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close();
+                    };
+                    user.Tick += (s, e) =>
+                    {
                         user.Stop();
                         Field<TextBox>(login, "Username").Text = TestDatabase.UserName;
                         Handler(login, "Username_Validated");
@@ -169,7 +175,8 @@ namespace EvveRo.Tests
                         sites.AddRange(Field<ComboBox>(login, "cSite").Items.Cast<object>().Select(i => i.ToString()));
                         Handler(login, "Login_Click");
                     };
-                    user.Start();
+                    answer.Start();
+                    login.Shown += (s, e) => user.Start();
                     login.ShowDialog();
                 }
             });
