@@ -35,7 +35,7 @@ static class Program
         int port = int.Parse(Env("SQLSTANDIN_PORT", "1433"));
         // A second port answers as another server (a named instance, for a source that is not on the warehouse's server).
         int port2 = int.Parse(Env("SQLSTANDIN_PORT2", (port + 1000).ToString()));
-        new Thread(() => Listen(port2, Environment.MachineName + "\\SOURCE")) { IsBackground = true }.Start();
+        new Thread(() => { try { Listen(port2, Environment.MachineName + "\\SOURCE"); } catch (Exception e) { Console.WriteLine($"Port {port2} not served: {e.Message}"); } }) { IsBackground = true }.Start();
         Listen(port, Environment.MachineName);
         return 0;
     }

@@ -78,7 +78,8 @@ namespace EvveRo.Tests
             Default.gAppCnstCLActive = true;
             Default.DSCNTStpBatch = "1";
             Default.ComandResult = string.Empty;
-            Default.RefreshOnDemand();
+            try { Default.RefreshOnDemand(); }
+            finally { Default.gAppCnstCLActive = false; Default.DSCNTStpBatch = string.Empty; }
             using (var cn = new System.Data.SqlClient.SqlConnection(TestDatabase.Connect(TestDatabase.WarehouseDb)))
             {
                 cn.Open();

@@ -70,6 +70,9 @@ namespace EvveRo.Tests
 
             Default.sMetaDataSystem_StringConnect = Connect(MetadataDb);
             Default.PathDirectoryWork = Default.PathDirectoryUAPP = WorkFolder;
+            Default.gAppCnstCLActive = false;
+            Default.DSCNTStpBatch = Default.ComandResult = Default.FileNmAttLOG = string.Empty;
+            Default.dicRefreshSteps.Clear();
             Default.dicDataSource.Clear();
             Default.dicStatement.Clear();
             Default.vEntity_Key = Default.vUser_Key = "1";
