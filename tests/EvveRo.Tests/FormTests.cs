@@ -52,10 +52,12 @@ namespace EvveRo.Tests
         static void Set(object o, string control, string text) => ((Control)Field(o, control)).Text = text;
         static void Call(object o, string handler) => o.GetType().GetMethod(handler, Any).Invoke(o, new object[] { o, EventArgs.Empty });
 
-        /// <summary>The test entity, with the process id Main sets and the edit lock free.</summary>
+        /// <summary>The test entity in the windowed (not command-line) mode, with the process id Main sets and the edit lock free.</summary>
         static void Reset()
         {
             TestDatabase.Reset();
+            Default.gAppCnstCLActive = false;
+            Default.DSCNTStpBatch = Default.ArgUICode = string.Empty;
             Default.EnvrmProcessID = System.Diagnostics.Process.GetCurrentProcess().Id.ToString();
             Default.gAppFlagLockedmode = true;
         }

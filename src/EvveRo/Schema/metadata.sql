@@ -1,5 +1,6 @@
 -- EvveRo metadata database: the tables and columns the program reads and writes (apply once to a new, empty metadata
--- database). zScriptCommand, zLog_ETL, zLog_TableStats and zEntityAttribute are created by the program itself.
+-- database). zScriptCommand, zLog_ETL and zLog_TableStats are created by the program itself; it creates zEntityAttribute
+-- only at the first load, and the settings screens read it before that, so it is here too.
 -- DataSource keys start at 2: the program keeps key 1 for the warehouse itself (Default.AssignVirtualDw).
 CREATE TABLE [User](User_Key int IDENTITY PRIMARY KEY, UserName nvarchar(100), UserToken nvarchar(100), UserPassword nvarchar(100) NULL,
   UserPasswordE nvarchar(max) NULL, UserType int, [Enabled] int, Entity_Default int NULL);
@@ -40,3 +41,5 @@ CREATE TABLE AgentProtocol(Entity_Key int, Job_Key int, EntityID nvarchar(100), 
   End_All_PID nvarchar(50) NULL, [Status] int, [Enabled] int, UpdatedAt datetime);
 CREATE TABLE DealingProtocol(RequestCode int, RequestCommand nvarchar(500), [Return] nvarchar(max), UpdatedAt datetime);
 CREATE TABLE PublicKey(Alias nvarchar(100) PRIMARY KEY, URL nvarchar(500), PublicKeyString nvarchar(max));
+CREATE TABLE zEntityAttribute(zEntityAttribute_Key int IDENTITY(1,1) NOT NULL, EntityID nvarchar(100) NULL, Entity_Key int NULL, PnLType char(1) NULL,
+  FYrStart_Int2 int NULL, CYE_Value nvarchar(50) NULL, ReportingDateSelection int);
