@@ -6,7 +6,9 @@
 # the metadata schema: stubs/start.sh sql etl_metadata src/EvveRo/Schema/metadata.sql
 # Environment: EVVERO_STATE (state folder, default /tmp/evvero-state), SQLSTANDIN_PORT (1433), SQLSTANDIN_USER (sa),
 # SQLSTANDIN_PASSWORD (StandIn#2026), SQLSTANDIN_PGPORT (5433), SQLSTANDIN_LOG (optional trace file), MARIADB_PORT (3307),
-# MARIADB_USER (evvero), MARIADB_PASSWORD (Source#2026): the MariaDB account, allowed everything from 127.0.0.1.
+# MARIADB_USER (evvero), MARIADB_PASSWORD (Source#2026): the MariaDB account, allowed everything from 127.0.0.1;
+# EVVERO_ODATA_PORT (8099), EVVERO_ODATA_DIR ($EVVERO_STATE/odata: one <EntitySet>.csv each), EVVERO_ODATA_USER (evvero),
+# EVVERO_ODATA_PASSWORD (Source#2026): the OData stand-in (stubs/OData) and its Basic login.
 set -euo pipefail
 HERE="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 STATE="${EVVERO_STATE:-/tmp/evvero-state}"
@@ -29,6 +31,7 @@ if [ "${1:-}" = stop ]; then
   rm -f "$STATE/sqlstandin.pid"
   [ -d "$PGDATA" ] && as_pg "$PGBIN/pg_ctl" -D "$PGDATA" -m fast stop >/dev/null 2>&1 || true
   [ -f "$MYDATA/mariadb.pid" ] && kill "$(cat "$MYDATA/mariadb.pid")" 2>/dev/null || true
+  [ -f "$STATE/odata.pid" ] && kill "$(cat "$STATE/odata.pid")" 2>/dev/null || true
   exit 0
 fi
 
@@ -79,5 +82,15 @@ if ! listening "$PORT"; then
   for _ in $(seq 120); do listening "$PORT" && break; sleep 0.5; done
   listening "$PORT" || { echo "SQL Server stand-in did not start; see $STATE/sqlstandin.log" >&2; exit 1; }
 fi
-echo "SQL Server stand-in on 127.0.0.1:$PORT (PostgreSQL on port $PGPORT), MariaDB on 127.0.0.1:$MYPORT, ODBC DSN $ODBCDSN"
+# The OData stand-in (OData sources)
+ODPORT="${EVVERO_ODATA_PORT:-8099}"
+if ! listening "$ODPORT"; then
+  dotnet build "$HERE/OData/OData.csproj" -c Release -o "$STATE/odata-bin" >"$STATE/odata-build.log" 2>&1 || { cat "$STATE/odata-build.log"; exit 1; }
+  mkdir -p "${EVVERO_ODATA_DIR:-$STATE/odata}"
+  nohup dotnet "$STATE/odata-bin/EvveRo.ODataStandIn.dll" --port "$ODPORT" --data "${EVVERO_ODATA_DIR:-$STATE/odata}" \
+    --user "${EVVERO_ODATA_USER:-evvero}" --password "${EVVERO_ODATA_PASSWORD:-Source#2026}" >"$STATE/odata.log" 2>&1 &
+  echo $! >"$STATE/odata.pid"
+  for _ in $(seq 60); do listening "$ODPORT" && break; sleep 0.5; done
+fi
+echo "SQL Server stand-in on 127.0.0.1:$PORT (PostgreSQL on port $PGPORT), MariaDB on 127.0.0.1:$MYPORT, ODBC DSN $ODBCDSN, OData on http://127.0.0.1:$ODPORT/"
 if [ "${1:-}" = sql ]; then exec dotnet "$OUT/SqlServerStandIn.dll" --run "$2" "$3"; fi
