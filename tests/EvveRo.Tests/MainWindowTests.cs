@@ -40,12 +40,26 @@ namespace EvveRo.Tests
             Default.GetRegister(true, 0, "");
         }
 
+        /// <summary>
+        /// Posts the window's await continuations to the thread that shows it, as Application.Run does for the program's one
+        /// UI thread. Mono's own WindowsFormsSynchronizationContext posts through a single control, made by the first thread
+        /// of the process that makes a control: in the tests that may be another test's thread, which no longer pumps, and the
+        /// window's awaited refresh or load then never ends.
+        /// </summary>
+        sealed class WindowThreadContext : System.Threading.SynchronizationContext
+        {
+            readonly Control poster = new Control();
+            public WindowThreadContext() => poster.CreateControl();
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => poster.BeginInvoke(d, state);
+        }
+
         /// <summary>The main window as Main opens it, with the table of statement stmId selected (0: none).</summary>
         static DSMain Open(int stmId = 0)
         {
             var form = new DSMain();
             form.Show();
             Application.DoEvents();
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowThreadContext());
             if (stmId > 0)
                 Get<TreeView>(form, "tvwDWTables").SelectedNode = Get<TreeView>(form, "tvwDWTables").Nodes.Find(stmId.ToString(), true).First(n => n.Level == 1);
             return form;
