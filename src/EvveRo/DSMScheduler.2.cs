@@ -338,6 +338,128 @@ namespace EvveRo
             Default.AsyncUICntrlUserWatchDog_On();
         }
 
+        /// <summary>
+        /// Writes a change of the entity's jobs (sql, with @Entity_Key, @EntityID, @Job_Key of the current row and the
+        /// values given): like the other edits it takes the entity lock (Save_pending), first commits the pending
+        /// edits, then reads the job list again and selects row iRow (-1: the last).
+        /// </summary>
+        private void WriteJobs(object sender, EventArgs e, string sql, int iRow, params (string, object)[] values)
+        {
+            Save_pending();
+            if (!Default.gAppFlagLockedmode)
+                return;
+            DSDWCommitEntitySchedule(sender, e);
+            try
+            {
+                using (var conn = new SqlConnection(Default.sMetaDataSystem_StringConnect))
+                {
+                    conn.Open();
+                    var cmd = new SqlCommand(sql, conn);
+                    cmd.Parameters.AddWithValue("@Entity_Key", Default.vEntity_Key.ToString());
+                    cmd.Parameters.AddWithValue("@EntityID", Default.vEntity_EntityID.ToString());
+                    cmd.Parameters.AddWithValue("@Job_Key", BatchList.CurrentRow == null ? -1 : Default.vRefreshSchedule_Job_Key[BatchList.CurrentRow.Index]);
+                    foreach (var (name, value) in values)
+                        cmd.Parameters.AddWithValue(name, value);
+                    cmd.ExecuteNonQuery();
+                }
+            }
+            catch (Exception ex)
+            {
+                Default.DSUtilLog("[DS ERROR: Job Scheduler] - " + ex.Message, Default.GetExceptionInformation(ex).ToString(), Default.gAppCnstETLProdNam, 1, false, Default.gAppFlagDebugLevel_on, Default.gAppCnstCLActive, true);
+            }
+            LoadJobSchedule();
+            if (BatchList.Rows.Count > 0)
+                BatchList.CurrentCell = BatchList.Rows[iRow < 0 || iRow >= BatchList.Rows.Count ? BatchList.Rows.Count - 1 : iRow].Cells[0];
+        }
+
+        private string AskJobName(string sDefault) => Microsoft.VisualBasic.Interaction.InputBox("Name of the job:", Text, sDefault).Trim();
+
+        /// <summary>
+        /// A new job of the entity: all tables, load type as designed, daily at 03:30 from today (the schedule values
+        /// DSCreateMShortcut and JobScheduleNextStart read).
+        /// </summary>
+        private void bAdd1_Click(object sender, EventArgs e)
+        {
+            string sName = AskJobName("");
+            if (sName == "")
+                return;
+            WriteJobs(sender, e, @"INSERT INTO [Job] ([Entity_Key],[EntityID],[Name_Job],[Enabled],[Status],[JobType],[Loadtype],[AllTables],[DS_Agent],[DeviceName],[Frequency_BgDate],
+                        [Frequency_BgTime],[Frequency_Interval],[Frequency_Repeat_Every],[Frequency_Monthly_Day],[Frequency_Recur_Every],[Frequency_Duration],[Frequency_Stop_Running],[UpdatedAt])
+                    VALUES (@Entity_Key, @EntityID, @Name_Job, 1, 0, 'F', 0, 1, 0, '', CONVERT(date, GETDATE()), '03:30:00', 'D', 1, '1', 0, 0, 0, GETDATE())", -1, ("@Name_Job", sName));
+        }
+
+        /// <summary>A copy of the selected job, with its steps, under a new name.</summary>
+        private void bDuplicata_Click(object sender, EventArgs e)
+        {
+            if (BatchList.CurrentRow == null)
+                return;
+            string sName = AskJobName(Default.vRefreshSchedule_Name_RefreshSch[BatchList.CurrentRow.Index] + " copy");
+            if (sName == "")
+                return;
+            WriteJobs(sender, e, @"DECLARE @New_Job_Key int;
+                INSERT INTO [Job] ([Entity_Key],[EntityID],[Name_Job],[Enabled],[Status],[JobType],[Loadtype],[AllTables],[DS_Agent],[DeviceName],[Frequency_Type],[Frequency_BgDate],
+                        [Frequency_BgTime],[Frequency_Interval],[Frequency_Repeat_Every],[Frequency_Monthly_Day],[Frequency_Weekly],[Frequency_Monthly],[Frequency_Daily],
+                        [Frequency_Recur_Every],[Frequency_Duration],[Frequency_Stop_Running],[UpdatedAt])
+                    SELECT [Entity_Key],[EntityID],@Name_Job,[Enabled],0,[JobType],[Loadtype],[AllTables],[DS_Agent],[DeviceName],[Frequency_Type],[Frequency_BgDate],
+                        [Frequency_BgTime],[Frequency_Interval],[Frequency_Repeat_Every],[Frequency_Monthly_Day],[Frequency_Weekly],[Frequency_Monthly],[Frequency_Daily],
+                        [Frequency_Recur_Every],[Frequency_Duration],[Frequency_Stop_Running],GETDATE()
+                    FROM [Job] WHERE Entity_Key = @Entity_Key and Job_Key = @Job_Key;
+                SET @New_Job_Key = SCOPE_IDENTITY();
+                INSERT INTO [JobStep] ([Entity_Key],[Job_Key],[LineID],[Type],[Statement_ID],[Script_Key],[Status],[Enabled])
+                    SELECT [Entity_Key], @New_Job_Key, [LineID],[Type],[Statement_ID],[Script_Key],[Status],[Enabled] FROM [JobStep] WHERE Entity_Key = @Entity_Key and Job_Key = @Job_Key;", -1, ("@Name_Job", sName));
+        }
+
+        /// <summary>The selected job leaves the list (Status 1: the job reads take Status 0 only).</summary>
+        private void bDelete_Click(object sender, EventArgs e)
+        {
+            if (BatchList.CurrentRow == null || MessageBox.Show("Delete the job " + Default.vRefreshSchedule_Name_RefreshSch[BatchList.CurrentRow.Index] + "?", Text,
+                MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+                return;
+            WriteJobs(sender, e, "UPDATE [Job] SET [Status] = 1, [UpdatedAt] = GETDATE() WHERE Entity_Key = @Entity_Key and Job_Key = @Job_Key", 0);
+        }
+
+        /// <summary>
+        /// Confirm of the add-step panel: writes the Script row of the panel's kind (CtrlBtAddType; with iScriptType 2 an
+        /// existing one of that name is updated) with its parameters in the comma form the job run reads (name, then
+        /// project/program, parent project/arguments, site/start folder; a CSV download "S" + the statement ID and its
+        /// table), makes it a checked step of the current job and closes the panel as Cancel does.
+        /// </summary>
+        private void bAddItem_Click(object sender, EventArgs e)
+        {
+            if (BatchList.CurrentRow == null)
+                return;
+            string sName = (CtrlBtAddType == GraphIIScript.ToString() ? tProject_Name.Text : tTableauDS.Text).Trim();
+            string sParameters = string.Join(",", sName, tProject_Name.Text.Trim(), tProjectParent.Text.Trim(), tProjectStart.Text.Trim());
+            if (CtrlBtAddType == GraphIIScript.ToString())
+                sParameters = sName;
+            if (CtrlBtAddType == GraphIIExportCSV.ToString())
+            {
+                var stm = Default.dicStatement.Values.FirstOrDefault(s => s.vStatement_Name_Statement == cTablename.Text);
+                if (stm == null)
+                    return;
+                sName = sName == "" ? stm.vStatement_Name_Statement : sName;
+                sParameters = "S" + stm.vStatement_ID + "," + stm.vStatement_Name_Statement;
+            }
+            if (sName == "")
+                return;
+            WriteJobs(sender, e, @"DECLARE @Script_Key int = NULL;
+                IF @ScriptType = 2
+                    SELECT @Script_Key = MAX([Script_Key]) FROM [Script] WHERE Entity_Key = @Entity_Key and [Type] = @Type and [ScriptName] = @ScriptName and [Status] = 0;
+                IF @Script_Key IS NULL
+                BEGIN
+                    INSERT INTO [Script] ([Entity_Key],[Type],[ScriptName],[SPParameters],[Status]) VALUES (@Entity_Key, @Type, @ScriptName, @SPParameters, 0);
+                    SET @Script_Key = SCOPE_IDENTITY();
+                END
+                ELSE
+                    UPDATE [Script] SET [SPParameters] = @SPParameters WHERE [Script_Key] = @Script_Key;
+                IF NOT EXISTS(SELECT 1 FROM [JobStep] WHERE Entity_Key = @Entity_Key and Job_Key = @Job_Key and [Type] = @Type and [Script_Key] = @Script_Key)
+                    INSERT INTO [JobStep] ([Entity_Key],[Job_Key],[Statement_ID],[Script_Key],[LineID],[Type],[Status],[Enabled])
+                    SELECT @Entity_Key, @Job_Key, NULL, @Script_Key, ISNULL(MAX([LineID]), 0) + 1, @Type, 0, 1 FROM [JobStep] WHERE Entity_Key = @Entity_Key and Job_Key = @Job_Key;
+                UPDATE [JobStep] SET [Enabled] = 1, [Status] = 0 WHERE Entity_Key = @Entity_Key and Job_Key = @Job_Key and [Type] = @Type and [Script_Key] = @Script_Key;",
+                BatchList.CurrentRow.Index, ("@ScriptType", iScriptType), ("@Type", int.Parse(CtrlBtAddType)), ("@ScriptName", sName), ("@SPParameters", sParameters));
+            button2_Click(sender, e);
+        }
+
         /// <summary>The job page is read-only for this user: the edit and save controls are disabled.</summary>
         private void ControlUIBlockUse()
         {

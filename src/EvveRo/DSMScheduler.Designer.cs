@@ -61,8 +61,9 @@ namespace EvveRo
             this.tProjectStart = new TextBox { Location = new Point(170, 174), Size = new Size(256, 20) };
             this.TableauURL = new LinkLabel { Location = new Point(170, 202), Size = new Size(256, 20), Text = "Tableau site URL" };
             this.button2 = new Button { Location = new Point(346, 248), Size = new Size(80, 26), Text = "Cancel" };
+            this.bAddItem = new Button { Location = new Point(258, 248), Size = new Size(80, 26), Text = "Add" };
             this.pAddItens.Controls.AddRange(new Control[] { this.lTitleScript, this.lSubTitleScript, this.lScriptName, this.tTableauDS, this.lScriptProject, this.cTablename,
-                this.tProject_Name, this.lScriptPProject, this.tProjectParent, this.lScriptStart, this.tProjectStart, this.TableauURL, this.button2 });
+                this.tProject_Name, this.lScriptPProject, this.tProjectParent, this.lScriptStart, this.tProjectStart, this.TableauURL, this.bAddItem, this.button2 });
 
             // BatchEnabled: job list, Windows task panel, step trees and schedule options.
             this.BatchEnabled = new Panel { Location = new Point(0, 0), Size = new Size(900, 470) };
@@ -136,6 +137,10 @@ namespace EvveRo
             this.Command_Line.Click += new System.EventHandler(this.Command_Line_Click);
             this.ExportCSV.Click += new System.EventHandler(this.ExportCSV_Click);
             this.button2.Click += new System.EventHandler(this.button2_Click);
+            this.bAddItem.Click += new System.EventHandler(this.bAddItem_Click);
+            this.bAdd1.Click += new System.EventHandler(this.bAdd1_Click);
+            this.bDuplicata.Click += new System.EventHandler(this.bDuplicata_Click);
+            this.bDelete.Click += new System.EventHandler(this.bDelete_Click);
             this.bWTS.Click += new System.EventHandler(this.button2_Click_1);
             this.bSaveWTS.Click += new System.EventHandler(this.bSaveWTS_Click);
             this.bBackWTS.Click += new System.EventHandler(this.bBackWTS_Click);
@@ -189,7 +194,7 @@ namespace EvveRo
         private TextBox tTableauDS, tProject_Name, tProjectParent, tProjectStart, tWinUser, tWinPass;
         private ComboBox cTablename, cAgentControl;
         private LinkLabel TableauURL;
-        private Button button2, bSaveWTS, bBackWTS, bAdd1, bDuplicata, bDelete, bCreateShortcut, bWTS, CtrlBtRun, CtrlBtCopy, CtrlBtDel, bSaveonly, btnCancel;
+        private Button button2, bAddItem, bSaveWTS, bBackWTS, bAdd1, bDuplicata, bDelete, bCreateShortcut, bWTS, CtrlBtRun, CtrlBtCopy, CtrlBtDel, bSaveonly, btnCancel;
         private DataGridView BatchList;
         private Label label6, lWinUser, lWinPass, label34, lBeginDate, lblState, CtrlTVToolTips;
         private TreeView CtrlTVRoot, CtrlTVNodes;

@@ -146,6 +146,62 @@ namespace EvveRo.Tests
         }
 
         [Fact]
+        public void JobsAreAddedDuplicatedAndDeletedAndTheAddedOneGetsItsShortcut()
+        {
+            Reset();
+            TestDatabase.Execute(TestDatabase.MetadataDb, @"INSERT INTO Job(Entity_Key, EntityID, Name_Job, [Enabled], [Status], JobType, Loadtype, AllTables, DS_Agent) VALUES (1, N'ACME', N'Nightly', 1, 0, N'F', 0, 0, 0);
+                INSERT INTO Script(Entity_Key, [Type], ScriptName, SPParameters, [Status]) VALUES (1, 4, N'Backup', N'Backup,/bin/true,,', 0);
+                INSERT INTO JobStep(Entity_Key, Job_Key, LineID, [Type], Script_Key, [Status], [Enabled]) VALUES (1, 1, 1, 4, 1, 0, 1);");
+            string listed = null;
+            var boxes = MainWindowTests.Answer(() => new DSMScheduler().ShowDialog(), form =>
+            {
+                var jobs = (DataGridView)Field(form, "BatchList");
+                Call(form, "bAdd1_Click");
+                jobs.CurrentCell = jobs.Rows[0].Cells[0];
+                Call(form, "bDuplicata_Click");
+                jobs.CurrentCell = jobs.Rows[0].Cells[0];
+                Call(form, "bDelete_Click");
+                listed = string.Join(", ", jobs.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value));
+                jobs.CurrentCell = jobs.Rows[0].Cells[0];
+                Call(form, "bCreatShot_Click");
+                form.Close();
+            }, "=Weekly", "=Nightly 2", "Yes");
+            Assert.Equal(3, boxes.Count);
+            Assert.Equal("Weekly, Nightly 2", listed);
+            Assert.Equal("1", Convert.ToString(TestDatabase.Scalar(TestDatabase.MetadataDb, "SELECT [Status] FROM Job WHERE Name_Job = N'Nightly'")));
+            Assert.Equal("4:1", TestDatabase.Scalar(TestDatabase.MetadataDb, "SELECT CONCAT(s.[Type], ':', s.Script_Key) FROM JobStep s JOIN Job j ON j.Job_Key = s.Job_Key WHERE j.Name_Job = N'Nightly 2'"));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(TestDatabase.WorkFolder, "Weekly.lnk")));
+        }
+
+        [Fact]
+        public void StepsAddedInThePanelRunInTheJob()
+        {
+            MainWindowTests.Seed();
+            Default.EnvrmProcessID = System.Diagnostics.Process.GetCurrentProcess().Id.ToString();
+            Default.gAppFlagLockedmode = true;
+            TestDatabase.Execute(TestDatabase.MetadataDb, @"INSERT INTO Job(Entity_Key, EntityID, Name_Job, [Enabled], [Status], JobType, Loadtype, AllTables, DS_Agent) VALUES (1, N'ACME', N'Nightly', 1, 0, N'F', 0, 0, 0);
+                INSERT INTO JobStep(Entity_Key, Job_Key, LineID, [Type], Statement_ID, [Status], [Enabled]) VALUES (1, 1, 1, 1, 1, 0, 1);");
+            string marker = TestDatabase.WorkFolder + "ran";
+            var boxes = Drive(typeof(DSMScheduler), () => new DSMScheduler().ShowDialog(), form =>
+            {
+                Call(form, "ExportCSV_Click");
+                ((ComboBox)Field(form, "cTablename")).SelectedItem = "Orders";
+                Call(form, "bAddItem_Click");
+                Call(form, "Command_Line_Click");
+                Set(form, "tTableauDS", "Mark"); Set(form, "tProject_Name", "/usr/bin/touch"); Set(form, "tProjectParent", marker);
+                Call(form, "bAddItem_Click");
+                form.Close();
+            });
+            Assert.Empty(boxes);
+            Default.gAppCnstCLActive = true;
+            Default.DSCNTStpBatch = "1";
+            try { Default.RefreshOnDemand(); }
+            finally { Default.gAppCnstCLActive = false; Default.DSCNTStpBatch = string.Empty; }
+            Assert.Contains("Ann", System.IO.File.ReadAllText(System.IO.Path.Combine(TestDatabase.WorkFolder, "DS_Downloads", "dbo.Orders.csv")));
+            Assert.True(System.IO.File.Exists(marker));
+        }
+
+        [Fact]
         public void WarehouseIsCreatedListedAndChosen()
         {
             Reset();

@@ -20,7 +20,7 @@ namespace EvveRo.Tests
         static string Db(string sql) => Convert.ToString(TestDatabase.Scalar(TestDatabase.MetadataDb, sql));
 
         /// <summary>Source database with dbo.Orders, the source row and two statements of the entity's version, loaded as the login loads them.</summary>
-        static void Seed()
+        internal static void Seed()
         {
             TestDatabase.Reset();
             string src = "src_" + TestDatabase.MetadataDb.Substring(3);
@@ -69,7 +69,7 @@ namespace EvveRo.Tests
         /// Runs act while one timer acts once on the first modal form of the program (dialog) and another answers each
         /// message or input box in turn (a button text, or "=text" for an input box's text then OK); returns the boxes' texts.
         /// </summary>
-        static List<string> Answer(Action act, Action<Form> dialog, params string[] answers)
+        internal static List<string> Answer(Action act, Action<Form> dialog, params string[] answers)
         {
             var seen = new List<string>();
             var queue = new Queue<string>(answers);
