@@ -9,6 +9,7 @@
 # MARIADB_USER (evvero), MARIADB_PASSWORD (Source#2026): the MariaDB account, allowed everything from 127.0.0.1;
 # EVVERO_ODATA_PORT (8099), EVVERO_ODATA_DIR ($EVVERO_STATE/odata: one <EntitySet>.csv each), EVVERO_ODATA_USER (evvero),
 # EVVERO_ODATA_PASSWORD (Source#2026): the OData stand-in (stubs/OData) and its Basic login.
+# As root it also installs the SchTasks.exe stand-in (stubs/SchTasks), which records tasks in $EVVERO_STATE/schtasks.
 set -euo pipefail
 HERE="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 STATE="${EVVERO_STATE:-/tmp/evvero-state}"
@@ -91,6 +92,16 @@ if ! listening "$ODPORT"; then
     --user "${EVVERO_ODATA_USER:-evvero}" --password "${EVVERO_ODATA_PASSWORD:-Source#2026}" >"$STATE/odata.log" 2>&1 &
   echo $! >"$STATE/odata.pid"
   for _ in $(seq 60); do listening "$ODPORT" && break; sleep 0.5; done
+fi
+# The SchTasks.exe stand-in (stubs/SchTasks). The program starts "<System folder>\SchTasks.exe" and Mono's System folder
+# is "": shell-executed (/Create, /Delete) that is /SchTasks.exe; started with its output read (/Query), Mono looks the
+# name "\SchTasks.exe" up in PATH, then turns its backslash: /usr/local/bin/\SchTasks.exe, then /usr/local/bin//SchTasks.exe.
+if [ "$(id -u)" = 0 ]; then
+  install -m 755 "$HERE/SchTasks/schtasks.sh" /usr/local/bin/SchTasks.exe
+  ln -sf SchTasks.exe '/usr/local/bin/\SchTasks.exe'
+  ln -sf /usr/local/bin/SchTasks.exe /SchTasks.exe
+else
+  echo "SchTasks.exe stand-in not installed (it goes in / and /usr/local/bin: run start.sh as root)" >&2
 fi
 echo "SQL Server stand-in on 127.0.0.1:$PORT (PostgreSQL on port $PGPORT), MariaDB on 127.0.0.1:$MYPORT, ODBC DSN $ODBCDSN, OData on http://127.0.0.1:$ODPORT/"
 if [ "${1:-}" = sql ]; then exec dotnet "$OUT/SqlServerStandIn.dll" --run "$2" "$3"; fi

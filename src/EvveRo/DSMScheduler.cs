@@ -168,6 +168,8 @@ namespace EvveRo
         {
             BatchEnabled.Enabled = true;
             pAddItens.Visible = false;
+            // Download to CSV hides the project/program field; the other kinds of step need it again.
+            tProject_Name.Visible = true;
         }
         private void Tableau_Click(object sender, EventArgs e)
         {

@@ -331,7 +331,7 @@ namespace EvveRo
                                             // value. Inner quotes are escaped as \" so that the
                                             // executable path, entity ID, the literal "0" and the
                                             // job key stay separate arguments once the task runs.
-                                            wsArguments = wsArguments + " /TR \"\\\"" + Application.ExecutablePath.ToString() + "\\\" \\\"\"" + vEntity_EntityID.ToString().Trim() + "\\\"\" \\\"\"0\\\"\" \\\"\"" + job_KeyX[wsC].ToString().Trim() + "\\\"\"";
+                                            wsArguments = wsArguments + " /TR \"\\\"" + Application.ExecutablePath.ToString() + "\\\" \\\"" + vEntity_EntityID.ToString().Trim() + "\\\" \\\"0\\\" \\\"" + job_KeyX[wsC].ToString().Trim() + "\\\"\"";
                                             try
                                             {
                                                 string linha = string.Empty;

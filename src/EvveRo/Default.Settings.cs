@@ -203,7 +203,7 @@ namespace EvveRo
                 cmd.Arguments = "/Create /SC hourly /ST 00:01 /TN " + quot + shortcutName + quot + " /f " +
                     (string.IsNullOrEmpty(MkBtchSchAsPasw) ? "" :
                     " /ru " + quot + MkBtchSchAsUser + quot + " /rp " + quot + MkBtchSchAsPasw + quot) +
-                    " /rl HIGHEST /TR " + quot + @"\" + quot + targetFileLocation + @"\" + quot + " ";
+                    " /rl HIGHEST /TR " + quot + @"\" + quot + targetFileLocation + @"\" + quot + quot + " ";
 
 				cmd.CreateNoWindow = true;
 				cmd.Verb = "runas";

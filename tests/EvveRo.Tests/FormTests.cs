@@ -188,6 +188,7 @@ namespace EvveRo.Tests
                 ((ComboBox)Field(form, "cTablename")).SelectedItem = "Orders";
                 Call(form, "bAddItem_Click");
                 Call(form, "Command_Line_Click");
+                Assert.True(((TextBox)Field(form, "tProject_Name")).Visible);
                 Set(form, "tTableauDS", "Mark"); Set(form, "tProject_Name", "/usr/bin/touch"); Set(form, "tProjectParent", marker);
                 Call(form, "bAddItem_Click");
                 form.Close();

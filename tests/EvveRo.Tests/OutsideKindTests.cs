@@ -18,7 +18,7 @@ namespace EvveRo.Tests
 {
     /// <summary>
     /// Sources of the outside kinds (Oracle, Google Sheets, OData; stand-ins in stubs/) defined in their forms, their
-    /// catalogues read and one table loaded into the warehouse; and a job's desktop shortcut.
+    /// catalogues read and one table loaded into the warehouse; and a job's desktop shortcut and scheduled task.
     /// </summary>
     public class OutsideKindTests
     {
@@ -125,6 +125,37 @@ namespace EvveRo.Tests
             Assert.Equal("Acme Ltd", switches["-e"]);
             Assert.Equal("1", switches["-j"]);
             Assert.False(File.Exists(Path.Combine(TestDatabase.WorkFolder, "Batch_1.lnk")));
+        }
+
+        [Fact]
+        public void JobTaskIsRecordedByTheSchTasksStandIn()
+        {
+            TestDatabase.Reset();
+            string name = "Nightly " + TestDatabase.MetadataDb;
+            TestDatabase.Execute(TestDatabase.MetadataDb, @"INSERT INTO Job(Entity_Key, EntityID, Name_Job, [Enabled], [Status], JobType, DS_Agent, Frequency_BgTime,
+                Frequency_Interval, Frequency_Repeat_Every, Frequency_Monthly_Day, Frequency_Recur_Every, Frequency_Duration, Frequency_Stop_Running)
+                VALUES (1, N'ACME', @Name, 1, 0, N'1', 0, N'00:00:00', N'D', 2, N'1', 30, 90, 1)", ("@Name", name));
+            string file = Path.Combine(Environment.GetEnvironmentVariable("EVVERO_STATE") ?? "/tmp/evvero-state", "schtasks", name + ".task");
+
+            Assert.StartsWith("Task Scheduled successfully!", Default.DSCreateMShortcut(true, false, "", "", "1"));
+            string[] lines = File.ReadAllLines(file);
+            Assert.Equal(new[] { "TaskName=" + name, "SC=Daily", "MO=2", "RI=30", "DU=0090", "K=yes" }, lines.Skip(1).Take(6));
+            // 00:00 has passed today: the first run is tomorrow, in the culture's short date
+            Assert.Equal(DateTime.Today.AddDays(1), DateTime.Parse(lines[7].Substring(3)));
+            Assert.Equal(new[] { "ST=00:00", "RL=HIGHEST", "RunAsUser=" }, lines.Skip(8).Take(3));
+            string run = lines.Single(l => l.StartsWith("TaskToRun=")).Substring(10);
+            Assert.Equal("\"" + Application.ExecutablePath + "\" \"ACME\" \"0\" \"1\"", run);
+
+            // Saved again (/Delete, then /Create): the task's file is the new schedule's.
+            TestDatabase.Execute(TestDatabase.MetadataDb, "UPDATE Job SET Frequency_Interval = @Interval", ("@Interval", "W"));
+            Default.DSCreateMShortcut(true, false, "", "", "1");
+            Assert.Equal("SC=Weekly", File.ReadAllLines(file)[2]);
+            File.Delete(file);
+
+            // The task's command line, as the program reads it, runs job 1 of the entity.
+            var switches = Program.ReadArguments(run.Split('"').Where((s, i) => i % 2 == 1).Skip(1).ToArray());
+            Assert.Equal("ACME", switches["-e"]);
+            Assert.Equal("1", switches["-j"]);
         }
 
         // Runs a test on its own STA thread and fails, rather than hangs, past the time given.
