@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
 using EvveRo.RENBELIX;
+using EvveRo.RENBELIX.CustomControls;
 using EvveRo.RENBELIX.Model;
 
 namespace EvveRo
@@ -17,6 +18,24 @@ namespace EvveRo
 
         /// <summary>The form's own save: its kind's columns through SaveDataSource.</summary>
         protected virtual bool SaveDs() => false;
+
+        /// <summary>
+        /// The end of each form's Load: the own-schema box (not on a multi-tenant warehouse), the footnote, the change-kind
+        /// and agent buttons of the source, and the navigation flags the sibling forms set.
+        /// </summary>
+        protected void ShowSourceOptions(CheckBox checkBox1, Label lResale, ChangeDsButton changeDsButton1, AgentConfigButton agentConfigButton1)
+        {
+            checkBox1.Enabled = Default.vDataWarehouse_MultiTenant == null || Default.vDataWarehouse_MultiTenant.Trim() != "1";
+            checkBox1.Checked = checkBox1.Enabled && !string.IsNullOrEmpty(currDataSource.vDataSource_Schema);
+            lResale.Text = Default.sInterface_footnote;
+
+            changeDsButton1.RemoveCurrentDSoption();
+            changeDsButton1.Visible = Default.changeDataSource < 0 && currDataSource.vDataSource_Key != 0;
+            agentConfigButton1.CurrentDatasourceKey = currDataSource.vDataSource_Key;
+            Default.changeDataSource = -1;
+            Default.ConfigNavgate = 0;
+            Default.gAppFlagLockAtivate = true;
+        }
 
         protected bool ValidateAlias(string alias)
         {

@@ -24,16 +24,7 @@ namespace EvveRo
             tAlias.Text = currDataSource.vDataSource_Name;
             Username.Text = currDataSource.vDataSource_Username;
             Password.Text = currDataSource.vDataSource_Password;
-            checkBox1.Enabled = Default.vDataWarehouse_MultiTenant == null || Default.vDataWarehouse_MultiTenant.Trim() != "1";
-            checkBox1.Checked = checkBox1.Enabled && !string.IsNullOrEmpty(currDataSource.vDataSource_Schema);
-            lResale.Text = Default.sInterface_footnote;
-
-            changeDsButton1.RemoveCurrentDSoption();
-            changeDsButton1.Visible = Default.changeDataSource < 0 && currDataSource.vDataSource_Key != 0;
-            agentConfigButton1.CurrentDatasourceKey = currDataSource.vDataSource_Key;
-            Default.changeDataSource = -1;
-            Default.ConfigNavgate = 0;
-            Default.gAppFlagLockAtivate = true;
+            ShowSourceOptions(checkBox1, lResale, changeDsButton1, agentConfigButton1);
         }
 
         protected override bool SaveDs()
