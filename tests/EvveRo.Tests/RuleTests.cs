@@ -54,21 +54,6 @@ namespace EvveRo.Tests
             Assert.Equal($"Data Source={TestDatabase.Server};Initial Catalog = {TestDatabase.WarehouseDb};Integrated Security=SSPI;Persist Security Info=False;", Default.vDataWarehouse_StringConnect);
         }
 
-        /// <summary>Runs body with the file at path set aside, then puts it back.</summary>
-        static void WithFileSetAside(string path, Action body)
-        {
-            string dir = Path.GetDirectoryName(path), keep = path + ".test-keep";
-            bool hadDir = Directory.Exists(dir), hadFile = File.Exists(path);
-            if (hadFile) File.Move(path, keep);
-            try { body(); }
-            finally
-            {
-                if (File.Exists(path)) File.Delete(path);
-                if (hadFile) File.Move(keep, path);
-                if (!hadDir && Directory.Exists(dir)) Directory.Delete(dir, true);
-            }
-        }
-
         [Fact]
         public void ParameterFileRoundTripsEncrypted()
         {
@@ -76,7 +61,7 @@ namespace EvveRo.Tests
             // SaveParameters saves the settings too: the test host's own user.config folder goes afterwards.
             string local = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             var folders = Directory.GetDirectories(local);
-            WithFileSetAside(Path.Combine(cad.ApplicationFolderPath, Default.fileConf), () =>
+            MachineFilesAttribute.OnNewInstall(() =>
             {
                 Default.savepSelect_Entity_Entity_Key = "7";
                 Default.savepSelect_Entity_Name_Entity = "Acme Ltd";
@@ -106,7 +91,7 @@ namespace EvveRo.Tests
         public void SavedLoginIsRecovered()
         {
             string dir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\" + Default.Companyfolder;
-            WithFileSetAside(Path.Combine(dir, "DsUser2023.ds"), () =>
+            MachineFilesAttribute.OnNewInstall(() =>
             {
                 RENBELIXInitialFile.StoreLoginInfo(new LoginModel { Login = TestDatabase.UserName, Password = TestDatabase.UserPassword, Token = "TOKEN-1" });
                 Assert.DoesNotContain(TestDatabase.UserPassword, File.ReadAllText(Path.Combine(dir, "DsUser2023.ds")));

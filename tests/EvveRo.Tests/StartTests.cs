@@ -26,17 +26,6 @@ namespace EvveRo.Tests
             Default.gAppCnstCLActive = Default.gAppCnstUIActive = Default.gAppFlagDebugLevel_on = false;
         }
 
-        static string ProgramDataFile => Path.Combine(new RENBELIXCommonApplicationData(Default.Companyfolder, Default.Applicationfolder, true).ApplicationFolderPath, Default.fileConf);
-        static string LoginFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Default.Companyfolder, "DsUser2023.ds");
-
-        /// <summary>Runs body as on a new install (no parameter file, no saved login), then puts this machine's files back.</summary>
-        static void OnNewInstall(Action body)
-        {
-            var saved = new[] { ProgramDataFile, LoginFile }.ToDictionary(f => f, f => File.Exists(f) ? File.ReadAllBytes(f) : null);
-            try { foreach (var f in saved.Keys) File.Delete(f); body(); }
-            finally { foreach (var f in saved) if (f.Value == null) File.Delete(f.Key); else File.WriteAllBytes(f.Key, f.Value); }
-        }
-
         /// <summary>The program as a user starts it (mono EvveRo.exe switches) with the metadata connection saved; its exit code.</summary>
         static int RunProgram(string switches)
         {
@@ -101,7 +90,7 @@ namespace EvveRo.Tests
         {
             TestDatabase.Reset();
             SeedJob();
-            OnNewInstall(() => Assert.Equal(0, RunProgram("-e ACME -j 1")));
+            MachineFilesAttribute.OnNewInstall(() => Assert.Equal(0, RunProgram("-e ACME -j 1")));
             Assert.Equal(3, Convert.ToInt32(TestDatabase.Scalar(TestDatabase.WarehouseDb, "SELECT COUNT(*) FROM dbo.Orders")));
             Assert.Equal(60.75m, Convert.ToDecimal(TestDatabase.Scalar(TestDatabase.WarehouseDb, "SELECT SUM(Amount) FROM dbo.Orders")));
         }
@@ -111,7 +100,7 @@ namespace EvveRo.Tests
         {
             TestDatabase.Reset();
             SeedJob();
-            OnNewInstall(() => Assert.Equal(0, RunProgram("-e ACME -rd 2")));
+            MachineFilesAttribute.OnNewInstall(() => Assert.Equal(0, RunProgram("-e ACME -rd 2")));
             Assert.Contains("Orders", (string)TestDatabase.Scalar(TestDatabase.MetadataDb, "SELECT MetadataDictionary FROM DataSource WHERE DataSource_Key = 2"));
         }
 
@@ -150,7 +139,7 @@ namespace EvveRo.Tests
             Default.gAppCnstUIActive = true;
             var sites = new System.Collections.Generic.List<string>();
             var begun = DateTime.Now;
-            OnNewInstall(() =>
+            MachineFilesAttribute.OnNewInstall(() =>
             {
                 using (var login = new DSLoginId())
                 using (var answer = new Timer { Interval = 100 })
@@ -194,7 +183,7 @@ namespace EvveRo.Tests
         public void MetadataDialogSavesTheConnectionForTheNextStart()
         {
             TestDatabase.Reset();
-            OnNewInstall(() =>
+            MachineFilesAttribute.OnNewInstall(() =>
             {
                 Default.saveAlternativeMetadata = Default.saveIsAlternativeMetadata = string.Empty;
                 using (var dialog = new DSAlternativeMetadata())

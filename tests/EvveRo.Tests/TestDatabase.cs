@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using EvveRo.RENBELIX;
 using Xunit;
+using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: EvveRo.Tests.MachineFiles]
 
 namespace EvveRo.Tests
 {
@@ -77,6 +82,31 @@ namespace EvveRo.Tests
             Default.dicStatement.Clear();
             Default.vEntity_Key = Default.vUser_Key = "1";
             Default.GetRegister(true, 0, "");
+        }
+    }
+
+    /// <summary>
+    /// The program's per-machine files that a test may write (through the login, SaveParameters, StoreLoginInfo or a
+    /// started EvveRo.exe): the parameter file and the saved login. Every test gets this machine's own back after it.
+    /// </summary>
+    public sealed class MachineFilesAttribute : BeforeAfterTestAttribute
+    {
+        public static string ParameterFile => Path.Combine(new RENBELIXCommonApplicationData(Default.Companyfolder, Default.Applicationfolder, true).ApplicationFolderPath, Default.fileConf);
+        public static string LoginFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Default.Companyfolder, "DsUser2023.ds");
+        Dictionary<string, byte[]> saved;
+
+        public override void Before(MethodInfo test) => saved = new[] { ParameterFile, LoginFile }.ToDictionary(f => f, f => File.Exists(f) ? File.ReadAllBytes(f) : null);
+        public override void After(MethodInfo test)
+        {
+            foreach (var f in saved) if (f.Value == null) File.Delete(f.Key); else File.WriteAllBytes(f.Key, f.Value);
+        }
+
+        /// <summary>Runs body as on a new install (no parameter file, no saved login); the files come back after the test.</summary>
+        public static void OnNewInstall(Action body)
+        {
+            File.Delete(ParameterFile);
+            File.Delete(LoginFile);
+            body();
         }
     }
 }
