@@ -92,7 +92,7 @@ namespace EvveRo
                         enabledX.Add(int.Parse(dataReader.GetValue(1).ToString().Trim()));
                         job_TypeX.Add(dataReader.GetValue(2).ToString().Trim());
                         frequency_TypeX.Add(dataReader.GetValue(3).ToString().Trim());
-                        frequency_BgDateX.Add(dataReader.GetValue(4).ToString().Trim());
+                        frequency_BgDateX.Add(string.Format("{0:yyyy-MM-dd}", dataReader.GetValue(4)).Trim());
                         frequency_BgTimeX.Add(dataReader.GetValue(5).ToString().Trim());
                         frequency_IntervalX.Add(dataReader.GetValue(6).ToString().Trim());
                         frequency_Repeat_EveryX.Add(int.Parse(dataReader.GetValue(7).ToString().Trim()));

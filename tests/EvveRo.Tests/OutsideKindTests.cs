@@ -146,10 +146,14 @@ namespace EvveRo.Tests
             string run = lines.Single(l => l.StartsWith("TaskToRun=")).Substring(10);
             Assert.Equal("\"" + Application.ExecutablePath + "\" \"ACME\" \"0\" \"1\"", run);
 
-            // Saved again (/Delete, then /Create): the task's file is the new schedule's.
-            TestDatabase.Execute(TestDatabase.MetadataDb, "UPDATE Job SET Frequency_Interval = @Interval", ("@Interval", "W"));
-            Default.DSCreateMShortcut(true, false, "", "", "1");
-            Assert.Equal("SC=Weekly", File.ReadAllLines(file)[2]);
+            // Saved again (/Delete, then /Create) with a begin date to come: the task's file is the new schedule's.
+            TestDatabase.Execute(TestDatabase.MetadataDb, "UPDATE Job SET Frequency_Interval = @Interval, Frequency_BgDate = @Date, Frequency_BgTime = N'03:30:00'",
+                ("@Interval", "W"), ("@Date", DateTime.Today.AddDays(6)));
+            Assert.StartsWith("Task Scheduled successfully!", Default.DSCreateMShortcut(true, false, "", "", "1"));
+            lines = File.ReadAllLines(file);
+            Assert.Equal("SC=Weekly", lines[2]);
+            Assert.Equal(DateTime.Today.AddDays(6), DateTime.Parse(lines.Single(l => l.StartsWith("SD=")).Substring(3)));
+            Assert.Equal("ST=03:30", lines.Single(l => l.StartsWith("ST=")));
             File.Delete(file);
 
             // The task's command line, as the program reads it, runs job 1 of the entity.
