@@ -48,6 +48,7 @@ namespace EvveRo
             var switches = ReadArguments(args);
             switches.TryGetValue("-e", out string entity);
             Default.EnvrmProcessID = Process.GetCurrentProcess().Id.ToString();
+            Default.EnvrmPltfmBits = Environment.Is64BitProcess ? 64 : 32;
 
             try { Default.SetPathDirectoryWork(); }
             catch (ArgumentOutOfRangeException)
