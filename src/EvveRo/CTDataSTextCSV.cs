@@ -224,7 +224,7 @@ namespace EvveRo
                             dtsAux.vDataSource_CsvFileHeader = (Header.Checked != false ? 1 : 0);
                             dtsAux.vDataSource_CsvFileType = Format.SelectedIndex;
                             dtsAux.vDataSource_CsvFileDelimiter = CDelimited.Text.ToString();
-                            dtsAux.vDataSource_Alias = sDWCommit_DsSourceName;
+                            dtsAux.vDataSource_Alias = dtsAux.vDataSource_Name = sDWCommit_DsSourceName;
                         });
 
                 if (Default.gAppFlagLockedmode &&

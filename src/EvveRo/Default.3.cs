@@ -407,16 +407,19 @@ namespace EvveRo
                 case RENBELIX.Model.DataSource_Type.EXCEL:
                     CTDataSExcel vCTDataSExcel = new CTDataSExcel(dsKey);
                     vCTDataSExcel.ShowDialog();
+                    if (!dicDataSource.ContainsKey(dsKey)) return; // saved for later: DSDWCommitEntityFull moved slot 0 to its new key
                     sDataSource_DescriptionAux = "MS Excel : " + dicDataSource[dsKey].vDataSource_ExcelFilePath;
                     break;
                 case RENBELIX.Model.DataSource_Type.CSV:
                     CTDataSTextCSV vCTDataSCSV = new CTDataSTextCSV(dsKey);
                     vCTDataSCSV.ShowDialog();
+                    if (!dicDataSource.ContainsKey(dsKey)) return; // saved for later: DSDWCommitEntityFull moved slot 0 to its new key
                     sDataSource_DescriptionAux = "Text(csv) : " + dicDataSource[dsKey].vDataSource_CsvFilePath;
                     break;
                 case RENBELIX.Model.DataSource_Type.ACCESS:
                     CTDataAccess vCTDataAccess = new CTDataAccess(dsKey);
                     vCTDataAccess.ShowDialog();
+                    if (!dicDataSource.ContainsKey(dsKey)) return; // saved for later: DSDWCommitEntityFull moved slot 0 to its new key
                     sDataSource_DescriptionAux = "MS Access : " + dicDataSource[dsKey].vDataSource_AccessFilePath;
                     break;
                 case RENBELIX.Model.DataSource_Type.POSTGRES:

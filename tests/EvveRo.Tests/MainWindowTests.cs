@@ -247,6 +247,26 @@ namespace EvveRo.Tests
         }
 
         [Fact]
+        public void CsvSourceSavedForLaterIsListedUnderItsAlias()
+        {
+            Seed();
+            string folder = System.IO.Path.Combine(TestDatabase.WorkFolder, "nowhere");
+            using (var form = Open())
+            {
+                // Add → Text (CSV), a folder that isn't there, Connect; OK to the failure, Yes to saving it for later.
+                var boxes = Answer(() => Get<ToolStripMenuItem>(form, "AText").PerformClick(), csv =>
+                {
+                    Get<TextBox>(csv, "FilePath").Text = folder;
+                    Get<TextBox>(csv, "tDNS").Text = "Later CSV";
+                    Click(csv, "bSaveN_Click");
+                }, "OK", "Yes");
+                Assert.Equal(2, boxes.Count);
+                Assert.Contains("Later CSV", Get<TreeView>(form, "tvwSourceTables").Nodes.Cast<TreeNode>().Select(n => n.Text));
+            }
+            Assert.Equal(folder, Db("SELECT CsvFilePath FROM DataSource WHERE [Name] = N'Later CSV'"));
+        }
+
+        [Fact]
         public void UploadNowLoadsTheTableAndPreviewShowsIt()
         {
             Seed();
