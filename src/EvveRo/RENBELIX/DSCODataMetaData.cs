@@ -28,7 +28,11 @@ namespace EvveRo.RENBELIX
 
                
 
-                using (HttpWebResponse res = (HttpWebResponse)req.GetResponse())
+                // Mono's GetResponse can wait on work queued to the window's thread: the request runs on the thread
+                // pool while this thread goes on handling its messages.
+                var response = System.Threading.Tasks.Task.Run(() => req.GetResponse());
+                while (!response.Wait(10)) Application.DoEvents();
+                using (HttpWebResponse res = (HttpWebResponse)response.Result)
                 {
                     Default.cancelToken.Token.ThrowIfCancellationRequested();
                     using (StreamReader stream = new StreamReader(res.GetResponseStream()))
