@@ -178,7 +178,7 @@ namespace EvveRo
         private void SaveDstoAccess(string sDataSource_StringConnect)
         {
             var sDataSource_Name = tDNS.Text.Trim();
-            var sSchema = checkBox1.Checked ? "'" + sDataSource_Name.ToString() + "'" : "NULL";
+            var sSchema = checkBox1.Checked ? sDataSource_Name.ToString() : "NULL";
             var bEncrypt = true;
             var sPwEncrypt = Default.DSQuotMarks(new RENBELIXCrypto().PSencrypt(tPassword.Text, bEncrypt));
 
@@ -322,9 +322,11 @@ namespace EvveRo
         private void BConnsct_Click(object sender, EventArgs e)
         {
             Default.ConfigNavgate = 2;
+            Default.ConfirmReturn = false;
             bSave_Click(sender, e);
 
-            Close();
+            if (Default.ConfirmReturn)
+                Close();
         }
 
         private void bSaveN_Click(object sender, EventArgs e)
