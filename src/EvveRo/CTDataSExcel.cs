@@ -34,6 +34,7 @@ namespace EvveRo
         private Label label2;
         private TextBox tDNS;
         private Button bhelp;
+        private bool dsSaved;
 
         public EvveRo.RENBELIX.Model.DSDatasource currDataSource
         {
@@ -177,6 +178,7 @@ namespace EvveRo
                     Default.User_Lock(global::EvveRo.Default.vEntity_Key, Default.gAppFlagLockAtivate))
                     Default.DSDWCommitEntityFull(0);
                 else global::EvveRo.Default.gAppFlagLockedmode = false;
+                dsSaved = true;
                 Close();
             }
         }
@@ -184,7 +186,7 @@ namespace EvveRo
         private void SaveDstoExcel(string sDataSource_StringConnect)
         {
             string dsName = tDNS.Text.Trim();
-            string dsSchema = checkBox1.Checked ? "'" + dsName.ToString() + "'" : "NULL";
+            string dsSchema = checkBox1.Checked ? dsName.ToString() : "NULL";
             string sqlSchema = checkBox1.Checked ? "'" + Default.DSQuotMarks(dsName) + "'" : "NULL";
 
                 if (!String.IsNullOrEmpty(Default.UserUIWDScBlockUse))
@@ -276,6 +278,7 @@ namespace EvveRo
                         global::EvveRo.Default.vEntity_UpdatedAt = global::EvveRo.Default.vEntity_Source_SavedAt = updatedAt;
                 }
                 Default.AsyncUICntrlUserWatchDog_On();
+                dsSaved = true;
                 Close();
             }
             else
@@ -318,8 +321,16 @@ namespace EvveRo
 
         private void BConnsct_Click(object sender, EventArgs e)
         {
+            var navPrev = Default.ConfigNavgate;
             Default.ConfigNavgate = 2;
+            dsSaved = false;
             bSave_Click(sender, e);
+            if (!dsSaved)
+            {
+                Default.ConfigNavgate = navPrev;
+                this.DialogResult = DialogResult.None;
+                return;
+            }
             this.Close();
         }
 
