@@ -335,6 +335,7 @@ namespace EvveRo
 				Default.gAppFlagDebugLevel_on,
 				false,
 				true);
+				throw;
 			}
 
 		}
@@ -359,11 +360,14 @@ namespace EvveRo
 
 		private void BConnsct_Click(object sender, EventArgs e)
 		{
-			Default.ConfigNavgate = 2;
+			Default.ConfirmReturn = false;
 			bSaveall_Click(sender, e);
 
-            
-            this.Close();
+            if (Default.ConfirmReturn)
+            {
+                Default.ConfigNavgate = 2;
+                this.Close();
+            }
 		}
 
 		private void bSaveN_Click(object sender, EventArgs e)
