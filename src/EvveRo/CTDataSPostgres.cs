@@ -189,6 +189,10 @@ namespace EvveRo
             {
                 var sDataSource_StringConnect = GetConnectionPostgres();
                 SaveDsPostgres(sDataSource_StringConnect);
+                if (this.DialogResult != DialogResult.OK)
+                {
+                    return;
+                }
                 Default.FillDictionaryDatasource(currDataSource == null ? 0: currDataSource.vDataSource_Key);
                 Default.ConfirmReturn = true;
                 currDataSource.vDataSource_Status = DataSourceStatus.Connected;
@@ -330,6 +334,7 @@ namespace EvveRo
                     }
                 }
                 Default.AsyncUICntrlUserWatchDog_On();
+                this.DialogResult = DialogResult.OK;
                 Close();
             }
             else
@@ -349,7 +354,14 @@ namespace EvveRo
         {
             Default.ConfigNavgate = 2;
             bSaveall_Click(sender, e);
-            Close();
+            if (this.DialogResult == DialogResult.OK)
+            {
+                Close();
+            }
+            else
+            {
+                Default.ConfigNavgate = 0;
+            }
         }
 
         private void button1_Click_1(object sender, EventArgs e)
@@ -534,7 +546,7 @@ namespace EvveRo
             // 
             // BCommit
             // 
-            this.BCommit.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.BCommit.DialogResult = System.Windows.Forms.DialogResult.None;
             this.BCommit.Location = new System.Drawing.Point(415, 340);
             this.BCommit.Margin = new System.Windows.Forms.Padding(4);
             this.BCommit.Name = "BCommit";
@@ -577,7 +589,7 @@ namespace EvveRo
             // 
             // BSave
             // 
-            this.BSave.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.BSave.DialogResult = System.Windows.Forms.DialogResult.None;
             this.BSave.Location = new System.Drawing.Point(307, 340);
             this.BSave.Margin = new System.Windows.Forms.Padding(4);
             this.BSave.Name = "BSave";
@@ -601,7 +613,7 @@ namespace EvveRo
             // 
             // BConnsct
             // 
-            this.BConnsct.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.BConnsct.DialogResult = System.Windows.Forms.DialogResult.None;
             this.BConnsct.Location = new System.Drawing.Point(415, 377);
             this.BConnsct.Margin = new System.Windows.Forms.Padding(4);
             this.BConnsct.Name = "BConnsct";
