@@ -306,7 +306,7 @@ namespace EvveRo {
 
         private void SaveDsSqlServer(string sDataSource_StringConnect ) {
             string sDWCommit_DsSourceName = tDNS.Text.Trim();
-            string sSchema = checkBox1.Checked ? "'" + sDWCommit_DsSourceName.ToString() + "'" : "NULL";
+            string sSchema = checkBox1.Checked ? sDWCommit_DsSourceName.ToString() : "NULL";
             string sSchemaValue = checkBox1.Checked ? "'" + Default.DSQuotMarks(sDWCommit_DsSourceName) + "'" : "NULL";
             if(!string.IsNullOrEmpty(Default.UserUIWDScBlockUse))
             {
@@ -494,8 +494,14 @@ namespace EvveRo {
 
         private void BConnsct_Click(object sender, EventArgs e) {
             Default.ConfigNavgate = 2;
+            Default.ConfirmReturn = false;
             this.bSave_Click(sender, e); //save data 
-            this.Close();
+            if (Default.ConfirmReturn) {
+                this.Close();
+            }
+            else {
+                Default.ConfigNavgate = 0;
+            }
         }
 
         private void button1_Click_1(object sender, EventArgs e) {
