@@ -96,7 +96,7 @@ namespace EvveRo
                         ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Name],[CsvFilePath],[CsvFileHeader], 
                         [CsvFileType], [CsvFileDelimiter], [Schema],CreatedAt,UpdatedAt) 
                             VALUES({1}, 'CSV', 4 , 1, '{2}','{3}',{4},{5},'{6}',{7},getdate(),getdate())
-                        SELECT IDENT_CURRENT('[DataSource]') AS DataSource_key
+                        SELECT SCOPE_IDENTITY() AS DataSource_key
                     end
                     else
                     Begin
@@ -256,10 +256,11 @@ namespace EvveRo
             Default.gAppFlagLockAtivate = false;
             FilePath.Text = this.currDataSource.vDataSource_CsvFilePath.ToString().Trim();
 
-            DSToolkit.DSDatasourceEdit(this.currDataSource.vDataSource_Key, (dtsAux) =>
-            {
-                dtsAux.vDataSource_CsvFileHeader = 1;
-            });
+            if (this.currDataSource.vDataSource_Key == 0)
+                DSToolkit.DSDatasourceEdit(this.currDataSource.vDataSource_Key, (dtsAux) =>
+                {
+                    dtsAux.vDataSource_CsvFileHeader = 1;
+                });
 
             Header.Checked = (this.currDataSource.vDataSource_CsvFileHeader == 1 ? true : false);
             tDNS.Text = this.currDataSource.vDataSource_Name.ToString().Trim();
@@ -360,9 +361,17 @@ namespace EvveRo
 
         private void BConnsct_Click(object sender, EventArgs e)
         {
+            var prevNavgate = Default.ConfigNavgate;
             Default.ConfigNavgate = 2;
+            bool closing = false;
+            FormClosingEventHandler onClosing = (s, a) => closing = !a.Cancel;
+            FormClosing += onClosing;
             bSave_Click(sender, e);
-            Close();
+            FormClosing -= onClosing;
+            if (closing)
+                Close();
+            else
+                Default.ConfigNavgate = prevNavgate;
         }
 
         private void bSaveN_Click(object sender, EventArgs e)
