@@ -505,7 +505,9 @@ namespace EvveRo
         /// </summary>
         private void bCreatenow_Click(object sender, EventArgs e)
         {
-            String connstr = MountConnString();
+            SqlConnectionStringBuilder connbuilder = new SqlConnectionStringBuilder(MountConnString());
+            connbuilder.Remove("Initial Catalog");
+            String connstr = connbuilder.ConnectionString;
 
             if ((cDBName.Items.Count == 0 && cDBName.Text.Trim() != ""))
             {
