@@ -196,15 +196,24 @@ namespace EvveRo
             CTDataWSQL W_Screen = new CTDataWSQL();
 
             StDataWarehouse updating = this.DWlist[selectedDW.ToString()];
+            string updatingKey = updating.DataWarehouse_key;
             W_Screen.DW_Updating = updating;
             // The flag is cleared before the dialog opens, so a later true value means the edit
             // was confirmed in this dialog.
             Default.ConfirmReturn = false;
             W_Screen.ShowDialog();
             // The grid is reloaded before the confirm check, so UpdateCurrentDwData reads the
-            // entry under selectedDW from the rebuilt DWlist. If the edit changed the display key,
-            // that lookup throws.
+            // entry under selectedDW from the rebuilt DWlist. selectedDW is set again to the
+            // rebuilt display key of the edited connection, since the edit may have changed it.
             this.FillDwGrid();
+            foreach (var entry in this.DWlist)
+            {
+                if (entry.Value.DataWarehouse_key == updatingKey)
+                {
+                    this.selectedDW = entry.Key;
+                    break;
+                }
+            }
             if (Default.gAppUIDominio && Default.gAppUIAdmCtl)
             {
                 this.Show();
