@@ -722,6 +722,10 @@ namespace EvveRo
                     {
                         comboValueType = RecoverOriginalValueFromDW(row);
                         InsertValueInCombobox(comboValueType, row);
+                        if (editedTypeColumns.ContainsKey(fieldNameDic))
+                        {
+                            editedTypeColumns[fieldNameDic] = comboValueType;
+                        }
                     }
                 }
                 dgvFields.DataBindingComplete += dgvFields_DataBindingComplete;
@@ -997,25 +1001,24 @@ namespace EvveRo
         }
 
         /// <summary>
-        /// Fills the combo from the current dwCol first. It then narrows dwCol only when a real
-        /// size is given, so "max" leaves dwCol as it is. The expression is replaced through
+        /// Narrows dwCol only when a real size is given, so "max" leaves dwCol as it is, and then
+        /// fills the combo from dwCol. The expression is replaced through
         /// SetXpressColumnToChar.
         /// </summary>
         private void SetComboToVarchar(DataGridViewRow row, string size, bool changeXpress = true)
         {
             try
             {
-                InsertValueInCombobox(((DataGridViewTextBoxCell)row.Cells["dwCol"]).Value.ToString(), row, true);
                 dgvFields.DataBindingComplete -= dgvFields_DataBindingComplete;
                 if (size != "max")
                 {
                     ((DataGridViewTextBoxCell)row.Cells["dwCol"]).Value = @"varchar(" + size + ")";
                 }
+                InsertValueInCombobox(((DataGridViewTextBoxCell)row.Cells["dwCol"]).Value.ToString(), row, true);
                 if (changeXpress)
                 {
-                     // The return value is discarded here, so xpressCol itself does not change in
-                     // this call.
-                     SetXpressColumnToChar(((DataGridViewTextBoxCell)row.Cells["fieldCol"]).Value.ToString(),size);
+                     // The CAST for the given size is written into xpressCol.
+                     ((DataGridViewTextBoxCell)row.Cells["xpressCol"]).Value = SetXpressColumnToChar(((DataGridViewTextBoxCell)row.Cells["fieldCol"]).Value.ToString(),size);
                 }
 
 
@@ -1056,9 +1059,10 @@ namespace EvveRo
                 string xpressionValue = ((DataGridViewTextBoxCell)row.Cells["xpressCol"]).Value.ToString();
 
 
-                // Sized types other than decimal and numeric become a CAST to varchar of that
-                // size. A size of "23" instead gives the binary-to-text CONVERT.
-                if (columnA.Length > 1 && columnA[0] != "decimal" && columnA[0] != "numeric")//decimal(18,0) does not need to be truncated
+                // Sized types other than decimal, numeric, datetime2, time and datetimeoffset
+                // become a CAST to varchar of that size. A size of "23" instead gives the
+                // binary-to-text CONVERT.
+                if (columnA.Length > 1 && columnA[0] != "decimal" && columnA[0] != "numeric" && columnA[0] != "datetime2" && columnA[0] != "time" && columnA[0] != "datetimeoffset")//decimal(18,0) does not need to be truncated
                 {
                     xpressionValue = SetXpressColumnToChar(fieldName, columnA[1].TrimEnd(')'));
                 }
@@ -1106,7 +1110,8 @@ namespace EvveRo
                     
 
                 }
-                else if (fromUserChange) {
+                else if (fromUserChange && (string.IsNullOrEmpty(valueC) || valueC == xpressionValue
+                    || MessageBox.Show("Overwrite T-SQL to: " + xpressionValue + " Confirm ?", "Question", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)) {
                     ((DataGridViewTextBoxCell)row.Cells["xpressCol"]).Value = xpressionValue;
                 }
                 
@@ -1315,6 +1320,7 @@ namespace EvveRo
             catch (Exception ex)
             {
                 Default.DSUtilLog(string.Format("DS Error [ 4426,{0}] An unexpected behavior happened! Contact support@vendor.example for assistance.\r\n{1}", DSToolkit.LineNumber(622), ex.Message), Default.GetExceptionInformation(ex).ToString(), Default.gAppCnstETLProdNam, 1, false, Default.gAppFlagDebugLevel_on, false, true);
+                this.DialogResult = DialogResult.None;
             }
         }
 
