@@ -8,6 +8,7 @@ using System.Management;
 using System.Timers;
 using Timer = System.Windows.Forms.Timer;
 using System.Diagnostics;
+using System.Collections.Generic;
 
 namespace EvveRo
 {
@@ -337,12 +338,13 @@ namespace EvveRo
                 sSql += @"                    UPDATE [Entity] SET [Page_ClientInfo_SavedAt] = Getdate(),[Page_ClientInfo_EditingUser] = " + Default.vUser_Key.Trim() + ",UpdatedAt = getdate() WHERE Entity_Key = " + Default.vEntity_Key + ";";
 
                 bool bEnd = false;
+                var vDone = new List<object>();
                 while ( bEnd == false)
                 {
                     bEnd = true;
                     foreach (var vAux in Default.dicStatement)
                     {
-                        if (vAux.Value.vStatement_Name_Statement != "" && vAux.Value.vStatement_SQLStatement.Contains(Default.vEntity_EntityID.ToString().Trim()))
+                        if (!vDone.Contains(vAux.Key) && vAux.Value.vStatement_Name_Statement != "" && vAux.Value.vStatement_SQLStatement.Contains(Default.vEntity_EntityID.ToString().Trim()))
                         {
                             string vText = vAux.Value.vStatement_SQLStatement;
 
@@ -351,14 +353,14 @@ namespace EvveRo
                                 vText = vText.Replace(Default.vEntity_EntityID.ToString().Trim() + "].", "[" + tCsite.Text.ToString().Trim() + "].").Replace(Default.vEntity_EntityID.ToString().Trim() + ".", "[" + tCsite.Text.ToString().Trim() + "].");
                             }
 
-                            while (vText.Contains("0_" + Default.vEntity_EntityID.ToString().Trim()))
+                            if (vText.Contains("0_" + Default.vEntity_EntityID.ToString().Trim()))
                             {
                                 vText = vText.Replace("0_" + Default.vEntity_EntityID.ToString().Trim(), "0_" + tCsite.Text.ToString().Trim());
                             }
 
                             while (vText.Contains("_[" + tCsite.Text.ToString().Trim()) || vText.Contains(tCsite.Text.ToString().Trim() + "].]"))
                             {
-                                vText = vText.Replace("_[" + tCsite.Text.ToString().Trim(), "[" + tCsite.Text.ToString().Trim()).Replace(tCsite.Text.ToString().Trim() + "].]", tCsite.Text.ToString().Trim() + "]");
+                                vText = vText.Replace("_[" + tCsite.Text.ToString().Trim(), "_" + tCsite.Text.ToString().Trim()).Replace(tCsite.Text.ToString().Trim() + "].]", tCsite.Text.ToString().Trim() + "]");
                             }
 
                             while (vText.Contains("[["))
@@ -376,6 +378,7 @@ namespace EvveRo
                                 dtsAux.vStatement_SQLStatement = vText.Replace("[[", "[").Replace("]]", "]");
                             });
 
+                            vDone.Add(vAux.Key);
                             bEnd = false;
                             break;
                         }
@@ -575,6 +578,11 @@ namespace EvveRo
             }
             else
             {
+                if (Default.gAppFlagLockedmode && !Default.UserUIWDScBlockUse.Contains($"|{UIBlockUse.Main}|") && !Default.UserUIWDScBlockUse.Contains($"|{UIBlockUse.ClientInformation}|"))
+                {
+                    bSave.Enabled = true;
+                }
+
                 if (Default.vEntity_EntityID != tCsite.Text.ToString().Trim() || Default.vEntity_Name_Entity != tCname.Text.ToString().Trim() || Default.vEntity_EntityID != tCsite.Text.ToString().Trim() || Default.vEntity_URL != tUrl.Text.ToString().Trim()
                     || Default.vEntity_SourceSystem != tSsystem.Text.ToString().Trim() || Default.vEntity_EntityEmailUsername != tSend.Text.ToString().Trim() || Default.vEntity_EmailNotificationSubject != tSubject.Text.ToString().Trim()
                     || Default.vEntity_Phone != tFone.Text.ToString().Trim() || Default.vEntity_EmailNotification != tNotify.Text.ToString().Trim() || Default.vEntity_ColumnContrl != (cAddColumnContrl.Checked == false ? 0 : 1))
