@@ -160,7 +160,7 @@ namespace EvveRo
             Default.savepvUser_UserName = Username.Text.ToString().Trim();
 
             Default.savepvUser_UserPassword = null;
-            RENBELIXInitialFile.StoreLoginInfo(new LoginModel { Login = Username.Text, Password = tTPassword.Text, Token = tToken.Text });
+            RENBELIXInitialFile.StoreLoginInfo(new LoginModel { Login = Username.Text, Password = cRemember.Checked ? tTPassword.Text : string.Empty, Token = tToken.Text });
 
             if (bRefresh.Enabled && cSite.Visible && cSite.SelectedIndex >= 0)
             {
@@ -179,7 +179,7 @@ namespace EvveRo
                 }
                 else
                 {
-                    if (Default.savepSelect_Entity_Entity_Key == "")
+                    if (Default.savepSelect_Entity_Entity_Key == "" && Default.savepEntity_Entity_Key.Count > cSite.SelectedIndex && Default.savepEdit_Entity_Name_Entity.Count > cSite.SelectedIndex)
                     {
                         Default.savepSelect_Entity_Entity_Key = Default.savepEntity_Entity_Key[cSite.SelectedIndex].ToString().Trim();
                         Default.savepSelect_Entity_Name_Entity = Default.savepEdit_Entity_Name_Entity[cSite.SelectedIndex].ToString().Trim();
