@@ -168,8 +168,6 @@ namespace EvveRo
         {
             BatchEnabled.Enabled = true;
             pAddItens.Visible = false;
-            // Download to CSV hides the project/program field; the other kinds of step need it again.
-            tProject_Name.Visible = true;
         }
         private void Tableau_Click(object sender, EventArgs e)
         {
@@ -197,6 +195,7 @@ namespace EvveRo
             lScriptPProject.Visible = true;
             tTableauDS.Visible = true;
             tProjectParent.Visible = true;
+            tProject_Name.Visible = true;
             // The type code stored here decides which kind of step the add panel creates.
             CtrlBtAddType = GraphIITableau.ToString();
             pAddItens.Visible = true;
@@ -239,6 +238,7 @@ namespace EvveRo
             TableauURL.Visible = false;
 
             toolTipBtn.SetToolTip(tProject_Name, "Ex.: <ProjectName>");
+            tProject_Name.Visible = true;
 
             CtrlBtAddType = GraphIIScript.ToString();
             pAddItens.Visible = true;
@@ -269,6 +269,7 @@ namespace EvveRo
             tProjectParent.Visible = true;
             tProjectStart.Visible = true;
             lScriptProject.Text = "Program/Script:";
+            tProject_Name.Visible = true;
             lScriptPProject.Text = "Arguments (optional):";
             lScriptStart.Text = "Start at (optional):";
 
