@@ -380,6 +380,7 @@ namespace EvveRo
         private void Download2CSV_Click(object sender, EventArgs e)
         {
             this.toolTipBtn.Active = false;
+            bool uploadEnabled = b_Upload.Enabled;
             try
             {
                 b_Upload.Enabled = false;
@@ -437,13 +438,13 @@ namespace EvveRo
             }
             catch
             {
-                // Errors are swallowed here. The loading screen is hidden and Upload is enabled
-                // again only on the error path.
+                // Errors are swallowed here. The loading screen is hidden only on the error path.
                 this.HideLoading();
                 b_Upload.Enabled = true;
             }
             finally
             {
+                b_Upload.Enabled = uploadEnabled;
                 toolTipBtn.Active = true;
             }
         }
