@@ -88,7 +88,7 @@ namespace EvveRo
             // columns are expanded.
             DSDesign.tQueryProp = TQuery.Text;
 
-            if (IsParse)
+            if (IsParse && treeNode1 != null && treeNode1.Level == 1)
             {
                 treeNode1 = await ExpandTableColumnsDWTreeView(treeNode1, false, IsParse);
                 // The node returned by the expansion is used, so the source column recovery
@@ -96,7 +96,7 @@ namespace EvveRo
                 await RecoverDwSourceColumn(int.Parse(treeNode1.Name));
             }
 
-            this.tvwDWTables.SelectedNode.Expand();
+            this.tvwDWTables.SelectedNode?.Expand();
         }
 
         private async void ShowAllColumns_Click(object sender, EventArgs e)
@@ -206,9 +206,9 @@ namespace EvveRo
                 {
                     if (IsParse)
                     {
-                        // This expansion is not awaited, so the design dialog may receive a column
-                        // collection that is still being filled.
-                        ExpandTableColumnsDWTreeView(temp, false, IsParse);
+                        // The expansion is awaited, so the design dialog receives the complete
+                        // column collection.
+                        await ExpandTableColumnsDWTreeView(temp, false, IsParse);
                     }
                     dSDesign.tnColumns = temp.Nodes;
                 }
