@@ -58,7 +58,7 @@ namespace EvveRo
       try
       {
         DSDesign dsDesign = new DSDesign();
-        // Setup failures here, such as no selected node, are swallowed so the handler still runs;
+        // Setup failures here are swallowed so the handler still runs;
         // CurrentTreeNode then stays as DSDesign left it and the level check below decides whether
         // to load columns.
         try
@@ -66,7 +66,7 @@ namespace EvveRo
           dsDesign.tPK = this.tPK.Text;
           // A click on a level-1 node uses it directly, while a deeper (column) node resolves to
           // its parent, so the design context always points at the table entry.
-          dsDesign.CurrentTreeNode = this.tvwDWTables.SelectedNode.Level == 1 ? this.tvwDWTables.SelectedNode : this.tvwDWTables.SelectedNode.Parent;
+          dsDesign.CurrentTreeNode = e.Node.Level == 1 ? e.Node : e.Node.Parent;
         }
         catch
         {
