@@ -178,10 +178,10 @@ namespace EvveRo
                                             var rdScript = mt.ExecuteReader();
                                             while (rdScript.Read())
                                             {
-                                                sObjLstNam += string.Format("{0}{1}", tmp_ObjLstSep, rdScript.GetValue(2));
+                                                sObjLstNam += string.Format("{0}{1}", tmp_ObjLstSep, rdScript.GetValue(2).ToString().Replace(";", "&#59"));
                                                 sObjLstTyp += string.Format("{0}{1}{2}", tmp_ObjLstSep, rdScript.GetValue(1), rdScript.GetValue(0));
                                                 sObjLstStp += string.Format("{0}{1}", tmp_ObjLstSep, rdScript.GetValue(1));
-                                                sObjLstPrm += string.Format("{0}{1}", tmp_ObjLstSep, rdScript.GetValue(5));
+                                                sObjLstPrm += string.Format("{0}{1}", tmp_ObjLstSep, rdScript.GetValue(5).ToString().Replace(";", "&#59"));
                                                 // Scripts always start unchecked. Only a JobStep
                                                 // row, or the AllTables fallback below, checks them.
                                                 sObjLstSet += tmp_ObjLstSep + "0";
@@ -458,8 +458,8 @@ namespace EvveRo
                             DSRefeshsteps Refreshsteps = new DSRefeshsteps();
                             Refreshsteps.ObjectID = int.Parse(lary_sStOtype[counter]);
                             Refreshsteps.ObjectType = int.Parse(lary_sStIdSel[counter]);
-                            Refreshsteps.ObjectName = ary_sStIaOut[counter];
-                            Refreshsteps.Parameter = lary_sStOparm[counter];
+                            Refreshsteps.ObjectName = ary_sStIaOut[counter].Replace("&#59", ";");
+                            Refreshsteps.Parameter = lary_sStOparm[counter].Replace("&#59", ";");
                             Refreshsteps.Checkd = (ary_sStIdSet[counter] == "1");
                             Refreshsteps.LoadType = _Metatype;
                             try
@@ -781,7 +781,7 @@ namespace EvveRo
                                 case 2:
                                     // Kinds 2 to 5 run once with no retry. Their result is added
                                     // to display, which is cleared only after it is logged.
-                                    if (RefreshTableau(ary_sStIaOut[i], lary_sStOparm[i]))
+                                    if (RefreshTableau(ary_sStIaOut[i].Replace("&#59", ";"), lary_sStOparm[i].Replace("&#59", ";")))
                                     {
                                         display = display + "Tableau Extract: " + ary_sStIaOut[i] + " - OK";
                                     }
@@ -791,7 +791,7 @@ namespace EvveRo
                                     }
                                     break;
                                 case 3:
-                                    if (RefreshScript(ary_sStIaOut[i]))
+                                    if (RefreshScript(ary_sStIaOut[i].Replace("&#59", ";")))
                                     {
                                         display = display + "Script Refresh: " + ary_sStIaOut[i] + " - OK";
                                     }
@@ -801,7 +801,7 @@ namespace EvveRo
                                     }
                                     break;
                                 case 4:
-                                    if (RefreshCommandLine(ary_sStIaOut[i], lary_sStOparm[i]))
+                                    if (RefreshCommandLine(ary_sStIaOut[i].Replace("&#59", ";"), lary_sStOparm[i].Replace("&#59", ";")))
                                     {
                                         display = display + "Command Line: " + ary_sStIaOut[i] + " - OK";
                                     }
@@ -812,7 +812,7 @@ namespace EvveRo
                                     break;
 
                                 case 5:
-                                    if (RefreshDownloadCSV(ary_sStIaOut[i], lary_sStOparm[i]))
+                                    if (RefreshDownloadCSV(ary_sStIaOut[i].Replace("&#59", ";"), lary_sStOparm[i].Replace("&#59", ";")))
                                     {
                                         display = display + "Download to CSV: " + ary_sStIaOut[i] + " - OK";
                                     }
@@ -864,8 +864,7 @@ namespace EvveRo
                 DSTskDispPerc = " ";
                 // The log keeps the text that follows "line" in the stack trace, up to the end of
                 // that line.
-                DSUtilLog("[DS ERROR : Job 9270] - " + ex.Message + ex.ToString().Substring(ex.ToString().IndexOf("line")).Substring(0,
-                                            ex.ToString().Substring(ex.ToString().IndexOf("line")).ToString().IndexOf("\r\n")).Replace("line ", ""),
+                DSUtilLog("[DS ERROR : Job 9270] - " + ex.Message + ExceptionLineInfo(ex),
                     GetExceptionInformation(ex).ToString(), gAppCnstETLProdNam, 1, false, gAppFlagDebugLevel_on, gAppCnstCLActive, true);
                 return false;
             }
@@ -882,6 +881,16 @@ namespace EvveRo
             return true;
         }
 
+
+        private static string ExceptionLineInfo(Exception ex)
+        {
+            string s = ex.ToString();
+            int start = s.IndexOf("line");
+            if (start < 0) return string.Empty;
+            s = s.Substring(start);
+            int end = s.IndexOf("\r\n");
+            return (end < 0 ? s : s.Substring(0, end)).Replace("line ", "");
+        }
 
         /// <summary>
         /// Enables the Table list to be inquired and related resources to be turned on
