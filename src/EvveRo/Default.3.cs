@@ -164,7 +164,9 @@ namespace EvveRo
                                                     [User].UserName = @UserName and [User].UserPasswordE is null
                             Union
 						    SELECT top 1 [User].UserToken,[User].User_Key  FROM [User]  WHERE  
-                                                    [User].UserName = @UserName and [User].UserPasswordE is null";
+                                                    [User].UserName = @UserName and [User].UserPasswordE is null and [User].UserType < 80 and 
+                                                    EXISTS (SELECT 1 FROM EntityUser INNER JOIN Entity ON EntityUser.EntityID = Entity.EntityID 
+                                                            WHERE EntityUser.User_Key = [User].User_Key and Entity.Enabled = 1)";
 
                     savepEdit_Entity_Name_Entity.Clear(); savepEntity_EntityID.Clear();
 
