@@ -654,7 +654,7 @@ namespace EvveRo
                     // ComandResult for the caller.
                     if (gAppCnstUIActive && gAppUIAdmCtl && string.IsNullOrEmpty(ArgUICode))
                     {
-                        DSUtilLog("Connection to data warehouse failed.Please check the credentials: \r\n" + ex.Message + "\r\n\r\n[DS ERROR: DW404," + RENBELIX.Model.DSToolkit.LineNumber().ToString() + "] " + gAppCnstMessIPv4DataWarehouse, GetExceptionInformation(ex).ToString() + "\r\n" + vDataWarehouse_StringConnect, gAppCnstETLProdNam, 1, false, gAppFlagDebugLevel_on, gAppCnstCLActive, true);
+                        DSUtilLog("Connection to data warehouse failed.Please check the credentials: \r\n" + ex.Message + "\r\n\r\n[DS ERROR: DW404," + RENBELIX.Model.DSToolkit.LineNumber().ToString() + "] " + gAppCnstMessIPv4DataWarehouse, GetExceptionInformation(ex).ToString(), gAppCnstETLProdNam, 1, false, gAppFlagDebugLevel_on, gAppCnstCLActive, true);
                         CTDataWarehouse _CTDataWarehouse = new CTDataWarehouse();
                         _CTDataWarehouse.ShowDialog();
                     }
