@@ -240,10 +240,11 @@ namespace EvveRo
                         // appears in the log. When a username is present, both values are replaced
                         // in that order, password first.
                         string str;
-                        // OpenOrCreate does not truncate. If an older and longer file exists, its
-                        // tail stays after the new text. Both files receive the same masked log.
+                        // Each stream is emptied after opening, so no text from an older file
+                        // remains. Both files receive the same masked log.
                         using (FileStream textWriterStream = new FileStream(FileNmAttLOT, FileMode.OpenOrCreate))
                         {
+                            textWriterStream.SetLength(0);
                             using (StreamWriter streamWriter = new StreamWriter(textWriterStream))
                             {
                                 str = DSinfo_LogDeta;
@@ -253,6 +254,7 @@ namespace EvveRo
                         }
                         using (FileStream textWriterStream2 = new FileStream(FileNmSendLg, FileMode.OpenOrCreate))
                         {
+                            textWriterStream2.SetLength(0);
                             using (StreamWriter streamWriter2 = new StreamWriter(textWriterStream2))
                             {
                                 str = DSinfo_LogDeta;
