@@ -627,6 +627,8 @@ namespace EvveRo
                             ComandResult += ExecDW_Result;
                             result = 0;
                         }
+                        else
+                            result = 1;
                         if (result == 1)
                             return true;
                         return false;
@@ -1537,7 +1539,7 @@ namespace EvveRo
                     }
                     if (stmCurr.Work_UI_IsStructModify)
                     {
-                        DSCNTMkTSTK += "\r\n UPDATE [dbo].[Statement] SET [StructuralModification] = 0 WHERE [Entity_Key] = " + vEntity_Key.Trim();
+                        DSCNTMkTSTK += "\r\n UPDATE [dbo].[Statement] SET [StructuralModification] = 0 WHERE [Entity_Key] = " + vEntity_Key.Trim() + " and StatementId = " + stmCurr.vStatement_ID;
                         stmCurr.Work_UI_IsStructModify = false;
                     }
                     MetaDataSystem_ExecuteNonQuery("SET DATEFORMAT ymd;" + DSCNTMkTSTK.Replace("zPelvoTor", "dbo"), 0, true);
