@@ -540,6 +540,17 @@ namespace EvveRo
             return value == null ? null : value.Replace("'", "''");
         }
 
+        /// <summary>
+        /// Wraps a CSV field in double quotes, doubling inner quotes, when it holds the separator,
+        /// a quote or a line break.
+        /// </summary>
+        private static string CsvField(string value, string separator)
+        {
+            if (value.Contains(separator) || value.Contains("\"") || value.Contains("\r") || value.Contains("\n"))
+                return "\"" + value.Replace("\"", "\"\"") + "\"";
+            return value;
+        }
+
         #endregion
 
         #region [ Statements to movies ]
@@ -707,9 +718,9 @@ namespace EvveRo
                                 for (var i = 0; i < iColCount; i++)
                                 {
                                     // Null values become empty fields between separators. Values
-                                    // are written without quoting.
+                                    // holding a separator, quote or line break are quoted.
                                     if (!Convert.IsDBNull(dr[i]))
-                                        sw.Write(dr[i].ToString());
+                                        sw.Write(CsvField(dr[i].ToString(), LimitSign));
                                     if (i < iColCount - 1)
                                         sw.Write(LimitSign);
                                 }

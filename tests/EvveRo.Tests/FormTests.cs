@@ -177,6 +177,7 @@ namespace EvveRo.Tests
         public void StepsAddedInThePanelRunInTheJob()
         {
             MainWindowTests.Seed();
+            TestDatabase.Execute("src_" + TestDatabase.MetadataDb.Substring(3), "UPDATE dbo.Orders SET Customer = N'Ann, Ltd' WHERE OrderID = 1");
             Default.EnvrmProcessID = System.Diagnostics.Process.GetCurrentProcess().Id.ToString();
             Default.gAppFlagLockedmode = true;
             TestDatabase.Execute(TestDatabase.MetadataDb, @"INSERT INTO Job(Entity_Key, EntityID, Name_Job, [Enabled], [Status], JobType, Loadtype, AllTables, DS_Agent) VALUES (1, N'ACME', N'Nightly', 1, 0, N'F', 0, 0, 0);
@@ -198,7 +199,7 @@ namespace EvveRo.Tests
             Default.DSCNTStpBatch = "1";
             try { Default.RefreshOnDemand(); }
             finally { Default.gAppCnstCLActive = false; Default.DSCNTStpBatch = string.Empty; }
-            Assert.Contains("Ann", System.IO.File.ReadAllText(System.IO.Path.Combine(TestDatabase.WorkFolder, "DS_Downloads", "dbo.Orders.csv")));
+            Assert.Contains("\"Ann, Ltd\"", System.IO.File.ReadAllText(System.IO.Path.Combine(TestDatabase.WorkFolder, "DS_Downloads", "dbo.Orders.csv")));
             Assert.True(System.IO.File.Exists(marker));
         }
 
