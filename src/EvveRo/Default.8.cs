@@ -377,7 +377,7 @@ namespace EvveRo
                             CommandCGR.CommandText = CommandCGR.CommandText.Replace("IF NOT EXISTS", "--IF NOT EXISTS");
                         }
                         else
-                        if (ex.Message.ToLower().Contains("Invalid column name"))
+                        if (ex.Message.ToLower().Contains("invalid column name"))
                         {
                             DSUtilLog(
                                 "[DS ERROR: DW10466," + linereference.ToString() + "]" + ex.Message,
@@ -611,8 +611,8 @@ namespace EvveRo
                                     CommandCGR.Transaction = transaction;
                                     CommandCGR.ExecuteNonQuery();
                                     CommandCGR.CommandTimeout = numretry;
-                                    retunResult = true;
                                     transaction.Commit();
+                                    retunResult = true;
                                 }
                                 catch
                                 {
@@ -634,11 +634,11 @@ namespace EvveRo
                         }
                         catch (Exception ex1)
                         {
-                            if (!ex1.Message.ToLower().Contains("timeout") ||
-                                !ex1.Message.ToLower().Contains("deadlocked") ||
-                                !ex.Message.Contains(DSinfo_Name_Statement) ||
-                                !ex.Message.Contains("Invalid object name") ||
-                                i == 5)
+                            if ((!ex1.Message.ToLower().Contains("timeout") &&
+                                !ex1.Message.ToLower().Contains("deadlocked") &&
+                                !(ex.Message.Contains(DSinfo_Name_Statement) &&
+                                ex.Message.Contains("Invalid object name"))) ||
+                                i == 4)
                             {
                                 if (CommandCGR.CommandText.Contains("IF NOT EXISTS") && i != 5 &&
                                     !ex.Message.ToLower().Contains("timestamp"))
@@ -685,7 +685,7 @@ namespace EvveRo
                                 break;
                             }
 
-                            if (ex1.Message.ToLower().Contains("Invalid column name"))
+                            if (ex1.Message.ToLower().Contains("invalid column name"))
                             {
                                 DSUtilLog(
                                     "[DS ERROR: DW10466," + linereference.ToString() + "]" + ex1.Message,
