@@ -145,7 +145,7 @@ namespace EvveRo
                                         // count reaches 5 it stops and returns false.
                                         if (gAppCnstUIActive == true && gAppUIAdmCtl == true && string.IsNullOrEmpty(ArgUICode))
                                         {
-                                            DSUtilLog("Connection to data warehouse failed.Please check the credentials: \r\n" + ex.Message + "\r\n\r\n[DS ERROR: DW404," + RENBELIX.Model.DSToolkit.LineNumber().ToString() + "] " + gAppCnstMessIPv4DataWarehouse, GetExceptionInformation(ex).ToString() + "\r\n" + vDataWarehouse_StringConnect, gAppCnstETLProdNam, 1, logable, gAppFlagDebugLevel_on, gAppCnstCLActive, logable);
+                                            DSUtilLog("Connection to data warehouse failed.Please check the credentials: \r\n" + ex.Message + "\r\n\r\n[DS ERROR: DW404," + RENBELIX.Model.DSToolkit.LineNumber().ToString() + "] " + gAppCnstMessIPv4DataWarehouse, GetExceptionInformation(ex).ToString(), gAppCnstETLProdNam, 1, logable, gAppFlagDebugLevel_on, gAppCnstCLActive, logable);
 
                                             CTDataWarehouse ctdw = new CTDataWarehouse();
 
@@ -170,10 +170,9 @@ namespace EvveRo
                                     {
                                         EnvrmMKLogBs = string.Empty;
 
-                                        // The message is lower-cased but compared with a
-                                        // mixed-case literal, so this branch as written never
-                                        // matches.
-                                        if (ex.Message.ToLower().Contains("Invalid column name"))
+                                        // The message is lower-cased and compared with a
+                                        // lower-case literal.
+                                        if (ex.Message.ToLower().Contains("invalid column name"))
                                         {
                                             vDataWarehouse_Schema_Default = Default.WhatismySchemaName(vDataWarehouse_Schema);
 
@@ -291,9 +290,9 @@ namespace EvveRo
 
                                 NonQuery_Command.ExecuteNonQuery();
 
-                                ret = true;
-
                                 Command_Transaction.Commit();
+
+                                ret = true;
                             }
                             catch (Exception)
                             {
@@ -946,7 +945,7 @@ namespace EvveRo
      SET @cmd = N'CREATE SCHEMA ' + QUOTENAME(@dest) + N' AUTHORIZATION [dbo]';
      EXEC(@cmd);
    END
-   DECLARE RenameCursor      CURSOR for SELECT QUOTENAME(s.name) + '.' + QUOTENAME(o.name) AS 'Obj' FROM sys.objects o                      INNER JOIN sys.schemas s ON s.schema_id = o.schema_id WHERE s.name = @schema;
+   DECLARE RenameCursor      CURSOR for SELECT QUOTENAME(s.name) + '.' + QUOTENAME(o.name) AS 'Obj' FROM sys.objects o                      INNER JOIN sys.schemas s ON s.schema_id = o.schema_id WHERE s.name = @schema AND o.parent_object_id = 0;
    OPEN RenameCursor FETCH NEXT FROM RenameCursor INTO @obj 
    WHILE @@FETCH_STATUS = 0
    BEGIN
@@ -1026,17 +1025,34 @@ namespace EvveRo
         /// </summary>
         public static int CompareCurrentVersion(String versionToCompare)
         {
-            long _Current = GetCurrentVersion(versionToCompare);
+            int _Order = CompareVersionParts(versionToCompare, Default.gAppCnstETLVersion);
 
-            long _PelvoTor = GetCurrentVersion(Default.gAppCnstETLVersion);
-
-            if (_Current > _PelvoTor)
+            if (_Order > 0)
                 return 1;
 
-            if (_Current == _PelvoTor)
+            if (_Order == 0)
                 return 0;
 
             return -1;
+        }
+
+        /// <summary>
+        /// Compares two versions part by part as numbers, any "v" dropped: 1 if the left one is
+        /// newer, 0 if equal, -1 if older. A missing or empty part counts as 0.
+        /// </summary>
+        private static int CompareVersionParts(string left, string right)
+        {
+            string[] leftParts = (left ?? string.Empty).Replace("v", "").Split('.');
+            string[] rightParts = (right ?? string.Empty).Replace("v", "").Split('.');
+
+            for (int i = 0; i < Math.Max(leftParts.Length, rightParts.Length); i++)
+            {
+                long l = i < leftParts.Length && leftParts[i] != "" ? long.Parse(leftParts[i]) : 0;
+                long r = i < rightParts.Length && rightParts[i] != "" ? long.Parse(rightParts[i]) : 0;
+                if (l != r)
+                    return l > r ? 1 : -1;
+            }
+            return 0;
         }
 
         /// <summary>
