@@ -559,9 +559,9 @@ namespace EvveRo
 				{
 					if (!string.IsNullOrEmpty(AlternateAliasName))
 					{
-						// SpinUntil has no timeout here; it waits until the new process shows a
-						// main window before renaming it.
-						SpinWait.SpinUntil(() => proc.MainWindowHandle != IntPtr.Zero);
+						// SpinUntil waits, for a limited time, until the new process shows a
+						// main window or exits before renaming it.
+						SpinWait.SpinUntil(() => proc.HasExited || proc.MainWindowHandle != IntPtr.Zero, 10000);
 
 						// The rename is skipped if the process has already exited.
 						if (!proc.HasExited)
