@@ -28,7 +28,7 @@ namespace EvveRo
                     AlternateName = System.Windows.Forms.Application.ExecutablePath.Replace(System.Diagnostics.Process.GetCurrentProcess().ProcessName.ToString() + ".exe", AlternateName + ".exe");
                 }
                 var fileName = Application.ExecutablePath;
-                var wkPath = fileName.Substring(0, AlternateName.LastIndexOf(@"\"));
+                var wkPath = fileName.Substring(0, fileName.LastIndexOf(@"\"));
                 if (AlternateName.Contains(@"\")) AlternateName = AlternateName.Substring(AlternateName.LastIndexOf(@"\") + 1);
                 if (AlternateName.ToLower().EndsWith(".exe")) AlternateName = AlternateName.Substring(0, AlternateName.Length - 4);
                 DSAgentServiceControl.StopWindowsService();
@@ -68,7 +68,7 @@ namespace EvveRo
                 {
                     if (!string.IsNullOrEmpty(EntityKey))
                     {
-                        vEntity_MetadataETLVersion = MetaDataSystem_ExecuteScalar_String("SELECT Top 1 isnull([MetadataETLVersion],'') FROM Entity WHERE Entity.[Enabled] = 1 AND Entity.Entity_Key = " + EntityKey, true);
+                        vEntity_MetadataETLVersion = MetaDataSystem_ExecuteScalar_String("SELECT Top 1 isnull([MetadataETLVersion],'') FROM Entity WHERE Entity.[Enabled] = 1 AND Entity.Entity_Key = '" + EntityKey.Replace("'", "''") + "'", true);
                     }
                     else if (!string.IsNullOrEmpty(EntityID))
                     {
@@ -183,6 +183,13 @@ namespace EvveRo
                             catch (Exception e1)
                             {
                                 DSUtilLog("[DS ERROR : UPG 0009] " + gAppEnv_DeviceUserName + ": upgrade failed! (" + gAppCnstETLVersion + ")", GetExceptionInformation(e1).ToString(), gAppCnstETLProdNam, 1, true, false, true, false);
+                                try
+                                {
+                                    if (!File.Exists(local) && File.Exists(local_dw_old))
+                                        File.Move(local_dw_old, local);
+                                }
+                                catch { }
+                                return;
                             }
                         }
                     }
