@@ -56,8 +56,8 @@ namespace EvveRo.GALVAZA.Settings
                 // one. Source key 0 never marks an agent row.
                 var isDeviceNameHere = dsKey > 0 && !string.IsNullOrEmpty(Default.dicDataSource[dsKey].vDeviceName) && Default.dicDataSource[dsKey].vDeviceName == item.ToString().Replace(sAgenttext, "").Replace(sDevicetext, "").Trim();
 
-                // The "None" row is added only before the first device, so with an empty device
-                // list the grid stays empty and both save handlers fail on Rows[0].
+                // The "None" row is added before the first device. With an empty device list it
+                // is added after the loop, so both save handlers always find Rows[0].
                 if (iCont == 0)
                 {
                     dgvAgentConfig.Rows.Add(new object[] { (Default.dicDataSource[dsKey].IsDeviceHere) ? "1" : "0", Properties.Resources.source_refresh, sNonetext });
@@ -68,6 +68,11 @@ namespace EvveRo.GALVAZA.Settings
                 dgvAgentConfig.Rows.Add(new object[] { (isDeviceNameHere) ? "1" : "0", Properties.Resources.source_refreshagent, $"{sAgenttext}{item}{((Default.EnvrmFullNam.Trim() == item.ToString().Trim()) ? sDevicetext : "" )}" });
 
                 iCont++;
+            }
+
+            if (iCont == 0)
+            {
+                dgvAgentConfig.Rows.Add(new object[] { (Default.dicDataSource[dsKey].IsDeviceHere) ? "1" : "0", Properties.Resources.source_refresh, sNonetext });
             }
         }
 
