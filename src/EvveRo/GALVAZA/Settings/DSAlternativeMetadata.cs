@@ -25,9 +25,9 @@ namespace EvveRo.GALVAZA.Settings
             else
             {
                 var sConnStringParst = Default.saveAlternativeMetadata.Split(';');
-                // The login mode is read from the active connection string, not the saved one, so
-                // it decides which field layout AssignFields expects.
-                AutenticationSQL.Checked = Default.sMetaDataSystem_StringConnect.ToLower().Contains("password");
+                // The login mode is read from the saved string itself, so it decides which field
+                // layout AssignFields expects.
+                AutenticationSQL.Checked = Default.saveAlternativeMetadata.ToLower().Contains("password");
 
                 AssignFields(sConnStringParst);
             }
