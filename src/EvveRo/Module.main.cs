@@ -470,7 +470,7 @@ namespace EvveRo
                     // handled per tick.
                     foreach (KeyValuePair<int, DSDatasource> DirectiveDataSource in dicDataSource)
                         if (DirectiveDataSource.Value.vDataSource_Status == DataSourceStatus.Busy &&
-                            MetaDataSystem_ExecuteScalar($@"Select 1 FROM[AgentProtocol] WITH (NOLOCK) where [RequestCode] = {((int)DSProtocolRequestCode.LTBReturnDataSource)} and [RequestCommand] like '%-rd {DirectiveDataSource.Value.vDataSource_Key}%';") == 0)
+                            MetaDataSystem_ExecuteScalar($@"Select 1 FROM[AgentProtocol] WITH (NOLOCK) where [RequestCode] = {((int)DSProtocolRequestCode.LTBReturnDataSource)} and ([RequestCommand] like '%-rd {DirectiveDataSource.Value.vDataSource_Key} %' or [RequestCommand] like '%-rd {DirectiveDataSource.Value.vDataSource_Key}');") == 0)
                         {
                             string LUpdateMDic = "";
                             if (gAppCnstFailIPv4Metadata)
@@ -487,14 +487,14 @@ namespace EvveRo
                                 // from the protocol table. It is stamped with the server time,
                                 // marked Recharged, and then the protocol rows for that source are
                                 // deleted.
-                                string LNewDictionary = MetaDataSystem_ExecuteScalar_String($@"SELECT top 1 [Return] FROM [DealingProtocol] WITH(NOLOCK)  where [RequestCode] = {((int)DSProtocolRequestCode.LTBReturnDataSource)} and[RequestCommand] like '%-rd {DirectiveDataSource.Value.vDataSource_Key}%'  order by [UpdatedAt] desc;", true);
+                                string LNewDictionary = MetaDataSystem_ExecuteScalar_String($@"SELECT top 1 [Return] FROM [DealingProtocol] WITH(NOLOCK)  where [RequestCode] = {((int)DSProtocolRequestCode.LTBReturnDataSource)} and([RequestCommand] like '%-rd {DirectiveDataSource.Value.vDataSource_Key} %' or [RequestCommand] like '%-rd {DirectiveDataSource.Value.vDataSource_Key}')  order by [UpdatedAt] desc;", true);
                                 if (gAppCnstFailIPv4Metadata)
                                     break;
                                 dicDataSource[DirectiveDataSource.Value.vDataSource_Key].vDataSource_DictionaryMetadada = LNewDictionary;
                                 dicDataSource[DirectiveDataSource.Value.vDataSource_Key].vDataSource_UpdateMDic = LUpdateMDic =
                                     MetaDataSystem_ExecuteScalar_Obj(@"SET DATEFORMAT ymd;SELECT Replace(convert(char(23), ISNULL(Getdate(),''), 126), 'T', ' ');", 0).ToString();
                                 dicDataSource[DirectiveDataSource.Value.vDataSource_Key].vDataSource_Status = DataSourceStatus.Recharged;
-                                MetaDataSystem_ExecuteNonQuery($@"Delete[DealingProtocol] FROM[DealingProtocol] where[RequestCode] = {((int)DSProtocolRequestCode.LTBReturnDataSource)} and[RequestCommand] like '%-rd {DirectiveDataSource.Value.vDataSource_Key}%' ;", 0, true, true);
+                                MetaDataSystem_ExecuteNonQuery($@"Delete[DealingProtocol] FROM[DealingProtocol] where[RequestCode] = {((int)DSProtocolRequestCode.LTBReturnDataSource)} and([RequestCommand] like '%-rd {DirectiveDataSource.Value.vDataSource_Key} %' or [RequestCommand] like '%-rd {DirectiveDataSource.Value.vDataSource_Key}') ;", 0, true, true);
                                 break;
                             }
                             FillDictionaryDatasource(DirectiveDataSource.Value.vDataSource_Key);
@@ -523,9 +523,10 @@ namespace EvveRo
             catch { }
             finally
             {
-                // Arms the timer again, and resets the interval to 100 ms, after every path that
-                // entered the try block.
+                // Arms the timer again, and keeps the interval at UserUIInterval, after every path
+                // that entered the try block.
                 AsyncUICntrlUserWatchDog_On();
+                AsyncUICntrlUserWatchDog.Interval = UserUIInterval;
             }
         }
         /// <summary>
