@@ -79,8 +79,7 @@ namespace EvveRo.RENBELIX
                 AssembleSpredsheetIdAndRange(GSpredsheetID, out spredsheetId, out rangesId);
                 // Paging only happens when the configured range holds ':'. In that case the
                 // configured range is replaced by tableName!A1:250. Without ':' the whole sheet is
-                // asked for in one request. Its row count then decides whether the loop goes on,
-                // and any further request is built from a range without '!'.
+                // asked for in one request, and that single response is the only page.
                 if (rangesId.Contains(':'))
                 {
                     rangesId = tableName + string.Format("!A1:{0}", spread);
@@ -106,12 +105,15 @@ namespace EvveRo.RENBELIX
                     request.Ranges = _ranges;
                     Spreadsheet gsheet = GetRequest(request);
 
-                    // Only a response with no Sheets ends the method early. A sheet with no rows
-                    // falls through and is treated as the final, short page.
+                    // A response with no Sheets ends the method early, and an empty page after the
+                    // first ends the loop. An empty first page falls through and is treated as the
+                    // final, short page.
                     if (gsheet.Sheets == null || gsheet.Sheets[0].Data == null || gsheet.Sheets[0].Data[0].RowData == null || gsheet.Sheets[0].Data[0].RowData.Count <= 0)
                     {
                         if (gsheet != null && gsheet.Sheets == null)
                             return spredsheet;
+                        if (spredsheet != null)
+                            break;
                     }
                     if (spredsheet == null)
                         spredsheet = gsheet;
@@ -122,7 +124,7 @@ namespace EvveRo.RENBELIX
                     }
                     // A page shorter than spread means the sheet has no more rows. A page of
                     // exactly 250 rows triggers one more request, which may come back empty.
-                    if (gsheet.Sheets[0].Data[0].RowData.Count < spread)
+                    if (gsheet.Sheets[0].Data[0].RowData.Count < spread || !_ranges[0].Contains('!'))
                         break;
 
                     // Example with spread 250: "Plan!A1:250" becomes "Plan!A251:500", then
@@ -566,9 +568,9 @@ namespace EvveRo.RENBELIX
                             int _idx = 0;
                             string _type;
 
-                            foreach (string user_column in _columnList)
+                            foreach (object cellValue in row)
                             {
-                                if (skipColumns.Contains(_idx) || row.Count <= _idx) { /* SKIP COL */ }
+                                if (skipColumns.Contains(_idx) || row.Count <= _idx || headerRow.Count <= _idx) { /* SKIP COL */ }
                                 else
                                 {
                                     var value = row[_idx] != null ? row[_idx].ToString() : null;
@@ -588,17 +590,16 @@ namespace EvveRo.RENBELIX
                                         dataType == "datetime" ? typeof(string) :
                                         dataType == "numeric" ? typeof(decimal) :
                                         typeof(string);
-                                    // headerUserColumns has no skipped headers, so _idx only
-                                    // indexes it correctly when skipped columns come after all
-                                    // kept ones.
-                                    string _coluna = RetrieveColName(headerUserColumns, _idx);
+                                    // headerUserColumns has no skipped headers, so the number of
+                                    // skipped positions before _idx is taken off to index it.
+                                    string _coluna = RetrieveColName(headerUserColumns, _idx - skipColumns.Count(s => s < _idx));
                                     // The first data row sets the type. After that a column only
                                     // widens: a number becomes a string when a text value appears,
                                     // and int becomes decimal. A string column never narrows.
-                                    if (i == 1 || (_dtb.Columns[_coluna].DataType != typeof(string) && _type.Contains("varchar") || _dtb.Columns[_coluna].DataType == typeof(int) && _type.Contains("numeric")))
+                                    if (_dtb.Columns.Contains(_coluna) && (i == 1 || (_dtb.Columns[_coluna].DataType != typeof(string) && _type.Contains("varchar") || _dtb.Columns[_coluna].DataType == typeof(int) && _type.Contains("numeric"))))
                                         _dtb.Columns[_coluna].DataType = varType;
-                                    _idx++;
                                 }
+                                _idx++;
                             }
                         }
                         if (i > 20)
@@ -619,16 +620,17 @@ namespace EvveRo.RENBELIX
                             DataRow newrow = _dtb.NewRow();
                             for (int x = 0; x < row.Count; x++)
                             {
-                                // Cells to the right of the last DataTable column are dropped.
-                                if (x >= _dtb.Columns.Count)
+                                // Cells to the right of the last header cell are dropped.
+                                if (x >= headerRow.Count)
                                     break;
                                 if (skipColumns.Contains(x) || row.Count <= x) { /* SKIP COL */ }
                                 else
                                 {
                                     string value = row[x] != null ? row[x].ToString() : null;
-                                    string _coluna = RetrieveColName(headerUserColumns, x);
+                                    string _coluna = RetrieveColName(headerUserColumns, x - skipColumns.Count(s => s < x));
                                     try
                                     {
+                                        if (_dtb.Columns.Contains(_coluna))
                                         switch (_dtb.Columns[_coluna].DataType.Name)
                                         {
                                             case "Int32":
@@ -801,7 +803,7 @@ namespace EvveRo.RENBELIX
                                 // Cells are matched to columns by the header text at the same
                                 // position. Cells whose header is not among the DataTable columns
                                 // are ignored by the null check below.
-                                if (!skipColumns.Contains(idxx) && rowWithHeaders.Values[idxx].FormattedValue != null)
+                                if (!skipColumns.Contains(idxx) && idxx < rowWithHeaders.Values.Count && rowWithHeaders.Values[idxx].FormattedValue != null)
                                 {
                                     string FormmatedValue = Default.DSBracket(rowWithHeaders.Values[idxx].FormattedValue.Replace("\n", "").Trim());
                                     if (cell.FormattedValue != null)
@@ -817,6 +819,8 @@ namespace EvveRo.RENBELIX
                                                     CultureInfo culture = CultureInfo.CreateSpecificCulture(gsheet.Properties.Locale);
                                                     newrow[FormmatedValue] = DateTime.Parse(cell.FormattedValue.Trim(), culture);
                                                 }
+                                                else if (dtbVirtual.Columns[FormmatedValue].DataType == typeof(int))
+                                                    newrow[FormmatedValue] = int.Parse(cell.FormattedValue.Trim(), NumberStyles.Integer | NumberStyles.AllowThousands, new CultureInfo("en-US"));
                                                 else
                                                     newrow[FormmatedValue] = cell.FormattedValue.Trim();
                                             }
@@ -1025,13 +1029,16 @@ namespace EvveRo.RENBELIX
                                                         DsField fieldla = table.fields[_idx];
                                                         // The second row sets the type. After that a field
                                                         // only widens, as in GetGSRequest: a non-string
-                                                        // becomes a string when text appears, and int
-                                                        // becomes numeric. The type and the size, precision
+                                                        // becomes a string when text appears, int becomes
+                                                        // numeric, and a shorter varchar becomes a longer
+                                                        // one. The type and the size, precision
                                                         // and scale are written together so they stay
                                                         // consistent.
                                                         if (lineCounter == 2 ||
                                                             !fieldla.type.Contains("varchar") && _type.Contains("varchar") ||
-                                                            fieldla.type.Contains("int") && _type.Contains("numeric"))
+                                                            fieldla.type.Contains("int") && _type.Contains("numeric") ||
+                                                            fieldla.type == "varchar(30)" && _type != "varchar(30)" && _type.Contains("varchar") ||
+                                                            fieldla.type == "varchar(255)" && _type == "varchar(max)")
                                                         {
                                                             fieldla.type = _type;
                                                             fieldla.size = _size;
