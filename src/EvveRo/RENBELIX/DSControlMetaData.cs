@@ -490,7 +490,7 @@ namespace EvveRo.RENBELIX
         }
         /// <summary>
         /// The cached root is reused by reference, so later changes to it also change the cache.
-        /// Note that user is cleared when it is already set, and filled from the data source only
+        /// Note that user is kept when it is already set, and filled from the data source only
         /// when it is empty.
         /// </summary>
         static GenericRoot InstantiateGenRoot(DSDatasource dsd)
@@ -499,7 +499,7 @@ namespace EvveRo.RENBELIX
             if (Default.metadataObj.ContainsKey(dsd.vDataSource_Key) && Default.metadataObj[dsd.vDataSource_Key].tables != null && Default.metadataObj[dsd.vDataSource_Key].tables.Count > 0)
             {
                 root = Default.metadataObj[dsd.vDataSource_Key];
-                root.user = string.IsNullOrEmpty(root.user) ? dsd.vDataSource_Username : "";
+                root.user = string.IsNullOrEmpty(root.user) ? dsd.vDataSource_Username : root.user;
             }
             else
             {
