@@ -42,7 +42,7 @@ namespace EvveRo.RENBELIX
         protected override void OnClick(EventArgs e)
         {
             // Clicks from the timer always pass because down is true then. Other clicks pass only
-            // while no repeat has fired.
+            // while no repeat has fired during the current press.
             if (!once || down)
             {
                 base.OnClick(e);
@@ -56,6 +56,7 @@ namespace EvveRo.RENBELIX
             m_timer.Interval = m_initdelay;
             m_timer.Enabled = true;
             down = true;
+            once = false;
         }
 
         private void RepeatButton_MouseUp(Object sender, MouseEventArgs e)
