@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Data.Odbc;
@@ -97,6 +98,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     OdbcCommand sqlCommand = new OdbcCommand("", conLocal) { CommandTimeout = 0 };
 
                     Int32 iTries = 0;
+                    HashSet<String> hsTriedStatements = new HashSet<String>();
                     while (true)
                     {
 
@@ -215,7 +217,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                         catch (Exception excp)
                         {
                             iTries++;
-                            if (iTries > 0)
+                            if (!hsTriedStatements.Add(stmCurr.Work_StatementTemp.ToString()))
                             {
 
                                 Default.ComandResult += "[DS ERROR : 01052." + DSToolkit.LineNumber(265).ToString() + "] The connection failed during the table mapping :" + Default.DSinfo_TableName + ".\r\ninvalid syntax or components. \r\n'" + stmCurr.Work_LoadStatement.ToString() + "'\r\n\r\n - " + (excp.Message).ToString() + "\r\n";
@@ -849,6 +851,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             // is appended.
             if (!Default.DSCNTGetDSStCMD.ToLower().Contains(" where "))
             {
+                if (Default.DSCNTGetDSStCMD.ToLower().Contains(" order by "))
+                {
+                    Default.DSCNTGetDSStCMD = (Default.DSCNTGetDSStCMD.Substring(0, (Default.DSCNTGetDSStCMD.ToLower().LastIndexOf(" order by "))));
+                }
                 Default.DSCNTGetDSStCMD += " WHERE ";
             }
             else
