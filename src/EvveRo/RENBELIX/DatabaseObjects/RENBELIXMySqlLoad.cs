@@ -256,6 +256,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 stemp = $"[DS ERROR ERL 137 - MySQL] {Default.DSinfo_TableName} - {ex.Message}" +
                 "\r\n\r\n" + statemnt + "\r\n";
                 Default.DSUtilLog(stemp, "", Default.gAppCnstETLProdNam, 40, true, false, false, false);//LOG DE ERRO...
+                throw;
             }
         }
 
@@ -454,7 +455,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 // as a MySQL datetime.
                 Default.DSinfo_DTCNT = Default.DSinfo_DTCNT.Replace("T", " ");
                 Default.DSCNTGetDSStCMD = "SELECT * FROM (" + Default.DSCNTGetDSStCMD + ") AS DSRESULT " +
-                    " WHERE DSRESULT.<@CTLS_LSDT@> >= '" + Default.DSinfo_DTCNT + "'"
+                    " WHERE DSRESULT.<@CTLS_LSDT@> >= '" + Default.DSinfo_DTCNT.Replace("'", "''") + "'"
                + " ORDER by DSRESULT.<@CTLS_LSDT@>";
 
 
@@ -476,7 +477,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 // Any other type is compared as a quoted string literal. An empty value gives >=
                 // '' here.
                 Default.DSCNTGetDSStCMD = "SELECT * FROM (" + Default.DSCNTGetDSStCMD + ") AS DSRESULT " +
-                               " WHERE DSRESULT.<@CTLS_LSDT@> >= '" + Default.DSinfo_DTCNT + "'"
+                               " WHERE DSRESULT.<@CTLS_LSDT@> >= '" + Default.DSinfo_DTCNT.Replace("'", "''") + "'"
                            + " ORDER by DSRESULT.<@CTLS_LSDT@>";
             }
 
@@ -573,6 +574,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     break;
                 case ("year"):
                 case ("int2"):
+                case ("int16"):
                 case ("smallint"):
                     sTemporaryRetorno = "smallint";
                     break;
@@ -603,6 +605,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     sTemporaryRetorno = "bigint";
                     break;
                 case ("float4"):
+                case ("float"):
                 case ("real"):
                     sTemporaryRetorno = "real";
                     break;
@@ -630,6 +633,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                         sTemporaryRetorno = "decimal(" + sMpgColumn_Prcs + ")";
                     break;
                 case ("text"):
+                case ("mediumtext"):
+                case ("longtext"):
                 case ("json"):
                     sTemporaryRetorno = "varchar(max)";
                     sMpgColumn_Lgth = "-1";
