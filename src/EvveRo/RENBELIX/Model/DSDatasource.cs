@@ -250,7 +250,7 @@ namespace EvveRo.RENBELIX.Model {
                 #region DESTINY
                 if (!string.IsNullOrEmpty(this.vDataSource_DictionaryMetadada))
                     Default.MetaDataSystem_ExecuteNonQuery(string.Format("UPDATE [DealingProtocol] SET [Return] = '{0}' where" +
-                        "[RequestCode] = 7 and[RequestCommand] like '%-rd {1}%';", Default.DSQuotMarks(vDataSource_DictionaryMetadada), vDataSource_Key), 0, true, true);
+                        "[RequestCode] = 7 and ([RequestCommand] like '%-rd {1} %' or [RequestCommand] like '%-rd {1}');", Default.DSQuotMarks(vDataSource_DictionaryMetadada), vDataSource_Key), 0, true, true);
                 #endregion
             }
             else {
