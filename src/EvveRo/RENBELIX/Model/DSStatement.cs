@@ -276,12 +276,13 @@ namespace EvveRo.RENBELIX.Model
                     type = col.TargetType.ToLower().Split('(');
                     // For types other than nchar and varchar, the text in parentheses is taken as
                     // is, e.g. "decimal(18,2)" gives size "18,2" and "varchar(max)" gives "max".
-                    // For nchar and varchar the size must parse as an int, so "varchar(max)"
-                    // throws FormatException.
+                    // For nchar and varchar the size is "max" or must parse as an int.
                     if (!type[0].ToLower().Equals("nchar") && !type[0].ToString().ToLower().Equals("varchar"))
                     {
                         size = type.Length > 1 ? (type[1].TrimEnd(')').Trim() == string.Empty ? "0" : type[1].TrimEnd(')').Trim()) : "0";
                     }
+                    else if (type.Length > 1 && type[1].TrimEnd(')').Trim().ToLower() == "max")
+                        size = "max";
                     else if (type.Length > 1 && int.Parse(type[1].TrimEnd(')')) > 0)
                         size = int.Parse(type[1].TrimEnd(')')).ToString();
 
@@ -386,7 +387,7 @@ namespace EvveRo.RENBELIX.Model
                                 SourcePKSequence = field.PkOrder,
                                 Entity_Key = int.Parse(Default.vEntity_Key),
                                 StatementID = vStatement_ID,
-                                ColumnID = (table.fields.Count) + 1,
+                                ColumnID = (vStamentColumnsList.Count) + 1,
                                 TempType = tempType,
                                 TempForceVMax = false,
                                 TransformSQL = transforMap,
