@@ -14,7 +14,7 @@ namespace EvveRo.RENBELIX
             JavaScriptSerializer javaScript = new JavaScriptSerializer();
             string json = sr.ReadToEnd();
             sr.Dispose();
-            string response = string.Empty;
+            string response = json;
 
             if (isEncrypted)
             {
