@@ -173,7 +173,8 @@ namespace EvveRo.RENBELIX
                                     // Size rule: with no precision or scale, the character length
                                     // is used (e.g. varchar 50 gives "50"); scale 0 gives the
                                     // precision ("10"); positive precision and scale give "10,2".
-                                    // Any other case keeps the previous column's value of type.
+                                    // Any other case leaves type empty.
+                                    type = string.Empty;
                                     if (string.IsNullOrEmpty(SCALE) && string.IsNullOrEmpty(PRECISION))
                                     {
                                         type = rdCol["max_length"].ToString();
