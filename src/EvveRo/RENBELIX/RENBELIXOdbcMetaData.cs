@@ -203,9 +203,9 @@ namespace EvveRo.RENBELIX
                                 {
                                     DataTable tbColumn;
 
-                                    // Columns are requested by table name only, with catalog and
-                                    // schema left open.
-                                    tbColumn = cnn.GetSchema("Columns", new string[] { null, null, tp });
+                                    // Columns are requested by table name and, when known, by
+                                    // schema, with the catalog left open.
+                                    tbColumn = cnn.GetSchema("Columns", new string[] { null, string.IsNullOrEmpty(item.Value.schema) ? null : item.Value.schema, tp });
                                     foreach (DataRow row in tbColumn.Rows)
                                     {
                                        
@@ -397,9 +397,9 @@ namespace EvveRo.RENBELIX
                     sbCmdLine.Append("          " + delimiterLeft);
                     string tmptbl = table.schema + "." + table.name;
                     // Only the first "schema." becomes "schema].[". For example, "dbo.Orders"
-                    // wrapped in brackets gives "[dbo].[Orders]". The inner separator is always
-                    // square brackets, whatever delimiters are configured.
-                    sbCmdLine.Append(string.IsNullOrEmpty(table.schema) ? table.name : tmptbl.Replace(table.schema + ".", table.schema + "].[")); //bug fix for cases when the schema is similar to tablename. Eg [AdventureWorksCompany]
+                    // wrapped in brackets gives "[dbo].[Orders]". The inner separator uses the
+                    // configured delimiters.
+                    sbCmdLine.Append(string.IsNullOrEmpty(table.schema) ? table.name : tmptbl.Replace(table.schema + ".", table.schema + delimiterRight + "." + delimiterLeft)); //bug fix for cases when the schema is similar to tablename. Eg [AdventureWorksCompany]
                     sbCmdLine.AppendLine(delimiterRight);
                 }
                 else
