@@ -38,14 +38,14 @@ SELECT c.table_schema::varchar AS owner, c.table_name::varchar AS table_name, c.
 FROM information_schema.columns c
 WHERE c.table_schema NOT IN ('pg_catalog', 'information_schema', 'sys');
 
--- Constraints of the tables the connected user owns (or whose owner role it has), as in Oracle. Names are
+-- Constraints of the tables the connected user can read, as in Oracle. Names are
 -- schema-qualified so that all_cons_columns, joined on the name alone, cannot match another schema's.
-CREATE OR REPLACE VIEW sys.user_constraints AS
+CREATE OR REPLACE VIEW sys.all_constraints AS
 SELECT n.nspname::varchar AS owner, r.relname::varchar AS table_name,
        (n.nspname || '.' || k.conname)::varchar AS constraint_name,
        (CASE k.contype WHEN 'f' THEN 'R' ELSE upper(k.contype::text) END)::varchar AS constraint_type
 FROM pg_constraint k JOIN pg_class r ON r.oid = k.conrelid JOIN pg_namespace n ON n.oid = r.relnamespace
-WHERE n.nspname NOT IN ('pg_catalog', 'information_schema', 'sys') AND pg_has_role(r.relowner, 'USAGE');
+WHERE n.nspname NOT IN ('pg_catalog', 'information_schema', 'sys') AND has_table_privilege(r.oid, 'SELECT');
 
 CREATE OR REPLACE VIEW sys.all_cons_columns AS
 SELECT (n.nspname || '.' || k.conname)::varchar AS constraint_name, a.attname::varchar AS column_name,

@@ -154,7 +154,7 @@ namespace EvveRo.RENBELIX
                                     cc.column_name as PK,
                                     cc.position
                                 FROM ALL_TAB_COLS c 
-                                LEFT JOIN user_constraints i ON 
+                                LEFT JOIN all_constraints i ON 
                                 UPPER(i.OWNER) ||'.'|| UPPER(i.TABLE_NAME) = :keyTbl AND 
                                 i.CONSTRAINT_TYPE = 'P' 
                                 LEFT JOIN all_cons_columns cc ON cc.constraint_name = i.constraint_name AND UPPER(c.column_name) = UPPER(cc.column_name)
