@@ -328,7 +328,7 @@ namespace EvveRo.RENBELIX
                 DSCP_User_UserPassword = Default.savepvUser_UserPassword,
                 DSCP_WTS_User = Default.savepWTS_User,
                 DSCP_WTS_Password = Default.savepWTS_Password,
-                DSCP_Login_WaitTime = Default.savepLogin_WaitTime.ToString("yyyy-MM-dd HH:mm:ss.fff"),
+                DSCP_Login_WaitTime = Default.savepLogin_WaitTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture),
                 DSCP_Login_Count = Default.savepLogin_Count.ToString(),
                 DSCP_OnDemand_StartP = Default.savepOnDemand_StartP.ToString(),
                 DSCP_pOnDemand_StartC = Default.savepOnDemand_StartC.ToString(),
