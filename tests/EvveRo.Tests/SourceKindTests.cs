@@ -212,7 +212,9 @@ namespace EvveRo.Tests
                 Pg(db, "CREATE TABLE public.items(id int PRIMARY KEY, name varchar(40), amount numeric(10,2)); INSERT INTO public.items VALUES (1,'bolt',1.50),(2,'nut',0.25),(3,'gear',12.00)");
                 int key = DefineSource(DataSource_Type.POSTGRES, k => new CTDataSPostgres(k), "DataS_Load", "bSaveall_Click",
                     ("tAlias", "Parts PG"), ("tServerName", "/tmp"), ("tPort", PgPort), ("Username", "postgres"), ("Password", "any"), ("Database", db));
-                Assert.Contains("items", ReadCatalogue(key));
+                string catalogue = ReadCatalogue(key);
+                Assert.Contains("items", catalogue);
+                Assert.Matches("\"isPk\"\\s*:\\s*true", catalogue); // id, the table's primary key
                 Assert.Equal(3, Load(key, "items", "SELECT [id],[name],[amount] FROM [public].[items]"));
                 Assert.Equal(13.75m, TestDatabase.Scalar(TestDatabase.WarehouseDb, "SELECT SUM(amount) FROM dbo.items"));
             });

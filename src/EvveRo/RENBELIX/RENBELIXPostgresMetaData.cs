@@ -124,7 +124,7 @@ namespace EvveRo.RENBELIX
                                     and kcu.constraint_name = tco.constraint_name
 							WHERE tco.table_catalog = c.table_catalog 
 								AND tco.table_name = c.table_name 
-								AND tco.constraint_type = 'Primary Key') as primary_key
+								AND tco.constraint_type = 'PRIMARY KEY') as primary_key
 	                            FROM INFORMATION_SCHEMA.columns c
                                 WHERE 
 	                                LOWER(c.table_schema) <> 'information_schema'
@@ -133,10 +133,9 @@ namespace EvveRo.RENBELIX
                                 NpgsqlCommand commmandDetail = null;
                                 DsTable dsTable = table.Value;
                                 commmandDetail = new NpgsqlCommand(Sql, connection);
-                                // The parameter is the unbracketed "schema.name" with its case
-                                // kept, while the SQL lower-cases both columns, so a mixed-case
-                                // name will not match.
-                                commmandDetail.Parameters.AddWithValue("tableName", Default.DSUnBracket(dsTable.showName));
+                                // The parameter is the unbracketed "schema.name" lower-cased,
+                                // as the SQL lower-cases both columns.
+                                commmandDetail.Parameters.AddWithValue("tableName", Default.DSUnBracket(dsTable.showName).ToLower());
 
                                 if (Default.DSTskTitleInf != dsTable.showName)
                                 {
