@@ -80,14 +80,17 @@ namespace EvveRo.RENBELIX
                     // Splits a target type such as "decimal(18,2)" into "decimal" and "18,2)". The
                     // part after "(" is the raw size.
                     mtd = def.TargetType.ToLower().Split('(');
+                    int parsedSize;
 
                     // For types other than nchar/varchar, the size is the text in the parentheses,
-                    // or "0" when there is none or it is blank. For nchar/varchar, only a positive
+                    // or "0" when there is none or it is blank. For nchar/varchar, only "max" or a positive
                     // integer is taken. Otherwise the value from the previous column is kept.
                     if (!mtd[0].ToLower().Equals("nchar") && !mtd[0].ToString().ToLower().Equals("varchar"))
                         size = (mtd.Length > 1 ? mtd[1].TrimEnd(')').Trim() == String.Empty ? "0" : mtd[1].TrimEnd(')').Trim() : "0");
-                    else if (mtd.Length > 1 && int.Parse(mtd[1].TrimEnd(')').ToString()) > 0)
-                        size = int.Parse(mtd[1].TrimEnd(')').ToString()).ToString();
+                    else if (mtd.Length > 1 && mtd[1].TrimEnd(')').Trim().ToLower() == "max")
+                        size = "max";
+                    else if (mtd.Length > 1 && int.TryParse(mtd[1].TrimEnd(')').ToString(), out parsedSize) && parsedSize > 0)
+                        size = parsedSize.ToString();
 
                     if (String.IsNullOrEmpty(size))
                         size = "0";
