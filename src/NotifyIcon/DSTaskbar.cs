@@ -25,9 +25,9 @@ namespace NotifyIcon
         {
             try
             {
-                // The form only hosts the tray icon and its timer. Hiding it here and turning off
-                // ShowInTaskbar leaves only the icon visible to the user.
-                this.Hide();
+                // The form only hosts the tray icon and its timer. Hiding it once it has been shown
+                // and turning off ShowInTaskbar leaves only the icon visible to the user.
+                this.BeginInvoke(new MethodInvoker(this.Hide));
 
                 PelvoTorETL.Visible = true;
                 PelvoTorETL.BalloonTipTitle = EvveRo.Default.gAppCnstETLProdNam + " " + EvveRo.Default.vEntity_EntityID.ToString().Trim();
