@@ -314,6 +314,17 @@ namespace Oracle.ManagedDataAccess.Client
 
             b64Chars = new char[idx2 - idx1 - 1 + paddingLength];
             Array.Copy(dbToken, idx1 + 1, b64Chars, 0, idx2 - idx1 - 1);
+            for (int i = 0; i < idx2 - idx1 - 1; i++)
+            {
+               if ('-' == b64Chars[i])
+               {
+                  b64Chars[i] = '+';
+               }
+               else if ('_' == b64Chars[i])
+               {
+                  b64Chars[i] = '/';
+               }
+            }
             for (int i = 0; i < paddingLength; i++)
             {
                b64Chars[(idx2 - idx1 - 1) + i] = '=';
@@ -872,7 +883,7 @@ namespace Oracle.ManagedDataAccess.Client
                // by '\n'.
                DateTime utcTime = DateTime.Now;
                utcTime = utcTime.ToUniversalTime();
-               string dateString = utcTime.ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'");
+               string dateString = utcTime.ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture);
                string service    = marshallingEngine.m_oracleCommunication.ConnectionOption.ServiceName;
                string serverHost = marshallingEngine.m_oracleCommunication.ConnectionOption.Hostname;
                int    serverPort = marshallingEngine.m_oracleCommunication.ConnectionOption.Port;
