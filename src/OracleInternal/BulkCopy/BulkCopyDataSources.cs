@@ -217,7 +217,7 @@ namespace OracleInternal.BulkCopy
                             // produced by PreBind in array mode.
                             columnValue = ((byte[][])columnBindValues[columnIndex])[rowIndex];
 
-                            if (columnValue != null || columnValue.Length != 0)
+                            if (columnValue != null && columnValue.Length != 0)
                             {
                                 // store the converted and pickled value to Eachrow
                                 bindingRow.m_columnsBindValues[columnIndex] = columnValue;
