@@ -77,7 +77,7 @@ namespace OracleInternal.DerAsn1Types
     internal override void Write(MemoryStream ms)
     {
       ms.WriteByte((byte)Tag);
-      m_vLength.Write(ms);
+      Length.Write(ms);
       if (m_vItems != null)
       {
         foreach (OracleDerAsn1Type item in m_vItems)
