@@ -56,8 +56,11 @@ namespace OracleInternal.DerAsn1Types
     internal override void Write(MemoryStream ms)
     {
       ms.WriteByte((byte)Tag);
-      m_vLength.Write(ms);
-      ms.Write(m_vValue, 0, m_vValue.Length);
+      Length.Write(ms);
+      if (m_vValue != null)
+      {
+        ms.Write(m_vValue, 0, m_vValue.Length);
+      }
     }
   }
 }
