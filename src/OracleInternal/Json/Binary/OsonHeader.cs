@@ -339,11 +339,11 @@ internal class OsonHeader
             }
             else
             {
-                int ci = key[c1];
-                if (ci.ToString().Length == 2) {
+                int ci = char.IsSurrogatePair(key, c1) ? 2 : 1;
+                string s = key.Substring(c1, ci);
+                if (ci == 2) {
                     c1++;
                 }
-                string s = ci.ToString();
                 byte[] u8arr = System.Text.Encoding.UTF8.GetBytes(s);
                 for (int i = 0; i < u8arr.Length; i++)
                 {
