@@ -298,7 +298,10 @@ internal class OsonObject : OsonAbstractObject, IOracleJsonObject, IDictionary<S
 
     public void CopyTo(KeyValuePair<string, OracleJsonValue>[] array, int arrayIndex)
     {
-        throw (CreateNotModifiable());
+        for (int i = 0; i < m_size; i++)
+        {
+            array[arrayIndex + i] = new KeyValuePair<string, OracleJsonValue>(GetFieldName(i), (OracleJsonValue)GetValueInternal(GetChildOffset(i)));
+        }
     }
 
     public bool Remove(String key)
@@ -334,8 +337,9 @@ internal class OsonObject : OsonAbstractObject, IOracleJsonObject, IDictionary<S
     /* Needed for IDictionary<String,OracleJsonValue> */
     IEnumerator<KeyValuePair<String, OracleJsonValue>> IEnumerable<KeyValuePair<string,OracleJsonValue>>.GetEnumerator()
     {
-        // The object is its own enumerator, so only one enumeration is live at a time and a new
-        // one carries on from the shared m_iter unless Reset is called.
+        // The object is its own enumerator, so only one enumeration is live at a time; a new
+        // one restarts the shared m_iter from the first field.
+        Reset();
         return this;
     }
 
