@@ -32,8 +32,8 @@ namespace OracleInternal.MTS {
         Committed = 9,
         Commit_Failed = 10,
         RollingBack = 11,
-        RolledBack = 11,
-        Rollback_Failed = 12,
+        RolledBack = 12,
+        Rollback_Failed = 13,
     }
 
     internal enum DTCDebugEvent {
