@@ -607,12 +607,15 @@ namespace OracleInternal.Network
       // The request line must match the configured URI exactly, compared ignoring case after
       // collapsing whitespace runs to one space.
       if (!String.Equals(status, HTTP_METHOD + strURI + " " +
-                  HTTP_VERSION, StringComparison.InvariantCultureIgnoreCase))
+                  HTTP_VERSION.Trim(), StringComparison.InvariantCultureIgnoreCase))
         throw new NetworkException(-6410);
 
       for(int i = 1; i < headerLines.Count; i++)
       {
         status = Regex.Replace(headerLines[i], @"\s+", " ");
+        // An empty last line left by splitting the message is skipped.
+        if((status == "") && (i == (headerLines.Count-1)))
+          continue;
         if(String.Equals(status, UPGRADE_HEADER,     StringComparison.InvariantCultureIgnoreCase))
           continue;
         if(String.Equals(status, CONNECTION_HEADER,  StringComparison.InvariantCultureIgnoreCase))
@@ -625,10 +628,10 @@ namespace OracleInternal.Network
         char[] SP_DELIM = {' '};
         string[] name = status.Split(SP_DELIM);
 
-        if(String.Equals(name[0], HOST_HEADER, StringComparison.InvariantCultureIgnoreCase))
+        if(String.Equals(name[0], HOST_HEADER.Trim(), StringComparison.InvariantCultureIgnoreCase))
           continue;
 
-        if(String.Equals(name[0], WEBSOCK_KEY_HEADER, StringComparison.InvariantCultureIgnoreCase))
+        if(String.Equals(name[0], WEBSOCK_KEY_HEADER.Trim(), StringComparison.InvariantCultureIgnoreCase))
         {
           // The client key is taken from the second token; SendHandshakeResponse hashes it into
           // the accept value.
@@ -640,7 +643,7 @@ namespace OracleInternal.Network
         // value; anything else fails with -6410.
         if (name.Length > 2)
         {
-          if(!String.Equals(name[0] + " " + name[1], AUTHORIZATION_HEADER, StringComparison.InvariantCultureIgnoreCase))
+          if(!String.Equals(name[0] + " " + name[1], AUTHORIZATION_HEADER.Trim(), StringComparison.InvariantCultureIgnoreCase))
             throw new NetworkException(-6410);
         }
         else
