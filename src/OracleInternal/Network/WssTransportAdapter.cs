@@ -117,14 +117,26 @@ namespace OracleInternal.Network
       // wait for a client
       ITransportAdapter tcpAdapter = m_TcpConnection.Answer(conOption);
       // Answer returns null when the server handshake does not reach Connected.
-      WebSocketStream webSocketStream = new WebSocketStream(conOption, tcpAdapter.GetStream());
+      WebSocketStream webSocketStream;
+      try
+      {
+        webSocketStream = new WebSocketStream(conOption, tcpAdapter.GetStream());
 
-      webSocketStream.Handshake(WebSocketStream.WebSocketRoles.WebSocketServer);
+        webSocketStream.Handshake(WebSocketStream.WebSocketRoles.WebSocketServer);
+      }
+      catch
+      {
+        tcpAdapter.Disconnect();
+        throw;
+      }
 
       if (webSocketStream.State == WebSocketStream.WebSocketState.Connected)
         return new WssTransportAdapter(conOption, tcpAdapter, webSocketStream);
       else
+      {
+        tcpAdapter.Disconnect();
         return null;
+      }
     }
 
     // closes connection
