@@ -162,8 +162,8 @@ namespace OracleInternal.ServiceObjects
             }
             catch (Exception ex)
             {
-                // An exception from the upper layer ends the worker. Items still queued stay there
-                // until the next enqueue starts a new worker.
+                // An exception from the upper layer ends the worker. Items still queued are taken
+                // by a new worker started on exit.
                 OracleException.HandleError(OracleTraceLevel.Private, (OracleTraceTag)0x10040000, OracleTraceClassName.NotificationContext, OracleTraceFuncName.PropagateNotifications, ex);
             }
             finally
@@ -171,6 +171,23 @@ namespace OracleInternal.ServiceObjects
                 // Cleared on every exit, including after an exception, so the next
                 // EnqueueNotification starts a fresh worker.
                 m_bStartedNotifPropogationThread = false;
+                // A producer may have enqueued while the flag was still set and so started no
+                // worker; start one here for any items still pending.
+                Thread.MemoryBarrier();
+                if (!m_lstOfNormalNotifs.IsEmpty || !m_lstOfTimeoutNotifs.IsEmpty)
+                {
+                    lock (syncObject)
+                    {
+                        if (!m_bStartedNotifPropogationThread)
+                        {
+                            m_bStartedNotifPropogationThread = true;
+                            ThreadPool.QueueUserWorkItem(state =>
+                            {
+                                NotificationContext.PropagateNotifications();
+                            });
+                        }
+                    }
+                }
                 if (ProviderConfig.m_bTraceLevelPrivate) Trace.Write(OracleTraceLevel.Private, (OracleTraceTag)0x20400, OracleTraceClassName.NotificationContext, OracleTraceFuncName.PropagateNotifications);
             }
         }
