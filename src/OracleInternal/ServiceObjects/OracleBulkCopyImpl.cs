@@ -335,6 +335,7 @@ namespace OracleInternal.ServiceObjects
 
       // load the left over
       LoadStream(m_stream);
+      m_stream.ResetForNextStream();
 
       intResult |= OracleInternal.BulkCopy.BulkCopyResult.Success;
 
