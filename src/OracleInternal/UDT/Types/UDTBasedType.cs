@@ -62,14 +62,14 @@ namespace OracleInternal.UDT.Types
     // is an attribute value null
     internal bool IsNullValue(int attrIndex, object value, object udtStatusArray)
     {
-      // A status array entry equal to default(OracleUdtStatus) counts as null even when the value
+      // A status array entry equal to OracleUdtStatus.Null counts as null even when the value
       // is present.
       if (udtStatusArray != null && udtStatusArray is OracleUdtStatus[])
       {
         // an OracleUdtStatus array
         OracleUdtStatus[] udtStatus = (OracleUdtStatus[])udtStatusArray;
         // Indexes beyond the status array fall through to checking the value itself.
-        if (attrIndex < udtStatus.Length && udtStatus[attrIndex] == default(OracleUdtStatus))
+        if (attrIndex < udtStatus.Length && udtStatus[attrIndex] == OracleUdtStatus.Null)
           return true;
       }
       // Both a null reference and DBNull.Value count as null.
