@@ -1610,7 +1610,18 @@ namespace OracleInternal.UDT.Types
                     // A null reader with a zero count gives an empty array from
                     // GetElementsFromReader.
                     OracleDataReader datareader = GetDataReaderFromLocator(conn, udtInst, out elemCount);
-                    Object retVal = GetElementsFromReader(conn, (IOracleArrayTypeFactory)m_customTypeFactory, datareader, elemCount, out elemStatusArray);
+                    Object retVal;
+                    try
+                    {
+                        retVal = GetElementsFromReader(conn, (IOracleArrayTypeFactory)m_customTypeFactory, datareader, elemCount, out elemStatusArray);
+                    }
+                    finally
+                    {
+                        if (datareader != null)
+                        {
+                            datareader.Dispose();
+                        }
+                    }
 
                     return retVal;
                 }
@@ -1759,7 +1770,7 @@ namespace OracleInternal.UDT.Types
 
         /// <summary>
         /// Writes the rows of the element reader as JSON values. A zero count or a null reader
-        /// writes an empty array.
+        /// writes no values.
         /// </summary>
         internal void WriteElementsFromReader(OracleConnection conn, System.Text.Json.Utf8JsonWriter writer, OracleDataReader elementsReader, int elementCount)
         {
@@ -1776,8 +1787,6 @@ namespace OracleInternal.UDT.Types
             {
                 if (elementCount == 0 || elementsReader == null)
                 {
-                    writer.WriteStartArray();
-                    writer.WriteEndArray();
                     return;
                 }
 
