@@ -1706,9 +1706,9 @@ namespace OracleInternal.UDT.Types
     internal override void WriteJson(OracleConnection conn, Utf8JsonWriter writer, string name, IUDTPickleInst udtInst)
     {
       UDTPickleObjectInst objInst = (UDTPickleObjectInst)udtInst;
-      // Metadata is fetched here only when it is already present, the opposite of the check in
-      // CreateUDTInstance. If it is missing, WriteJsonAttributes still loads the attribute names.
-      if (this.HasMetaData) 
+      // Metadata is fetched here only when it is missing, as in CreateUDTInstance.
+      // WriteJsonAttributes then loads the attribute names.
+      if (!this.HasMetaData) 
         conn.GetUDTTypeMetaData(this);
 
       writer.WriteStartObject(name);
@@ -1720,7 +1720,7 @@ namespace OracleInternal.UDT.Types
     internal override void WriteJson(OracleConnection conn, Utf8JsonWriter writer, IUDTPickleInst udtInst)
     {
       UDTPickleObjectInst objInst = (UDTPickleObjectInst)udtInst;
-      if (HasMetaData)
+      if (!HasMetaData)
         conn.GetUDTTypeMetaData(this);
       
       writer.WriteStartObject();
