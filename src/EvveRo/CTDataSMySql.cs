@@ -253,7 +253,7 @@ namespace EvveRo
         {
             //Parse string de conexão com os attribuitos do CT
             string sDWCommit_DsSourceName = this.tDNS.Text.Trim();
-            string sSchema = checkBox1.Checked ? "'" + sDWCommit_DsSourceName.ToString() + "'" : "NULL";
+            string sSchema = checkBox1.Checked ? sDWCommit_DsSourceName.ToString() : "NULL";
             string sSchemaValue = checkBox1.Checked ? "'" + Default.DSQuotMarks(sDWCommit_DsSourceName.ToString()) + "'" : "NULL";
             if (!string.IsNullOrEmpty(Default.UserUIWDScBlockUse)) 
             {

@@ -226,7 +226,7 @@ namespace EvveRo
             int _insertSNdwDsCommit = 0;
 
             string sDWCommit_DsSourceName = tAlias.Text.Trim();
-            string sSchema = checkBox1.Checked ? "'" + sDWCommit_DsSourceName.ToString() + "'" : "NULL";
+            string sSchema = checkBox1.Checked ? sDWCommit_DsSourceName.ToString() : "NULL";
             string sSchemaSql = checkBox1.Checked ? "'" + Default.DSQuotMarks(sDWCommit_DsSourceName) + "'" : "NULL";
 
             if (!string.IsNullOrEmpty(Default.UserUIWDScBlockUse))

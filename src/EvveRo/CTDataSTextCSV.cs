@@ -74,7 +74,7 @@ namespace EvveRo
                 return;
             }
 
-            string sSchema = (checkBox1.Checked == true ? "'" + sDWCommit_DsSourceName.ToString() + "'" : "NULL");
+            string sSchema = (checkBox1.Checked == true ? sDWCommit_DsSourceName.ToString() : "NULL");
             Default.DSUtilLog(Default.savepvUser_UserName + ",Source saved: " + sDWCommit_DsSourceName +
                     " - " + Default.GALVAZAActiveteName,
                 "",
