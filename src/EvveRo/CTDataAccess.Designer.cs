@@ -206,7 +206,7 @@ namespace EvveRo
                     ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Name],[AccessFilePath],
                      [AccessFileVersion],[Schema],CreatedAt,UpdatedAt,[PasswordE]) 
                              VALUES({1},'MS Access', 5 , 1, '{2}','{3}',{4},{5},getdate(),getdate(),'{7}')
-                  SELECT IDENT_CURRENT('[DataSource]') AS DataSource_Key
+                  SELECT SCOPE_IDENTITY() AS DataSource_Key
                 end
                 else
                 Begin

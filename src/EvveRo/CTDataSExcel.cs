@@ -218,7 +218,7 @@ namespace EvveRo
                     ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Name],[ExcelFilePath],[ExcelFileVersion], 
                      [FileHeader], [Schema],CreatedAt,UpdatedAt) 
                          VALUES({1},'MS Excel', 3 , 1, '{2}','{3}',{4},{5},{6},getdate(),getdate())
-                   SELECT IDENT_CURRENT('[DataSource]') AS DataSource_Key
+                   SELECT SCOPE_IDENTITY() AS DataSource_Key
                 end
                 else
                 Begin

@@ -124,7 +124,7 @@ namespace EvveRo
                     Begin
                         INSERT INTO [DataSource] ([Entity_Key],TypeDesc,[TypeID],[Enabled],[Name]," + string.Concat(columns.Select(c => "[" + c.Column + "],")) + @"[Schema],CreatedAt,UpdatedAt)
                             VALUES(@Entity_Key,@TypeDesc,@TypeID,1,@Name," + string.Concat(columns.Select(c => "@" + c.Column + ",")) + @"@Schema,getdate(),getdate())
-                        SET @DS_Key = IDENT_CURRENT('[DataSource]')
+                        SET @DS_Key = SCOPE_IDENTITY()
                     end
                     else
                         UPDATE [DataSource] SET [Entity_Key] = @Entity_Key,TypeDesc = @TypeDesc,[TypeID] = @TypeID,[Enabled] = 1,

@@ -209,7 +209,7 @@ namespace EvveRo
                         '{7}','{8}','{9}',
                         '{10}','{11}',{12},
                         {13},getdate(),getdate())
-                        SELECT IDENT_CURRENT('[DataSource]') AS DataSource_Key
+                        SELECT SCOPE_IDENTITY() AS DataSource_Key
                     end
                     else
                     Begin

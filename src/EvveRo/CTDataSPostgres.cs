@@ -254,7 +254,7 @@ namespace EvveRo
                   INSERT INTO[DataSource]
                     ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Username],[PasswordE],[Name],[ServerName],[DBName], [Schema],CreatedAt,UpdatedAt) 
                     VALUES({1},'PostgreSQL',6 , 1, '{2}','{8}','{4}','{5}','{6}',{7},getdate(),getdate())
-                   SELECT IDENT_CURRENT('[DataSource]') AS DataSource_key
+                   SELECT SCOPE_IDENTITY() AS DataSource_key
                 end
                 else
                 Begin

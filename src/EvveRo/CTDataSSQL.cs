@@ -332,7 +332,7 @@ namespace EvveRo {
                   INSERT INTO[DataSource]
                     ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Username],[PasswordE],[Name],[ServerName],[DBName], [Schema],CreatedAt,UpdatedAt,[AuthenticationType]) 
                     VALUES({1},'MS SQL Server',0 , 1, '{2}','{8}','{4}','{5}',{6},{7},getdate(),getdate(),{9} )
-                   SELECT IDENT_CURRENT('[DataSource]') AS DataSource_key
+                   SELECT SCOPE_IDENTITY() AS DataSource_key
                 end
                 else
                 Begin
