@@ -427,8 +427,10 @@ namespace EvveRo
         private void BConnsct_Click(object sender, EventArgs e)
         {
             Default.ConfigNavgate = 2;
+            Default.ConfirmReturn = false;
             bSaveall_Click(sender, e);
-            Close();
+            if (Default.ConfirmReturn)
+                Close();
         }
 
         private void button1_Click_1(object sender, EventArgs e)
