@@ -668,7 +668,7 @@ namespace EvveRo
             else
             {
                 EnvrmMKLogBs = string.Empty;
-                DSUtilLog("[DS ERROR: DW404," + RENBELIX.Model.DSToolkit.LineNumber().ToString() + "] " + gAppCnstMessIPv4DataWarehouse, vDataWarehouse_StringConnect, gAppCnstETLProdNam, 1, false, gAppFlagDebugLevel_on, gAppCnstCLActive, true);
+                DSUtilLog("[DS ERROR: DW404," + RENBELIX.Model.DSToolkit.LineNumber().ToString() + "] " + gAppCnstMessIPv4DataWarehouse, MaskConnectionSecret(vDataWarehouse_StringConnect), gAppCnstETLProdNam, 1, false, gAppFlagDebugLevel_on, gAppCnstCLActive, true);
                 return false;
             }
             return true;

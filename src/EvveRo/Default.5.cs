@@ -86,7 +86,7 @@ namespace EvveRo
                 else
                 {
                     EnvrmMKLogBs = string.Empty;
-                    DSUtilLog("[DS ERROR: DW404," + DSToolkit.LineNumber(7873) + "] " + gAppCnstMessIPv4DataWarehouse, vDataWarehouse_StringConnect, gAppCnstETLProdNam, 1, withSql: false, gAppFlagDebugLevel_on, gAppCnstCLActive, withNotification: true);
+                    DSUtilLog("[DS ERROR: DW404," + DSToolkit.LineNumber(7873) + "] " + gAppCnstMessIPv4DataWarehouse, MaskConnectionSecret(vDataWarehouse_StringConnect), gAppCnstETLProdNam, 1, withSql: false, gAppFlagDebugLevel_on, gAppCnstCLActive, withNotification: true);
                     return;
                 }
                 // Everything after the refresh, including the start and end commands, log query
