@@ -357,6 +357,7 @@ namespace EvveRo
                                 {
                                     using (FileStream textWriterStream3 = new FileStream(FileNmAttSHT, FileMode.OpenOrCreate))
                                     {
+                                        textWriterStream3.SetLength(0);
                                         using (StreamWriter streamWriter3 = new StreamWriter(textWriterStream3))
                                         {
                                             string str = DSinfo_LogDeta;
@@ -370,6 +371,7 @@ namespace EvveRo
                                 {
                                     using (FileStream textWriterStream4 = new FileStream(FileNmAttSCS, FileMode.OpenOrCreate))
                                     {
+                                        textWriterStream4.SetLength(0);
                                         using (StreamWriter streamWriter4 = new StreamWriter(textWriterStream4))
                                         {
                                             string str = DSinfo_LogDetb;
