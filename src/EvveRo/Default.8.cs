@@ -509,8 +509,8 @@ namespace EvveRo
                         CommandCGR.Transaction = transaction;
                         CommandCGR.ExecuteNonQuery();
                         CommandCGR.CommandTimeout = numretry;
-                        retunResult = true;
                         transaction.Commit();
+                        retunResult = true;
                     }
                     catch
                     {

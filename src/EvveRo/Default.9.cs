@@ -90,12 +90,11 @@ namespace EvveRo
                               
                                 NonQuery_Command.ExecuteNonQuery();
 
-                                // The result is set before Commit. If Commit throws, the outer
-                                // handler still leaves it true unless the Fim path is reached, so
-                                // a failed commit on the last attempt can still return true.
-                                functionReturnValue = true;
-
+                                // The result is set after Commit, so a failed commit leaves it
+                                // false.
                                 Command_Transaction.Commit();
+
+                                functionReturnValue = true;
                             }
                             catch
                             {
@@ -488,9 +487,9 @@ namespace EvveRo
 
                                 NonQuery_Command.ExecuteNonQuery();
 
-                                ret = true;
-
                                 Command_Transaction.Commit();
+
+                                ret = true;
                             }
                             catch (Exception)
                             {
