@@ -1,5 +1,5 @@
 // Stand-in for the "Windows Script Host Object Model" COM interop (IWshRuntimeLibrary): there is no COM here.
-// Only what Default.4.cs calls to make a job's desktop shortcut. Save() writes the shortcut as a plain text file
+// Only what Default.JobShortcutAndOnDemand.cs calls to make a job's desktop shortcut. Save() writes the shortcut as a plain text file
 // in the form of an Internet-shortcut/INI file ([Shortcut] section with Target, Arguments, WorkingDirectory,
 // Description and WindowStyle) at the path given to CreateShortcut.
 using System.IO;

@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Stand-in for the Windows Task Scheduler's SchTasks.exe: it records tasks and runs nothing. stubs/start.sh installs it
-# where the program's "<System folder>\SchTasks.exe" reaches it under Mono. Only what Default.4.cs (DSCreateMShortcut)
+# where the program's "<System folder>\SchTasks.exe" reaches it under Mono. Only what Default.JobShortcutAndOnDemand.cs (DSCreateMShortcut)
 # and Default.Settings.cs (PelvotorAgent_AtiveServer) call:
 #   /Create /SC s [/MO n] [/RI n [/DU hhmm [/K]]] [/SD date] /ST hh:mm /TN name /F [/RU user /RP pw] /RL level /TR cmd
 #       writes $EVVERO_STATE/schtasks/<name>.task (EVVERO_STATE: /tmp/evvero-state), one NAME=value a line: the name,

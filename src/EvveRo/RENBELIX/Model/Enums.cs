@@ -20,7 +20,7 @@ namespace EvveRo.RENBELIX.Model
 
     public enum RENBELIXControlFlag { DSWork_Load_NOTPROCESSED, DSWork_Load_SUCCESSFUL }
 
-    // Statement.LoadType: 2 replaces from the filter date on, 3 upserts by key (Default.6.cs, DSMain.5.cs).
+    // Statement.LoadType: 2 replaces from the filter date on, 3 upserts by key (Default.RefreshTable.cs, DSMain.TableButtons.cs).
     public enum LoadType { Replace = 2, Upsert = 3 }
 
     public enum DSBulkCopyStatus { INPROCESS, FINISHED_JOB }
@@ -39,6 +39,6 @@ namespace EvveRo.RENBELIX.Model
 
     public enum LicenseType { Transactional }
 
-    // Refresh step object type: 1 is a statement (Default.10.cs, DSMain.7.cs).
+    // Refresh step object type: 1 is a statement (Default.LoadSteps.cs, DSMain.LoadAndTrees.cs).
     public enum MetadataType01 { Statement = 1 }
 }

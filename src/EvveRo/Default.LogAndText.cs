@@ -44,7 +44,7 @@ namespace EvveRo
         }
 
         // The same log under the other parameter names some callers write (Postgres/Oracle metadata,
-        // Default.Settings.cs, Default.6.cs). The level is long/short there so that positional calls
+        // Default.Settings.cs, Default.RefreshTable.cs). The level is long/short there so that positional calls
         // keep resolving to the method above.
         public static void DSUtilLog(string header, string description, string contextname, long loggingType, bool logWrite = false, bool isNotifications = false)
             => DSUtilLog(header, description, contextname, (int)loggingType, logWrite, isNotifications);
