@@ -19,10 +19,10 @@ namespace EvveRo
 
         public static bool RefreshCommandLine(this string CommandName, string Parameters)
         {
-            var retunResult = false;
+            var returnResult = false;
             if ((CommandName.ToString().Trim() == "") || (Parameters.ToString().Trim() == ""))
             {
-                return retunResult;
+                return returnResult;
             }
             else
             {
@@ -51,7 +51,7 @@ namespace EvveRo
                     pro.Start();
                     pro.WaitForExit();
                     pro.Close();
-                    retunResult = true;
+                    returnResult = true;
                 }
                 catch (Exception ex)
                 {
@@ -65,17 +65,17 @@ namespace EvveRo
 
 
 
-            return retunResult;
+            return returnResult;
         }
 
 
         public static bool RefreshTableau(this string TableauName, string Parameters)
         {
-            var retunResult = false;
+            var returnResult = false;
 
             if ((TableauName.ToString().Trim() == "") || (Parameters.ToString().Trim() == ""))
             {
-                return retunResult;
+                return returnResult;
             }
             else
             {
@@ -92,7 +92,7 @@ namespace EvveRo
                 var spArguments = string.Join(",", Parameters.Split(',')
                     .Select(v => v == "" ? "NULL" : "''" + QuoteSqlText(QuoteSqlText(v)) + "''"));
 
-                retunResult = MetaDataSystem_ExecuteNonQuery(
+                returnResult = MetaDataSystem_ExecuteNonQuery(
                     "INSERT[zScriptCommand]([RefreshRunID], [Name], [Type], [Command], [SP_Command], [Enabled], [Status], [DTRequest], [DescLog])" +
                     "\r\nVALUES(N'" + Entity_Instance + "', N'" + vEntity_EntityID + "', 0, N'Exec'," +
                     " N'[SP_Analytics_Refresh_202201] " +
@@ -100,11 +100,11 @@ namespace EvveRo
                     + "', 1, 0, GetDate(), N' Tableau Refresh : " + QuoteSqlText(TableauName) + "')",
                     0, true, true);
 
-                if (retunResult)
+                if (returnResult)
                 {
                     for (var i = 0; i < 11; i++)
                     {
-                        retunResult = MetaDataSystem_ExecuteNonQueryt(@"
+                        returnResult = MetaDataSystem_ExecuteNonQueryt(@"
                          DECLARE @isExists INT = 0
                          Set @isExists = 0;
                          WHILE @isExists = 0
@@ -117,7 +117,7 @@ namespace EvveRo
                          END",
                             EnvrmIdPrcss == "1F8BFBFF000906EA" ? 5 : 1800, true);
 
-                        if (retunResult)
+                        if (returnResult)
                             break;
                         if (i >= 10)
                         {
@@ -129,20 +129,20 @@ namespace EvveRo
 
 
             }
-            return retunResult;
+            return returnResult;
         }
         public static bool RefreshScript(this string ScriptName)
         {
-            var retunResult = false;
+            var returnResult = false;
             if ((ScriptName.ToString().Trim() == ""))
             {
-                return retunResult;
+                return returnResult;
             }
             else
             {
                 DSTskEvCpLine = "         Script Running - " + ScriptName;
                 DSTskTitleInf = ScriptName.ToString().Trim();
-                retunResult = MetaDataSystem_ExecuteNonQuery(
+                returnResult = MetaDataSystem_ExecuteNonQuery(
                     "INSERT[zScriptCommand]([RefreshRunID], [Name], [Type], [Command], [SP_Command], [Enabled], [Status], [DTRequest], [DescLog])" +
                     "\r\nVALUES(N'" + Entity_Instance + "', N'" + vEntity_EntityID + "', 0, N'Exec'," +
                     " N'[SP Generic Batch File] ''" + QuoteSqlText(QuoteSqlText(vEntity_EntityID + "_" + ScriptName)) +
@@ -150,11 +150,11 @@ namespace EvveRo
                     0, true, true);
 
 
-                if (retunResult)
+                if (returnResult)
                 {
                     for (var i = 0; i < 11; i++)
                     {
-                        retunResult = MetaDataSystem_ExecuteNonQueryt(@"
+                        returnResult = MetaDataSystem_ExecuteNonQueryt(@"
                          DECLARE @isExists INT = 0
                          Set @isExists = 0;
                          WHILE @isExists = 0
@@ -167,7 +167,7 @@ namespace EvveRo
                          END",
                             EnvrmIdPrcss == "1F8BFBFF000906EA" ? 5 : 1800, true);
 
-                        if (retunResult)
+                        if (returnResult)
                             break;
                         if (i >= 10)
                         {
@@ -179,7 +179,7 @@ namespace EvveRo
 
 
             }
-            return retunResult;
+            return returnResult;
         }
 
 
@@ -212,7 +212,7 @@ namespace EvveRo
             Counttablename = Counttablename.DSQuotMarks();
             CountSchemaname = CountSchemaname.DSQuotMarks();
 
-            var retunResult = DataWarehouse_ExecuteScalar(" " +
+            var returnResult = DataWarehouse_ExecuteScalar(" " +
           @"
                                      IF EXISTS(SELECT 1 FROM sys.objects WITH (NOLOCK) WHERE name = N'" +
           Counttablename +
@@ -224,23 +224,23 @@ namespace EvveRo
           + Counttablename + @"' AND 
                                                           s.name = N'" + CountSchemaname + @"'AND p.index_id IN (0,1);"
               , 1500);
-            if (retunResult == 0)
+            if (returnResult == 0)
             {
-                retunResult = DataWarehouse_ExecuteScalar(
+                returnResult = DataWarehouse_ExecuteScalar(
                     "IF EXISTS(SELECT 1 FROM sys.objects WITH (NOLOCK) WHERE name = N'" + Counttablename +
                     "' and schema_Name(schema_id) = N'" + CountSchemaname + "') " +
                     "Select count(*)  From [" + CountSchemaname + "].[" + Counttablename + "] WITH (NOLOCK) ;", 3600);
             }
 
-            if (retunResult == 0)
+            if (returnResult == 0)
             {
-                retunResult = DataWarehouse_ExecuteScalar(
+                returnResult = DataWarehouse_ExecuteScalar(
                     "IF EXISTS(SELECT 1 FROM sys.objects WITH (NOLOCK) WHERE object_id = OBJECT_ID(N'[" +
                     CountSchemaname + "].[" + Counttablename + "]') AND type in (N'U')) " +
                     "Select count(*)  From [" + CountSchemaname + "].[" + Counttablename + "] WITH (NOLOCK) ;", 3600);
             }
 
-            return retunResult;
+            return returnResult;
         }
 
         public static bool DataWarehouse_Execute(this SqlCommand CommandCGR, int linereference, int iTimeout = 0)
@@ -254,7 +254,7 @@ namespace EvveRo
             int numretry = CommandCGR.CommandTimeout;
             int numretry_anotherSwitch = 0;
 
-            bool retunResult;
+            bool returnResult;
             do
             {
                 ExecDW_Result = string.Empty;
@@ -270,7 +270,7 @@ namespace EvveRo
                         CommandCGR.CommandTimeout = iTimeout;
                         CommandCGR.ExecuteNonQuery();
                         CommandCGR.CommandTimeout = numretry;
-                        retunResult = true;
+                        returnResult = true;
                     }
                     catch (InvalidOperationException ex)
                     {
@@ -283,7 +283,7 @@ namespace EvveRo
                         sDataWarehouse_SqlConnection.Open();
                         CommandCGR = new SqlCommand(CommandCGR.CommandText, sDataWarehouse_SqlConnection)
                         { CommandTimeout = 1800 };
-                        retunResult = false;
+                        returnResult = false;
                         if (numretry_anotherSwitch < 5)
                             continue;
                     }
@@ -300,7 +300,7 @@ namespace EvveRo
 
                 catch (Exception ex)
                 {
-                    retunResult = false;
+                    returnResult = false;
 
                     if ((ex.Message.ToLower().Contains("database")) ||
                         (ex.Message.ToLower().Contains("user")) ||
@@ -484,7 +484,7 @@ namespace EvveRo
             } while (true);
 
 
-            return retunResult;
+            return returnResult;
         }
 
         public static bool DataWarehouse_ExecuteTRANS(this SqlCommand CommandCGR, int linereference, int iTimeout = 0)
@@ -495,7 +495,7 @@ namespace EvveRo
             if (gAppCnstFailIPDWarehouse)
                 return false;
 
-            var retunResult = false;
+            var returnResult = false;
             int numretry;
             numretry = CommandCGR.CommandTimeout;
 
@@ -510,7 +510,7 @@ namespace EvveRo
                         CommandCGR.ExecuteNonQuery();
                         CommandCGR.CommandTimeout = numretry;
                         transaction.Commit();
-                        retunResult = true;
+                        returnResult = true;
                     }
                     catch
                     {
@@ -531,7 +531,7 @@ namespace EvveRo
             }
             catch (Exception ex)
             {
-                retunResult = false;
+                returnResult = false;
 
                 if (DSinfo_TableName != "" && DS_ChangLstColumn.Replace(";", "").Trim() != "") // 10423
                 {
@@ -612,7 +612,7 @@ namespace EvveRo
                                     CommandCGR.ExecuteNonQuery();
                                     CommandCGR.CommandTimeout = numretry;
                                     transaction.Commit();
-                                    retunResult = true;
+                                    returnResult = true;
                                 }
                                 catch
                                 {
@@ -737,7 +737,7 @@ namespace EvveRo
             Finish_1: ;
             }
 
-            return retunResult;
+            return returnResult;
         }
 
 
@@ -745,7 +745,7 @@ namespace EvveRo
         {
             if (sExScalar_Command.ToString().Trim() == "")
                 return 0;
-            var retunResult = 0;
+            var returnResult = 0;
             using (var _sDWhouse_SqlConnection = new SqlConnection(sDataWarehouse_StringConnect))
             {
                 try
@@ -754,7 +754,7 @@ namespace EvveRo
 
                     var _CommX = new SqlCommand(sExScalar_Command, _sDWhouse_SqlConnection)
                     { CommandTimeout = iTimeout };
-                    retunResult = Convert.ToInt32(_CommX.ExecuteScalar());
+                    returnResult = Convert.ToInt32(_CommX.ExecuteScalar());
                 }
                 catch (Exception ex)
                 {
@@ -787,11 +787,11 @@ namespace EvveRo
                         GetExceptionInformation(ex) +
                         "\r\n" + sExScalar_Command, gAppCnstETLProdNam, 40,
                         true);
-                    retunResult = 0;
+                    returnResult = 0;
                 }
             }
 
-            return retunResult;
+            return returnResult;
         }
 
         /// <summary>
@@ -799,7 +799,7 @@ namespace EvveRo
         /// </summary>
         public static object DataWarehouse_ExecuteScalar_Obj(this string sExScalar_Command, int iTimeout = 0)
         {
-            var retunResult = (object)"";
+            var returnResult = (object)"";
             SqlConnection _sDWhouse_SqlConnection = null;
             try
             {
@@ -809,7 +809,7 @@ namespace EvveRo
 
                     var _CommX = new SqlCommand(sExScalar_Command, _sDWhouse_SqlConnection)
                     { CommandTimeout = iTimeout };
-                    retunResult = _CommX.ExecuteScalar();
+                    returnResult = _CommX.ExecuteScalar();
                 }
             }
             catch (Exception ex)
@@ -823,7 +823,7 @@ namespace EvveRo
                     _sDWhouse_SqlConnection.Close();
             }
 
-            return retunResult;
+            return returnResult;
         }
 
         #endregion
