@@ -211,13 +211,13 @@ namespace EvveRo
             });
         }
 
-        protected delegate void DoSomethig();
+        protected delegate void DoSomething();
 
         /// <summary>
         /// Método recebe a implementação do método de salvar
         /// </summary>
         /// <param name="action">o metodo salvar sera recebido por parametro e executado de dentro do metodo Save</param>
-        protected void Save(DoSomethig action)
+        protected void Save(DoSomething action)
         {
             if (!Validate(tDNS.Text.Trim()))
             {

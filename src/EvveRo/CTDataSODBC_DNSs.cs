@@ -389,8 +389,8 @@ namespace EvveRo
             });
         }
 
-        protected delegate void DoSomethig();
-        protected void Save(DoSomethig action)
+        protected delegate void DoSomething();
+        protected void Save(DoSomething action)
         {
             if (tAlias.Text.ToUpper().Contains(Default.SDataSource_NewName.ToUpper().Trim()) || string.IsNullOrEmpty(tAlias.Text.Trim()))
             {

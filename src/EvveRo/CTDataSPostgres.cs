@@ -199,9 +199,9 @@ namespace EvveRo
             });
         }
 
-        protected delegate void DoSomethig();
+        protected delegate void DoSomething();
 
-        protected void Save(DoSomethig action)
+        protected void Save(DoSomething action)
         {
             if (!Validate(tAlias.Text.Trim()))
             {
