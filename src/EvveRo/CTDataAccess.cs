@@ -239,7 +239,7 @@ namespace EvveRo
                 {
                     var oDs = new DSDatasource
                     {
-                        vDataSource_TypeID = 5,
+                        vDataSource_TypeID = (int)DataSource_Type.ACCESS,
                         vDataSource_AccessFilePath = FilePath.Text.ToString().Trim(),
                         vDataSource_AccessFileVersion = RecoverFileVersion(),
                         vDataSource_StringConnection = sDataSource_StringConnect,
@@ -259,7 +259,7 @@ namespace EvveRo
                     currDataSource.vDataSource_AccessFilePath = FilePath.Text.ToString().Trim();
                     currDataSource.vDataSource_AccessFileVersion = RecoverFileVersion();
                     currDataSource.vDataSource_StringConnection = sDataSource_StringConnect;
-                    currDataSource.vDataSource_TypeID = 5;
+                    currDataSource.vDataSource_TypeID = (int)DataSource_Type.ACCESS;
                     currDataSource.vDataSource_Name = sDataSource_Name;
                     currDataSource.vDataSource_Schema = sSchema;
                     currDataSource.vDataSource_Alias = sDataSource_Name;

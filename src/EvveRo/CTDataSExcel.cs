@@ -239,7 +239,7 @@ namespace EvveRo
 
                     EvveRo.RENBELIX.Model.DSDatasource dtsAux = new EvveRo.RENBELIX.Model.DSDatasource()
                     {
-                        vDataSource_TypeID = 3,
+                        vDataSource_TypeID = (int)RENBELIX.Model.DataSource_Type.EXCEL,
                         vDataSource_ExcelFilePath = FilePath.Text.ToString().Trim(),
                         vDataSource_ExcelFileVersion = Version.SelectedIndex,
                         vDataSource_StringConnection = sDataSource_StringConnect,
@@ -254,7 +254,7 @@ namespace EvveRo
                 }
                 else
                 {
-                    currDataSource.vDataSource_TypeID = 3;
+                    currDataSource.vDataSource_TypeID = (int)RENBELIX.Model.DataSource_Type.EXCEL;
                     currDataSource.vDataSource_ExcelFilePath = FilePath.Text.ToString().Trim();
                     currDataSource.vDataSource_ExcelFileVersion = Version.SelectedIndex;
                     currDataSource.vDataSource_StringConnection = sDataSource_StringConnect;

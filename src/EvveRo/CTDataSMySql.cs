@@ -303,7 +303,7 @@ namespace EvveRo
                 {
                     var newCurrDataSource = new DSDatasource()
                     {
-                        vDataSource_TypeID = 8,
+                        vDataSource_TypeID = (int)DataSource_Type.MYSQL,
                         vDataSource_ServerName = tServerName.Text.Trim() + ":" + tPort.Text.Trim(),
                         vDataSource_DBName = this.cDBName.SelectedIndex >= 0 ? this.cDBName.Items[this.cDBName.SelectedIndex].ToString().Trim() : string.Empty,
                         vDataSource_Username = this.Username.Text.Trim(),
@@ -324,7 +324,7 @@ namespace EvveRo
                 else
                 {
                     DSToolkit.DSDatasourceEdit(currDataSource.vDataSource_Key, (DSDatasource dtsAux) => {
-                        dtsAux.vDataSource_TypeID = 8;
+                        dtsAux.vDataSource_TypeID = (int)DataSource_Type.MYSQL;
                         dtsAux.vDataSource_ServerName = tServerName.Text.Trim() + ":" + tPort.Text.Trim();
                         if (this.cDBName.SelectedIndex >= 0)
                         {

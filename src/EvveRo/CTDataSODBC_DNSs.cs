@@ -254,7 +254,7 @@ namespace EvveRo
                     {
                         DSDatasource ds = new DSDatasource
                         {
-                            vDataSource_TypeID = 1,
+                            vDataSource_TypeID = (int)DataSource_Type.ODBC,
                             vDataSource_ODBC_DNS = currDataSource.vDataSource_ODBC_DNS.Trim(),
                             vDataSource_Username = currDataSource.vDataSource_Username.Trim(),
                             vDataSource_Password = currDataSource.vDataSource_Password.Trim(),
@@ -277,7 +277,7 @@ namespace EvveRo
                     {
                         DSToolkit.DSDatasourceEdit(currDataSource.vDataSource_Key, (dtsAux) =>
                         {
-                            dtsAux.vDataSource_TypeID = 1;
+                            dtsAux.vDataSource_TypeID = (int)DataSource_Type.ODBC;
                             dtsAux.vDataSource_ODBC_DNS = currDataSource.vDataSource_ODBC_DNS.Trim();
                             dtsAux.vDataSource_Username = currDataSource.vDataSource_Username.Trim();
                             dtsAux.vDataSource_Password = currDataSource.vDataSource_Password.Trim();

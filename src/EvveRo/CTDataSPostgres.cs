@@ -283,7 +283,7 @@ namespace EvveRo
                 {
                     DSDatasource dsource = new DSDatasource()
                     {
-                        vDataSource_TypeID = 6,
+                        vDataSource_TypeID = (int)DataSource_Type.POSTGRES,
                         vDataSource_ServerName = tServerName.Text.Trim() + ":" + tPort.Text.Trim(),
                         vDataSource_DBName = Database.Text.Trim(),
                         vDataSource_Username = Username.Text.Trim(),
@@ -312,7 +312,7 @@ namespace EvveRo
                             dtsAux.vDataSource_AutenticationType = 0;
                             dtsAux.vDataSource_PWDisplay = true;
                             dtsAux.vDataSource_StringConnection = sDataSource_StringConnect;
-                            dtsAux.vDataSource_TypeID = 6;
+                            dtsAux.vDataSource_TypeID = (int)DataSource_Type.POSTGRES;
                             dtsAux.vDataSource_Name = sDWCommit_DsSourceName;
                             dtsAux.vDataSource_Schema = sSchema;
                             dtsAux.vDataSource_Alias = sDWCommit_DsSourceName;

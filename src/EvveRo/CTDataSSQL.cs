@@ -363,7 +363,7 @@ namespace EvveRo {
                 if (!Default.dicDataSource.ContainsKey(dsKey)) 
                 {
                     DSDatasource newSource = new DSDatasource() {
-                        vDataSource_TypeID = 0, // @TypeID as int,
+                        vDataSource_TypeID = (int)DataSource_Type.MSSQL, // @TypeID as int,
                         vDataSource_ServerName = tServerName.Text.Trim(), //@ServerName as nvarchar(50),
                         vDataSource_DBName = cDBName.SelectedIndex >= 0 ? cDBName.Items[cDBName.SelectedIndex].ToString().Trim() : string.Empty, //@DBName as nvarchar(50),
                         vDataSource_Username = Username.Text.Trim(), //@Username as nvarchar(50),
@@ -381,7 +381,7 @@ namespace EvveRo {
                 }
                 else {
                     DSToolkit.DSDatasourceEdit(currDataSource.vDataSource_Key, (dtsAux) => {
-                        dtsAux.vDataSource_TypeID = 0; // @TypeID as int,
+                        dtsAux.vDataSource_TypeID = (int)DataSource_Type.MSSQL; // @TypeID as int,
                         dtsAux.vDataSource_ServerName = tServerName.Text.Trim(); //@ServerName as nvarchar(50),
                         if (cDBName.SelectedIndex >= 0) {
                             dtsAux.vDataSource_DBName = cDBName.Items[cDBName.SelectedIndex].ToString().Trim(); //@DBName as nvarchar(50),

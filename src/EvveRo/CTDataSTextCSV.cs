@@ -131,7 +131,7 @@ namespace EvveRo
                 {
                     DSDatasource dts = new DSDatasource
                     {
-                        vDataSource_TypeID = 4,
+                        vDataSource_TypeID = (int)DataSource_Type.CSV,
                         vDataSource_CsvFilePath = FilePath.Text.ToString().Trim(),
                         vDataSource_CsvFileHeader = (Header.Checked != false ? 1 : 0),
                         vDataSource_CsvFileType = Format.SelectedIndex,
@@ -156,7 +156,7 @@ namespace EvveRo
                             dtsAux.vDataSource_CsvFileType = Format.SelectedIndex;
                             dtsAux.vDataSource_CsvFileDelimiter = CDelimited.Text.ToString();
                             dtsAux.vDataSource_StringConnection = sDataSource_StringConnect;
-                            dtsAux.vDataSource_TypeID = 4;
+                            dtsAux.vDataSource_TypeID = (int)DataSource_Type.CSV;
                             dtsAux.vDataSource_Name = sDWCommit_DsSourceName;
                             dtsAux.vDataSource_Schema = sSchema;
                             dtsAux.vDataSource_Alias = sDWCommit_DsSourceName;
