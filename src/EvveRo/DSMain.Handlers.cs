@@ -440,7 +440,6 @@ namespace EvveRo
             {
                 // Errors are swallowed here. The loading screen is hidden only on the error path.
                 this.HideLoading();
-                b_Upload.Enabled = true;
             }
             finally
             {
