@@ -239,6 +239,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 s = "[DS ERROR ERL 137 - Oracle] " + Default.DSinfo_TableName + " - " + ex.Message + "\r\n\r\n" + statemnt + "\r\n";
 
                 Default.DSUtilLog(s, "", Default.gAppCnstETLProdNam, debuglevel: 40, exitprocesserror: true);
+
+                Default.bDSMappedTable = false;
             }
         }
 
@@ -258,10 +260,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     Default.DSCNTGetDSStCMD = Default.DSUnBracket(Default.DSCNTGetDSStCMD).Replace("{d'" + Default.DSinfo_DTCNT.Replace("T00:00:00", "") + "'}", "TO_DATE('" + Default.DSinfo_DTCNT.Replace("T00:00:00", "").Replace("/", "-").Replace("T", " ") + "','YYYY-MM-DD HH24:MI:SS')");
                     //- --------------------------------------------------------------------------------------------------------------------
 
-                    OracleCommand sqlQuery = new OracleCommand(statemnt, sqlConn)
+                    OracleCommand sqlQuery = new OracleCommand(Default.DSCNTGetDSStCMD, sqlConn)
                     { CommandTimeout = 0 };
 
-                    Default.DSUtilLog(statemnt, "_", Default.gAppCnstETLProdNam, debuglevel: 0, debugMode: Default.gAppFlagDebugMapping_on);
+                    Default.DSUtilLog(Default.DSCNTGetDSStCMD, "_", Default.gAppCnstETLProdNam, debuglevel: 0, debugMode: Default.gAppFlagDebugMapping_on);
 
                     OracleDataAdapter dataAdapter = new OracleDataAdapter(sqlQuery);
                     // CommandTimeout 0 means no time limit, so a long extraction waits
@@ -510,7 +512,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 default:
                     Default.DSCNTGetDSStCMD = "SELECT * FROM (" + Default.DSCNTGetDSStCMD + ") DSRESULT WHERE " +
                                                   "DSRESULT.<@CTLS_LSDT@>" +
-                                                  " >= '" + (Default.DSinfo_DTCNT) + "' " +
+                                                  " >= '" + Default.DSinfo_DTCNT.Replace("'", "''") + "' " +
                                               "ORDER by <@CTLS_LSDT@>";
                     break;
             }
@@ -614,6 +616,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     converted = "float";
                     break;
                 case "long raw":
+                case "longraw":
                 case "float4":
                     converted = "image";
                     break;
@@ -622,6 +625,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     converted = "float";
                     break;
                 case "int":
+                case "int16":
                 case "int32":
                 case "int64":
                 case "number":
