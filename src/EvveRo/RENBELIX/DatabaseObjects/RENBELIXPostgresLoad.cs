@@ -229,7 +229,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             {
                 LocalComandResult = "[DS ERROR ERL 137 - Npgsql] " + Default.DSinfo_TableName + " - " + e.Message + "\r\n\r\n" + statemnt + "\r\n";
                 Default.DSUtilLog(LocalComandResult, "", Default.gAppCnstETLProdNam, 40, true, false);
-
+                Default.bDSMappedTable = false;
             }
         }
 
@@ -239,7 +239,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
         /// <param name="statemnt"></param>
         /// <param name="dt"></param>
         /// <param name="DataSource_Key"></param>
-        public static void FillTargetTablePotgresData(string statemnt, ref System.Data.DataTable dt, int DataSource_Key)
+        public static void FillTargetTablePotgresData(string statemnt, ref System.Data.DataTable dt, int DataSource_Key, ref int DSBulkCopyConfirm)
         {
             string LocalComandResult = string.Empty;
             try
@@ -271,6 +271,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             {
                 LocalComandResult = "[DS ERROR ERL 137 - Npgsql] " + Default.DSinfo_TableName + " - " + e.Message + "\r\n\r\n" + statemnt + "\r\n";
                 Default.DSUtilLog(LocalComandResult, "", Default.gAppCnstETLProdNam, 40, true, false);
+                Default.ComandResult += LocalComandResult;
+                DSBulkCopyConfirm = -1;
             }
         }
 
@@ -336,8 +338,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
                             // Bracketed identifiers are turned into double quotes, the PostgreSQL
                             // form of quoting.
-                            FillTargetTablePotgresData(Default.DSUnBracket(Default.DSCNTGetDSStCMD.Replace("[", "\"").Replace("]", "\"")), ref dtDestination, stmCurr.vStatement_DataSource_Key);
+                            FillTargetTablePotgresData(Default.DSUnBracket(Default.DSCNTGetDSStCMD.Replace("[", "\"").Replace("]", "\"")), ref dtDestination, stmCurr.vStatement_DataSource_Key, ref DSBulkCopyConfirm);
 
+                            // A failed extraction (-1) is not copied, so no part of the table is loaded.
+                            if (DSBulkCopyConfirm == (int)DSBulkCopyStatus.INPROCESS)
                             using (SqlBulkCopy bulkCopy = new SqlBulkCopy(destinationConn))
                             {
                                 bulkCopy.DestinationTableName = Default.DSCNTOutTgtName;
@@ -485,9 +489,11 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     break;
                 default:
                     // Other control types compare as quoted text, and an empty last value is kept
-                    // as it is.
+                    // as it is. The value is an escape string: its quotes are doubled, and its
+                    // brackets are written as \x5B and \x5D, so the bracket replacement in
+                    // ExecuteBulkCopy leaves them as they are.
                     Default.DSCNTGetDSStCMD = "SELECT * FROM (" + Default.DSCNTGetDSStCMD + ") AS DSRESULT " +
-                                              " WHERE DSRESULT.[<@CTLS_LSDT@>] >= '" + Default.DSinfo_DTCNT + "' ORDER by DSRESULT.[<@CTLS_LSDT@>]";
+                                              " WHERE DSRESULT.[<@CTLS_LSDT@>] >= E'" + Default.DSinfo_DTCNT.Replace("\\", "\\\\").Replace("'", "''").Replace("[", "\\x5B").Replace("]", "\\x5D") + "' ORDER by DSRESULT.[<@CTLS_LSDT@>]";
                     break;
             }
         }
