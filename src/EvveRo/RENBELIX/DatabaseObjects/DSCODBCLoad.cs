@@ -901,7 +901,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     break;
                 default:
                     // All other types compare the mark as a quoted literal.
-                    Default.DSCNTGetDSStCMD = Default.DSCNTGetDSStCMD + "(" + Default.DSBracket(sControllerAux) + " >= '" + Default.DSinfo_DTCNT + "') ORDER by " + Default.DSBracket(sControllerAux);
+                    Default.DSCNTGetDSStCMD = Default.DSCNTGetDSStCMD + "(" + Default.DSBracket(sControllerAux) + " >= '" + Default.DSinfo_DTCNT.Replace("'", "''") + "') ORDER by " + Default.DSBracket(sControllerAux);
                     break;
 
             }

@@ -168,8 +168,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
         /// <summary>
         /// Despite the parameter name, only the result's schema table is returned in dt, not the
-        /// rows. When the connection fails, dt is left unchanged, bDSMappedTable is set to false
-        /// and the error goes to ComandResult.
+        /// rows. When the connection or the query fails, dt is left unchanged and bDSMappedTable
+        /// is set to false; a connection error also goes to ComandResult.
         /// </summary>
         public static void GetDataTableFromStatement(string statemnt, ref DataTable dt, int DataSource_Key)
         {
@@ -212,6 +212,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 stemp = $"[DS ERROR ERL 137 - MySQL] {Default.DSinfo_TableName} - {ex.Message}" +
                 "\r\n\r\n" + statemnt + "\r\n";
                 Default.DSUtilLog(stemp , "", Default.gAppCnstETLProdNam, 40, true, false, false, false);//LOG DE ERRO...
+                Default.bDSMappedTable = false;
             }
         }
 
