@@ -111,7 +111,8 @@ namespace EvveRo.RENBELIX
                 List<DsTable> lsEntityTypesBase = new List<DsTable>();
                 foreach (XmlNode node in doc.GetElementsByTagName("EntityType"))
                 {
-                    if (tableName == "" || node.Attributes["Name"].Value.Equals(tableName))
+                    // Every entity type is read, also for one table: its set may use a type of
+                    // another name, which may rest on a base type.
                     {
                         countEntitys = countEntitys + 1;
                         countFields = 0;
@@ -128,9 +129,8 @@ namespace EvveRo.RENBELIX
                         }
                         catch (Exception ex)
                         {
-                            // On cancellation here the temporary entity-type root is returned, not
-                            // the caller's root, so the caller gets no tables from this pass.
-                            return rootEntityType;
+                            // On cancellation here the caller's root is returned as it stood.
+                            return root;
                         }
 
                         InsertTable(rootEntityType, table );

@@ -1567,14 +1567,16 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     catch (Exception error)
                     {
                         Default.DSUtilLog("            " + odataCommand + ", " + Default.DSinfo_Name_Statement + " failed command." + error.Message, "_", Default.gAppCnstETLProdNam, 0, false, Default.gAppFlagDebugMapping_on, false, false);
-                        if (Default.DSOdt_SkipCnt > 0 & bFirstRead)
+                        // nPJ counts the failed reads in a row: a page that keeps failing is asked
+                        // for again at most five times, then the load ends with the error below.
+                        if (Default.DSOdt_SkipCnt > 0 & bFirstRead && nPJ < 5)
                         {
                             nPJ = nPJ + 1;
                             continue;
                         }
                         else
                         {
-                            if (qtCommit == 0)
+                            if (qtCommit == 0 && nPJ < 5)
                             {
                                 nPJ = nPJ + 1;
                                 continue;
@@ -1681,13 +1683,13 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
                         break;
                     default:
-                        GetCTFI = " <@CTLS_LSDT@> >= '" + Default.DSinfo_DTCNT + "'";
+                        GetCTFI = " <@CTLS_LSDT@> >= '" + Default.DSinfo_DTCNT.Replace("'", "''") + "'";
                         break;
                 }
             }
             
             string GetCTC;
-            if (Default.DSCNTGetDSStCMD.ToLower().Contains("$orderby=") || Default.DSCNTGetDSStCMD.ToUpper().Contains("$filter="))
+            if (Default.DSCNTGetDSStCMD.ToLower().Contains("$orderby=") || Default.DSCNTGetDSStCMD.ToLower().Contains("$filter="))
             {
                 if (Default.DSCNTGetDSStCMD.ToLower().Contains("$orderby="))
                 {
@@ -1699,9 +1701,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 {
                     GetCTC = "&$orderby=<@CTLS_LSDT@>";
                 }
-                if (Default.DSCNTGetDSStCMD.ToUpper().Contains("$filter="))
+                if (Default.DSCNTGetDSStCMD.ToLower().Contains("$filter="))
                 {
-                    Default.DSCNTGetDSStCMD = Default.DSCNTGetDSStCMD.Substring(0, Default.DSCNTGetDSStCMD.ToLower().IndexOf("$filter=")) + "$filter = (" + GetCTFI + ") and (" + stmCurr.Work_CtrlColumnSList.Substring(((stmCurr.Work_CtrlColumnSList.ToLower().ToUpper().IndexOf("$filter=")) + 8)) + ")";
+                    Default.DSCNTGetDSStCMD = Default.DSCNTGetDSStCMD.Substring(0, Default.DSCNTGetDSStCMD.ToLower().IndexOf("$filter=")) + "$filter=(" + GetCTFI + ") and (" + Default.DSCNTGetDSStCMD.Substring(((Default.DSCNTGetDSStCMD.ToLower().IndexOf("$filter=")) + 8)) + ")";
                 }
                 else
                 {
@@ -1725,7 +1727,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 {
                     if (Default.DSCNTGetDSStCMD.ToUpper().Contains(" WHERE "))
                     {
-                        Default.DSCNTGetDSStCMD = Default.DSCNTGetDSStCMD.Substring(0, Default.DSCNTGetDSStCMD.ToUpper().IndexOf(" WHERE ")) + " WHERE (" + GetCTFI + ") and (" + stmCurr.Work_CtrlColumnSList.Substring(((Default.DSCNTGetDSStCMD.ToUpper().IndexOf(" WHERE ")) + 6)) + ")";
+                        Default.DSCNTGetDSStCMD = Default.DSCNTGetDSStCMD.Substring(0, Default.DSCNTGetDSStCMD.ToUpper().IndexOf(" WHERE ")) + " WHERE (" + GetCTFI + ") and (" + Default.DSCNTGetDSStCMD.Substring(((Default.DSCNTGetDSStCMD.ToUpper().IndexOf(" WHERE ")) + 6)) + ")";
                     }
                     else
                     {
@@ -1752,7 +1754,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 {
                     if (Default.ComTablename.Contains("$filter="))
                     {
-                        Default.ComTablename = Default.ComTablename.Substring(0, Default.ComTablename.ToLower().IndexOf("$filter=")) + "$filter=(" + GetCTFI + ") and (" + stmCurr.Work_CtrlColumnSList.Substring(((Default.ComTablename.ToLower().IndexOf("$filter=")) + 8)) + ")";
+                        Default.ComTablename = Default.ComTablename.Substring(0, Default.ComTablename.ToLower().IndexOf("$filter=")) + "$filter=(" + GetCTFI + ") and (" + Default.ComTablename.Substring(((Default.ComTablename.ToLower().IndexOf("$filter=")) + 8)) + ")";
                     }
                     else
                     {
