@@ -166,13 +166,14 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 }
                 else
                 {
-                    // DISTINCT collapses the duplicate rows produced when one column belongs to
-                    // several indexes. ORDER BY 7 desc,1 lists primary-key columns first and the
-                    // rest by name, unlike the clone queries, which keep column_id order.
+                    // Only the primary key's index is joined, so a column gets one row whatever
+                    // other indexes hold it. ORDER BY 7 desc,1 lists primary-key columns first and
+                    // the rest by name, unlike the clone queries, which keep column_id order.
                     dsSqlCmds.Add("SELECT DISTINCT c.name 'Column Name',t.Name 'Data type',c.max_length 'Max Length',c.precision ,c.scale ,c.is_nullable,ISNULL(i.is_primary_key, 0) 'Primary Key'\r\n"
                                 + "                                                    FROM  sys.columns c \r\n"
                                 + "                                                        INNER JOIN  sys.types t ON c.user_type_id = t.user_type_id\r\n"
                                 + "                                                            LEFT OUTER JOIN sys.index_columns ic ON ic.object_id = c.object_id AND ic.column_id = c.column_id\r\n"
+                                + "                                                                AND ic.index_id = (SELECT pk.index_id FROM sys.indexes pk WHERE pk.object_id = c.object_id AND pk.is_primary_key = 1)\r\n"
                                 + "                                                            LEFT OUTER JOIN sys.indexes i ON ic.object_id = i.object_id AND ic.index_id = i.index_id\r\n"
                                 + "                                                            WHERE c.object_id = OBJECT_ID('" + Default.DSQuotMarks(EvveRo.Default.DSinfo_Name_Statement) + "')\r\n" +
                                   "                                                            ORDER BY 7 desc,1");
@@ -272,8 +273,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
 
 
-                        // The loop breaks after the first batch that completes. Any exception is
-                        // rethrown, so it ends the whole mapping through the handler below.
+                        // The loop breaks after the first batch that completes. Only the last
+                        // batch's exception ends the whole mapping through the handler below.
                         foreach (var sqlCmd in dsSqlCmds)
                         {
                             try
@@ -324,9 +325,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                             }
                             catch
                             {
-                                // The exception is rethrown unchanged, so it reaches the
+                                // A failing batch gives way to the next candidate. The last
+                                // one's exception is rethrown unchanged, so it reaches the
                                 // tblInfoException handler with its message.
-                                throw;
+                                if (sqlCmd == dsSqlCmds[dsSqlCmds.Count - 1]) throw;
                             }
                         }
 
@@ -505,10 +507,11 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
                 #region Uma String Connect [Connection to the server loading]
 
-                // && binds tighter than ||. A direct load is attempted when an instance name is
-                // cached, or when both sides resolved to the same server, compared without case or
-                // brackets. Only then can one server see the source database by name.
-                if (!string.IsNullOrEmpty(Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_InstanceName) || !string.IsNullOrEmpty(strSrvDSNativeName) && Default.DSLowerUnBracket(strSrvDSNativeName) == Default.DSLowerUnBracket(strSrvDSNativeInstanceName))
+                // && binds tighter than ||. Unless a failure or cancellation set -1 above, a
+                // direct load is attempted when an instance name is cached, or when both sides
+                // resolved to the same server, compared without case or brackets. Only then can
+                // one server see the source database by name.
+                if (DSBulkCopyConfirm != -1 && (!string.IsNullOrEmpty(Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_InstanceName) || !string.IsNullOrEmpty(strSrvDSNativeName) && Default.DSLowerUnBracket(strSrvDSNativeName) == Default.DSLowerUnBracket(strSrvDSNativeInstanceName)))
                 {
                     // The prefix is cached as the instance name, so later calls take the direct
                     // path without resolving servers again.
