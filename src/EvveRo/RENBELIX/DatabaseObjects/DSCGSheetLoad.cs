@@ -188,12 +188,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     DSCGSheetMetaData.AssembleSpredsheetIdAndRange(spredsheetId, out spredsheetId, out string range);
 
                     // Without an explicit "A1:..." range, the preview reads the sheet named
-                    // InsTablename over A1:100. That range is rejoined to the id with '|'.
+                    // InsTablename over A1:100. The range is rejoined to the id with '|'.
                     if (!range.Contains(":"))
                     {
                         range = InsTablename + "!A1:100";
-                        spredsheetId = spredsheetId + '|' + range;
                     }
+                    spredsheetId = spredsheetId + '|' + range;
 
                     Spreadsheet spreadsheet = DSCGSheetMetaData.GetConnectionGSheetPreview(spredsheetId, InsTablename);
 
