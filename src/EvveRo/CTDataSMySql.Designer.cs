@@ -140,7 +140,7 @@ namespace EvveRo
             // 
             // BCommit
             // 
-            this.BCommit.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.BCommit.DialogResult = System.Windows.Forms.DialogResult.None;
             this.BCommit.Location = new System.Drawing.Point(311, 276);
             this.BCommit.Name = "BCommit";
             this.BCommit.Size = new System.Drawing.Size(75, 23);
@@ -190,7 +190,7 @@ namespace EvveRo
             // 
             // BSave
             // 
-            this.BSave.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.BSave.DialogResult = System.Windows.Forms.DialogResult.None;
             this.BSave.Location = new System.Drawing.Point(230, 276);
             this.BSave.Name = "BSave";
             this.BSave.Size = new System.Drawing.Size(75, 23);
@@ -212,7 +212,7 @@ namespace EvveRo
             // 
             // BConnsct
             // 
-            this.BConnsct.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.BConnsct.DialogResult = System.Windows.Forms.DialogResult.None;
             this.BConnsct.Location = new System.Drawing.Point(311, 306);
             this.BConnsct.Name = "BConnsct";
             this.BConnsct.Size = new System.Drawing.Size(75, 23);
@@ -247,7 +247,7 @@ namespace EvveRo
             // 
             // button1
             // 
-            this.button1.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.button1.DialogResult = System.Windows.Forms.DialogResult.None;
             this.button1.Location = new System.Drawing.Point(230, 305);
             this.button1.Name = "button1";
             this.button1.Size = new System.Drawing.Size(75, 23);

@@ -204,6 +204,10 @@ namespace EvveRo
             {
                 string sDataSource_StringConnect = GetConnectionMySQL();
                 SaveDsMySql(sDataSource_StringConnect);
+                if (this.DialogResult != DialogResult.OK)
+                {
+                    return;
+                }
                 Default.FillDictionaryDatasource(currDataSource == null ? 0 : currDataSource.vDataSource_Key);
                 Default.ConfirmReturn = true;
                 currDataSource.vDataSource_Status = DataSourceStatus.Connected;
@@ -358,10 +362,12 @@ namespace EvveRo
                 };
                 
                 Default.AsyncUICntrlUserWatchDog_On();
+                this.DialogResult = DialogResult.OK;
                 Close();
             }
             else
             {
+                Default.AsyncUICntrlUserWatchDog_On();
                 MessageBox.Show("The connection failed. Please check the credentials", this.Text.ToString(),
                                 MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
             }
@@ -388,10 +394,10 @@ namespace EvveRo
                     {
                         databaseConnection.Open();
 
-                        //Recupera todas as tabelas das base de dados MySql  O uso do MySQLCommand cria a query 
-                        MySqlCommand query = new MySqlCommand(@"SELECT table_name FROM information_schema.tables 
-                                                            WHERE LOWER(TABLE_SCHEMA) NOT IN ('information_schema','sys','mysql','performance_schema') 
-                                                            ORDER BY table_name", databaseConnection) { CommandTimeout = 0 };
+                        //Recupera todas as bases de dados MySql  O uso do MySQLCommand cria a query 
+                        MySqlCommand query = new MySqlCommand(@"SELECT schema_name FROM information_schema.schemata 
+                                                            WHERE LOWER(schema_name) NOT IN ('information_schema','sys','mysql','performance_schema') 
+                                                            ORDER BY schema_name", databaseConnection) { CommandTimeout = 0 };
                         this.cDBName.Items.Clear();
 
                         MySqlDataReader reader = query.ExecuteReader();
@@ -437,7 +443,8 @@ namespace EvveRo
         {
             Default.ConfigNavgate = 2;
             bSaveN_Click(sender, e);
-            Close();
+            if (this.DialogResult == DialogResult.OK)
+                Close();
         }
 
         private void bRefresh_Click(object sender, EventArgs e)
