@@ -285,6 +285,7 @@ namespace EvveRo
             }
             else
             {
+                Default.AsyncUICntrlUserWatchDog_On();
                 MessageBox.Show("The connection failed. Please check the credentials", Text.ToString(),
                     MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
             }

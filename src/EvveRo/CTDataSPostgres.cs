@@ -339,6 +339,7 @@ namespace EvveRo
             }
             else
             {
+                Default.AsyncUICntrlUserWatchDog_On();
                 MessageBox.Show($"The connection failed. Please check the credentials", this.Text.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
             }
 
@@ -368,7 +369,8 @@ namespace EvveRo
         {
             Default.ConfigNavgate = 2;
             bSaveN_Click(sender, e);
-            Close();
+            if (this.DialogResult == DialogResult.OK)
+                Close();
         }
 
         private void bhelp_Click(object sender, EventArgs e)
@@ -651,7 +653,7 @@ namespace EvveRo
             // 
             // button1
             // 
-            this.button1.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.button1.DialogResult = System.Windows.Forms.DialogResult.None;
             this.button1.Location = new System.Drawing.Point(307, 375);
             this.button1.Margin = new System.Windows.Forms.Padding(4);
             this.button1.Name = "button1";

@@ -421,6 +421,7 @@ namespace EvveRo {
                 this.Close();
             }
             else {
+                Default.AsyncUICntrlUserWatchDog_On(); // Reset watch dog to check for out of sinc status 
                 MessageBox.Show("The connection failed. Please check the credentials"
                             , Text.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
             }

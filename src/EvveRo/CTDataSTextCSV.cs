@@ -187,6 +187,7 @@ namespace EvveRo
             }
             else
             {
+                Default.AsyncUICntrlUserWatchDog_On();
                 MessageBox.Show("The connection failed. Please check the credentials", this.Text.ToString(),
                         MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
             }
