@@ -446,7 +446,7 @@ namespace EvveRo
                 Editdatabase = cDBName.Text.Trim();
                 Checkbutton(Editdatabase);
                 cDBName.Items.Clear();
-                cDBName.Text = cDBName.Text;
+                cDBName.Text = Editdatabase;
                 cDBName.SelectedIndex = -1;
                 cDBName.DropDownStyle = ComboBoxStyle.DropDown;
             }

@@ -675,7 +675,7 @@ namespace EvveRo
                     };
                 }
                 // Mapping runs only in parse mode and only when the cache is still empty after the
-                // JSON load.
+                // JSON load. The table nodes cleared above are refilled in either mode.
                 if (IsParse)
                 {
                     if (!Default.metadataObj.ContainsKey(dataSourceKey) || Default.metadataObj[dataSourceKey].tables == null || Default.metadataObj[dataSourceKey].tables.Count == 0)
@@ -683,14 +683,14 @@ namespace EvveRo
                         llPreviewMode.Text = Default.DSTskTitleSup;
                         await Task.Run(() => DSDatasource.MappingDatasource(true, dataSourceKey, "", true), Default.cancelToken.Token);
                     }
-                    // The source nodes are rebuilt if this source is not in the tree, so the
-                    // expand step below has a node to fill.
-                    if (tvwSourceTables.Nodes[dataSourceKey.ToString()] == null)
-                        AddDataSourceNodesUsingDicDatasource();
-
-                    ExpandTablesNodesUsingMetadataObj(dataSourceKey);
-
                 }
+                // The source nodes are rebuilt if this source is not in the tree, so the
+                // expand step below has a node to fill.
+                if (tvwSourceTables.Nodes[dataSourceKey.ToString()] == null)
+                    AddDataSourceNodesUsingDicDatasource();
+
+                ExpandTablesNodesUsingMetadataObj(dataSourceKey);
+
                 if (expandRoot) { tvwSourceTables.Nodes[dataSourceKey.ToString()].Expand(); }
             }
             catch (Exception ex) { Default.DSUtilLog(string.Format("[DS ERROR: Mn 1460,{0}] Generic failure in filling DataSources!", DSToolkit.LineNumber(1450)), Default.GetExceptionInformation(ex).ToString(), Default.gAppCnstETLProdNam, 1, true); HideLoading(); }
