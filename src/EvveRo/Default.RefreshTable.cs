@@ -917,7 +917,7 @@ namespace EvveRo
                         switch (DSinfo_JobType)
                         {
                             case 2://DELETE FROM ~1_Temp2 INSERT ~1_Temp2 SELECT (bring date from 1_Temp) for that table, DELETE ~1 WHERE = date FROM ~1_Temp IF date <= date FROM ~1_Temp2, else (DT <= date THEN INSERT ~1 FROM ~1_Temp2
-                                DSCNTInfRfrshTp = "Replace (''" + DSinfo_DTCNT + "'')";
+                                DSCNTInfRfrshTp = "Replace (''" + DSinfo_DTCNT.Replace("'", "''") + "'')";
                                 if (string.IsNullOrEmpty(DSinfo_DTCNT))
                                 { DSCNTInfRfrshTp = "Full initial charge"; }
                                 if (string.IsNullOrEmpty(DTBSDateSTARP))
@@ -1031,7 +1031,7 @@ namespace EvveRo
                                     }
                                 } break;
                             case 3:
-                                DSCNTInfRfrshTp = "Upsert (''" + DSinfo_DTCNT + "'')";
+                                DSCNTInfRfrshTp = "Upsert (''" + DSinfo_DTCNT.Replace("'", "''") + "'')";
                                 if (string.IsNullOrEmpty(DSinfo_DTCNT))
                                 { DSCNTInfRfrshTp = "Full initial charge"; }
                                 string tmpDSinfo_DTCNT = string.Empty;
