@@ -45,6 +45,14 @@ namespace EvveRo.Tests
                 Assert.True(root.tables["hr.emp"].fields[0].isPk);
                 Assert.Equal(3, Load(key, "Emp", root.tables["hr.emp"].statement));
                 Assert.Equal(1200.50m, TestDatabase.Scalar(TestDatabase.WarehouseDb, "SELECT salary FROM [dbo].[Emp] WHERE emp_id = 1"));
+
+                // Incremental by a text column (replace, type 2): the rows from the last loaded name on, which holds an apostrophe.
+                TestDatabase.Execute(TestDatabase.MetadataDb, "UPDATE [Statement] SET LoadType = 2, ReplaceFilterColumns = N'[name]'");
+                Pg(service, "INSERT INTO hr.emp VALUES (4, 'O''Brien', 100, NULL)");
+                Assert.Equal(4, Refresh("Emp"));
+                Pg(service, "UPDATE hr.emp SET salary = 200 WHERE emp_id = 4");
+                Assert.Equal(4, Refresh("Emp"));
+                Assert.Equal(200m, TestDatabase.Scalar(TestDatabase.WarehouseDb, "SELECT salary FROM [dbo].[Emp] WHERE emp_id = 4"));
             });
         }
 
@@ -243,9 +251,15 @@ namespace EvveRo.Tests
         {
             TestDatabase.Execute(TestDatabase.MetadataDb, @"INSERT INTO [Statement](Entity_Key, StatementID, StatementDate, DataSource_Key, Name_Statement, SQLStatement, LoadType, isFreeze, [Enabled], [Status])
                 SELECT 1, 1, StatementDate, @Key, @Name, @Sql, 1, 0, 1, 0 FROM Entity WHERE Entity_Key = 1", ("@Key", key), ("@Name", name), ("@Sql", sql));
+            return Refresh(name);
+        }
+
+        // The one-step refresh of statement 1 in its own load type; gives the warehouse table's row count.
+        static int Refresh(string name)
+        {
             Default.GetRegister(false, 0, "");
             Default.dicRefreshSteps.Clear();
-            Default.dicRefreshSteps.Add(11, new DSRefeshsteps { ObjectID = 1, ObjectType = 1, ObjectName = name, Parameter = "", Checkd = true, LoadType = "1" });
+            Default.dicRefreshSteps.Add(11, new DSRefeshsteps { ObjectID = 1, ObjectType = 1, ObjectName = name, Parameter = "", Checkd = true, LoadType = Default.dicStatement.Values.Single().vStatement_LoadType });
             Default.DSCNTStpBatch = Default.ComandResult = "";
             Default.gAppCnstCLActive = true;
             try { Default.RefreshOnDemand(); } finally { Default.gAppCnstCLActive = false; }

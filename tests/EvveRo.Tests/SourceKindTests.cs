@@ -95,9 +95,15 @@ namespace EvveRo.Tests
                     StructuralModification, LoadType, LoadPKColumns, ActiveFilterColumns, ReplaceFilterColumns, UpsertFilterColumns, LoadConstant, isFreeze, DsTableName, DsSchemaName, [Enabled], [Status], UpdatedAt)
                 SELECT 1, 1, StatementDate, @DS, @Name, @SQL, '', 0, 1, '', '', '', '', '', 0, @Name, '', 1, 0, GETDATE() FROM Entity WHERE Entity_Key = 1",
                 ("@DS", dsKey), ("@Name", name), ("@SQL", sql));
+            return Refresh(name);
+        }
+
+        /// <summary>The one-step refresh of statement 1 in its own load type, as "Upload now" runs it; returns the warehouse row count of the table.</summary>
+        static int Refresh(string name)
+        {
             Default.GetRegister(false, 0, "");
             Default.dicRefreshSteps.Clear();
-            Default.dicRefreshSteps.Add(11, new DSRefeshsteps { ObjectID = 1, ObjectType = 1, ObjectName = name, Parameter = string.Empty, Checkd = true, LoadType = "1" });
+            Default.dicRefreshSteps.Add(11, new DSRefeshsteps { ObjectID = 1, ObjectType = 1, ObjectName = name, Parameter = string.Empty, Checkd = true, LoadType = Default.dicStatement.Values.Single().vStatement_LoadType });
             Default.DSCNTStpBatch = Default.ComandResult = string.Empty;
             Default.gAppCnstCLActive = true;
             try { Default.RefreshOnDemand(); } finally { Default.gAppCnstCLActive = false; }
@@ -130,7 +136,7 @@ namespace EvveRo.Tests
                 string db = "src_" + TestDatabase.MetadataDb;
                 My($"CREATE DATABASE {db}; CREATE TABLE {db}.parts(id int PRIMARY KEY, name varchar(40), price decimal(10,2)); INSERT INTO {db}.parts VALUES (1,'bolt',1.50),(2,'nut',0.25)");
                 int key = DefineSource(DataSource_Type.MYSQL, k => new CTDataSMySql(k), "DataS_Load", "bSaveall_Click", ("tDNS", "Parts MySQL"),
-                    ("tServerName", "127.0.0.1"), ("tPort", MyPort), ("Username", MyUser), ("Password", MyPassword), ("comboBox1_Enter", null), ("cDBName", db));
+                    ("tServerName", "127.0.0.1"), ("tPort", MyPort), ("Username", MyUser), ("Password", MyPassword), ("comboBox1_Enter", null), ("bRefresh_Click", null), ("cDBName", db));
                 Assert.Contains("parts", ReadCatalogue(key));
                 Assert.Equal(2, Load(key, "parts", $"SELECT [id],[name],[price] FROM [{db}].[parts]"));
                 Assert.Equal(1.75m, TestDatabase.Scalar(TestDatabase.WarehouseDb, "SELECT SUM(price) FROM dbo.parts"));
@@ -217,6 +223,16 @@ namespace EvveRo.Tests
                 Assert.Matches("\"isPk\"\\s*:\\s*true", catalogue); // id, the table's primary key
                 Assert.Equal(3, Load(key, "items", "SELECT [id],[name],[amount] FROM [public].[items]"));
                 Assert.Equal(13.75m, TestDatabase.Scalar(TestDatabase.WarehouseDb, "SELECT SUM(amount) FROM dbo.items"));
+
+                // Incremental by a text column (replace, type 2): the rows from the last loaded name on are read again,
+                // also when that name holds an apostrophe and brackets.
+                TestDatabase.Execute(TestDatabase.MetadataDb, "UPDATE [Statement] SET LoadType = 2, ReplaceFilterColumns = N'[name]'");
+                Pg(db, "INSERT INTO public.items VALUES (4, 'nut''s [x]', 1.00)");
+                Assert.Equal(4, Refresh("items"));
+                Pg(db, "UPDATE public.items SET amount = 2.00 WHERE id = 4");
+                Assert.Equal(4, Refresh("items"));
+                Assert.Equal("", Default.ComandResult);
+                Assert.Equal(2.00m, TestDatabase.Scalar(TestDatabase.WarehouseDb, "SELECT amount FROM dbo.items WHERE id = 4"));
             });
         }
 
