@@ -145,6 +145,12 @@ namespace EvveRo.Tests
             SaveAll();
             TestDatabase.Execute(srcDb, "UPDATE dbo.Orders SET Amount = 22, UpdatedAt = '2026-01-06' WHERE OrderID = 2;");
             Assert.Equal("1:10.50 2:22.00 3:33.00 4:40.00", RunJob());
+
+            // A WITH query whose last SELECT is a subquery's: its columns come from the first candidate batch that compiles.
+            Default.dicStatement[1].vStatement_LoadType = "1";
+            Default.dicStatement[1].vStatement_SQLStatement = "WITH o AS (SELECT OrderID, Amount FROM dbo.Orders) SELECT * FROM (SELECT OrderID, Amount * 2 AS Amount FROM o) t";
+            SaveAll();
+            Assert.Equal("1:22.00 2:44.00 3:66.00 4:80.00", RunJob());
         }
 
         [Fact]
