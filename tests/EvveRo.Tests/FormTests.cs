@@ -115,6 +115,41 @@ namespace EvveRo.Tests
         }
 
         [Fact]
+        public void MySqlFormKeepsASaveTheEditLockBlocksOpenAndUnconnected()
+        {
+            Reset();
+            var ds = new DSDatasource { vDataSource_TypeID = (int)DataSource_Type.MYSQL };
+            foreach (var p in typeof(DSDatasource).GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanWrite))
+                p.SetValue(ds, string.Empty);
+            ds.vDataSource_Name = ds.vDataSource_Alias = Default.SDataSource_NewName + DataSource_Type.MYSQL;
+            Default.dicDataSource[0] = ds;
+            Default.UserUIWDScBlockUse = "|Main|";   // another user saved the entity meanwhile
+            var results = new List<DialogResult>();
+            List<string> boxes;
+            try
+            {
+                boxes = Drive(typeof(CTDataSMySql), () => Default.ConfigDTSource(DataSource_Type.MYSQL, 0), form =>
+                {
+                    foreach (var (control, text) in new[] { ("tDNS", "Parts"), ("tServerName", "127.0.0.1"), ("tPort", "3307"), ("cDBName", "my") })
+                        Set(form, control, text);
+                    // Connect, then Save: each leaves the form open (no dialog result) with the user's settings.
+                    foreach (string button in new[] { "BCommit", "BSave" })
+                    {
+                        ((Button)Field(form, button)).PerformClick();
+                        results.Add(form.DialogResult);
+                    }
+                    form.Close();
+                });
+            }
+            finally { Default.UserUIWDScBlockUse = string.Empty; Default.dicDataSource.Remove(0); }
+            Assert.Equal("None None", string.Join(" ", results));
+            Assert.All(boxes, b => Assert.Contains("cannot be saved", b));
+            Assert.False(Default.ConfirmReturn);
+            Assert.NotEqual(DataSourceStatus.Connected, ds.vDataSource_Status);
+            Assert.Equal(0, TestDatabase.Scalar(TestDatabase.MetadataDb, "SELECT COUNT(*) FROM DataSource"));
+        }
+
+        [Fact]
         public void JobWindowListsTheJobAndSavesItsStepsAndSchedule()
         {
             Reset();
