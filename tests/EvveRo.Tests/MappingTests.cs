@@ -75,6 +75,17 @@ namespace EvveRo.Tests
             Assert.Equal((format, sizeless, withPrecision), (RENBELIXMapping.GetBasicFormat(dwType.ToUpper()), RENBELIXMapping.GetTypeWithoutSize(type), RENBELIXMapping.GetTypeWithPrecision(type)));
         }
 
+        [Theory]
+        [InlineData("LongRaw", "image")]
+        [InlineData("Int16", "int")]
+        public void OracleProviderTypesMapToWarehouseTypes(string providerType, string dwType)
+        {
+            // The Oracle load passes the lowercased name of the column's OracleDbType.
+            string size = "5", precision = "5", scale = "0";
+            Assert.Equal(dwType, RENBELIXOracleLoad.SetOracleTypeToDW(ref size, ref precision, ref scale, out bool isDefault, providerType.ToLower()));
+            Assert.False(isDefault);
+        }
+
         static void Zip(string path, params (string, string)[] parts)
         {
             using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
