@@ -237,6 +237,25 @@ namespace EvveRo.Tests
         }
 
         [Fact]
+        public void PostgreSqlQueryFailingWhileReadingRowsIsReportedAndNotCopied()
+        {
+            Within(() =>
+            {
+                string db = "src_" + TestDatabase.MetadataDb;
+                Pg("postgres", "CREATE DATABASE " + db);
+                Pg(db, "CREATE TABLE public.items(id int PRIMARY KEY, name varchar(40)); INSERT INTO public.items VALUES (1,'bolt'),(2,'nut')");
+                int key = DefineSource(DataSource_Type.POSTGRES, k => new CTDataSPostgres(k), "DataS_Load", "bSaveall_Click",
+                    ("tAlias", "Parts PG"), ("tServerName", "/tmp"), ("tPort", PgPort), ("Username", "postgres"), ("Password", "any"), ("Database", db));
+                Assert.Equal(2, Load(key, "items", "SELECT [id],[name],6 / (3 - [id]) AS [q] FROM [public].[items]"));
+                // A third row fails the query (division by zero) after the first two were read: the warehouse keeps its rows.
+                Pg(db, "UPDATE public.items SET name = 'bolt2' WHERE id = 1; INSERT INTO public.items VALUES (3,'gear')");
+                Assert.Equal(2, Refresh("items"));
+                Assert.Contains("division by zero", Default.ComandResult);
+                Assert.Equal("bolt", TestDatabase.Scalar(TestDatabase.WarehouseDb, "SELECT name FROM dbo.items WHERE id = 1"));
+            });
+        }
+
+        [Fact]
         public void UnreachableSourceReportsTheCommunicationErrorAndLoadsNothing()
         {
             Within(() =>
