@@ -81,6 +81,14 @@ namespace EvveRo.Tests
                     Assert.Equal(new[] { "Region", "Units", "Amount" }, root.tables["Sales"].fields.Select(f => f.name.Trim('[', ']')));
                     Assert.Equal(3, Load(key, "Sales", root.tables["Sales"].statement));
                     Assert.Equal("East, far", TestDatabase.Scalar(TestDatabase.WarehouseDb, "SELECT Region FROM [dbo].[Sales] WHERE Units = 5"));
+
+                    // The preview of an id stored with its own range reads that range: the header and one row.
+                    var dt = new System.Data.DataTable();
+                    string error = null;
+                    EvveRo.RENBELIX.DatabaseObjects.DSCGSheetLoad.PreviewDataSource("book1|Sales!A1:C2", "Sales", ref dt, () => { }, m => error = m,
+                        new DSStatement { vStatement_DataSource_Key = key, vStatement_SQLStatement = root.tables["Sales"].statement });
+                    Assert.Null(error);
+                    Assert.Equal(1, dt.Rows.Count);
                 }
                 finally { RENBELIXCrypto.jsonElement = default; }
             });
