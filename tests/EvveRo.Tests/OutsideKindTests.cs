@@ -118,6 +118,11 @@ namespace EvveRo.Tests
                         Assert.Equal(new[] { "CustomerId", "Name", "Balance", "LastModifiedDateTime" }, root.tables["Customers"].fields.Select(f => f.name.Trim('[', ']')));
                         Assert.Equal(3, Load(key, "Customers", root.tables["Customers"].statement));
                         Assert.Equal("Bob", TestDatabase.Scalar(TestDatabase.WarehouseDb, "SELECT Name FROM [dbo].[Customers] WHERE CustomerId = 2"));
+
+                        // Incremental by the key (replace, type 2) of a statement with a WHERE of its own: the rows from the last key on.
+                        TestDatabase.Execute(TestDatabase.MetadataDb, "UPDATE [Statement] SET LoadType = 2, ReplaceFilterColumns = N'[CustomerId]', DsTableName = N'Customers', SQLStatement = SQLStatement + N' WHERE CustomerId gt 0'");
+                        File.AppendAllText(Path.Combine(data, "Customers.csv"), "4,Di,40,2024-04-05T10:00:00Z\n");
+                        Assert.Equal(4, Refresh("Customers"));
                     }
                     finally { service.Kill(); }
                 }
