@@ -257,13 +257,13 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 {
                     sqlConn.Open();
                     //- LÓGICA DE OPERAÇÃO >= ---------------------------------------------------------------------------------------------
-                    Default.DSCNTGetDSStCMD = Default.DSUnBracket(Default.DSCNTGetDSStCMD).Replace("{d'" + Default.DSinfo_DTCNT.Replace("T00:00:00", "") + "'}", "TO_DATE('" + Default.DSinfo_DTCNT.Replace("T00:00:00", "").Replace("/", "-").Replace("T", " ") + "','YYYY-MM-DD HH24:MI:SS')");
+                    statemnt = Default.DSCNTGetDSStCMD = Default.DSUnBracket(Default.DSCNTGetDSStCMD).Replace("{d'" + Default.DSinfo_DTCNT.Replace("T00:00:00", "") + "'}", "TO_DATE('" + Default.DSinfo_DTCNT.Replace("T00:00:00", "").Replace("/", "-").Replace("T", " ") + "','YYYY-MM-DD HH24:MI:SS')");
                     //- --------------------------------------------------------------------------------------------------------------------
 
-                    OracleCommand sqlQuery = new OracleCommand(Default.DSCNTGetDSStCMD, sqlConn)
+                    OracleCommand sqlQuery = new OracleCommand(statemnt, sqlConn)
                     { CommandTimeout = 0 };
 
-                    Default.DSUtilLog(Default.DSCNTGetDSStCMD, "_", Default.gAppCnstETLProdNam, debuglevel: 0, debugMode: Default.gAppFlagDebugMapping_on);
+                    Default.DSUtilLog(statemnt, "_", Default.gAppCnstETLProdNam, debuglevel: 0, debugMode: Default.gAppFlagDebugMapping_on);
 
                     OracleDataAdapter dataAdapter = new OracleDataAdapter(sqlQuery);
                     // CommandTimeout 0 means no time limit, so a long extraction waits
