@@ -208,16 +208,22 @@ namespace EvveRo.Tests
             });
         }
 
+        /// <summary>A new PostgreSQL database with public.items (three rows), defined as the source "Parts PG" in its form.</summary>
+        static (string db, int key) PartsSource()
+        {
+            string db = "src_" + TestDatabase.MetadataDb;
+            Pg("postgres", "CREATE DATABASE " + db);
+            Pg(db, "CREATE TABLE public.items(id int PRIMARY KEY, name varchar(40), amount numeric(10,2)); INSERT INTO public.items VALUES (1,'bolt',1.50),(2,'nut',0.25),(3,'gear',12.00)");
+            return (db, DefineSource(DataSource_Type.POSTGRES, k => new CTDataSPostgres(k), "DataS_Load", "bSaveall_Click",
+                ("tAlias", "Parts PG"), ("tServerName", "/tmp"), ("tPort", PgPort), ("Username", "postgres"), ("Password", "any"), ("Database", db)));
+        }
+
         [Fact]
         public void PostgreSqlSourceLoadsATable()
         {
             Within(() =>
             {
-                string db = "src_" + TestDatabase.MetadataDb;
-                Pg("postgres", "CREATE DATABASE " + db);
-                Pg(db, "CREATE TABLE public.items(id int PRIMARY KEY, name varchar(40), amount numeric(10,2)); INSERT INTO public.items VALUES (1,'bolt',1.50),(2,'nut',0.25),(3,'gear',12.00)");
-                int key = DefineSource(DataSource_Type.POSTGRES, k => new CTDataSPostgres(k), "DataS_Load", "bSaveall_Click",
-                    ("tAlias", "Parts PG"), ("tServerName", "/tmp"), ("tPort", PgPort), ("Username", "postgres"), ("Password", "any"), ("Database", db));
+                var (db, key) = PartsSource();
                 string catalogue = ReadCatalogue(key);
                 Assert.Contains("items", catalogue);
                 Assert.Matches("\"isPk\"\\s*:\\s*true", catalogue); // id, the table's primary key
@@ -241,15 +247,11 @@ namespace EvveRo.Tests
         {
             Within(() =>
             {
-                string db = "src_" + TestDatabase.MetadataDb;
-                Pg("postgres", "CREATE DATABASE " + db);
-                Pg(db, "CREATE TABLE public.items(id int PRIMARY KEY, name varchar(40)); INSERT INTO public.items VALUES (1,'bolt'),(2,'nut')");
-                int key = DefineSource(DataSource_Type.POSTGRES, k => new CTDataSPostgres(k), "DataS_Load", "bSaveall_Click",
-                    ("tAlias", "Parts PG"), ("tServerName", "/tmp"), ("tPort", PgPort), ("Username", "postgres"), ("Password", "any"), ("Database", db));
-                Assert.Equal(2, Load(key, "items", "SELECT [id],[name],6 / (3 - [id]) AS [q] FROM [public].[items]"));
-                // A third row fails the query (division by zero) after the first two were read: the warehouse keeps its rows.
-                Pg(db, "UPDATE public.items SET name = 'bolt2' WHERE id = 1; INSERT INTO public.items VALUES (3,'gear')");
-                Assert.Equal(2, Refresh("items"));
+                var (db, key) = PartsSource();
+                Assert.Equal(3, Load(key, "items", "SELECT [id],[name],12 / (4 - [id]) AS [q] FROM [public].[items]"));
+                // A fourth row fails the query (division by zero) after the first three were read: the warehouse keeps its rows.
+                Pg(db, "UPDATE public.items SET name = 'bolt2' WHERE id = 1; INSERT INTO public.items VALUES (4,'cog',1)");
+                Assert.Equal(3, Refresh("items"));
                 Assert.Contains("division by zero", Default.ComandResult);
                 Assert.Equal("bolt", TestDatabase.Scalar(TestDatabase.WarehouseDb, "SELECT name FROM dbo.items WHERE id = 1"));
             });
